@@ -494,7 +494,7 @@ public class Grid : MonoBehaviour
             {
                 tempTile.SetSortingOrder(tempTile.SortingOrder - 1);
 
-                GridTile[] chunk = tempTile.GetChunkWithThisTile();
+                List<GridTile> chunk = tempTile.GetChunkWithThisTile();
 
                 foreach (GridTile tile in chunk)
                 {

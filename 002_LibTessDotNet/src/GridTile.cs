@@ -484,9 +484,9 @@ public class GridTile : MonoBehaviour {
 	public static GridTile Create(Grid grid,GridTileInfo info, GameObject tilePrefab) {
 		GameObject tileGo = null;
 		// Reuses the first inactive pooled tile before making a new one.
-		foreach (GameObject tile in tiles) {
-			if (!tile.activeSelf) {
-				tileGo = tile;
+		foreach (GameObject pooledTile in tiles) {
+			if (!pooledTile.activeSelf) {
+				tileGo = pooledTile;
 				break;
 			}
 		}

@@ -347,7 +347,7 @@ public class PuzzleCreator : IWSingletonMonoBehaviour<PuzzleCreator>
                 for (int j = 0; j < tilesCount; j++)
                 {
                     GridTile curTile = grid.tiles[i][j];
-                    curTile.UpdateTile(dragging: false, occuredDueToChunkMoving: false);
+                    curTile.UpdateTile(callTilesConnectedAction: false, callClickableChangedAction: false);
                 }
             }
 

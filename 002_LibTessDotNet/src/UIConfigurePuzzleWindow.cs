@@ -355,7 +355,7 @@ public class UIConfigurePuzzleWindow : UIBaseWindow
 
 			Hide();
 
-			PuzzleCreator.Instance.StartSolvePuzzle(isMultiPlayer: photoPuzzle);
+			PuzzleCreator.Instance.StartSolvePuzzle(photoPuzzle: photoPuzzle);
 
 			UIManager.Instance.HideWindow(WindowType.MainMenuPanel);
 

@@ -1,0 +1,85 @@
+// The start: does the host's part of the engine: builds the scene and runs the player loop in real
+// time. A player acts through console lines (see Help); the windows log themselves as they open.
+using System;
+using System.Linq;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.UI;
+
+public static class Program
+{
+	const string Help = "commands: windows | buttons | click <button> | tap | down <x> <y> | drag <x> <y> | up | wait <seconds> | quit";
+
+	public static void Main(string[] args)
+	{
+		Scene scene = SceneBuilder.Build();
+		Console.WriteLine(Help);
+		Thread input = new Thread(() =>
+		{
+			string line;
+			while ((line = Console.ReadLine()) != null)
+			{
+				lock (pending) pending.Enqueue(line);
+			}
+			lock (pending) pending.Enqueue("quit");
+		}) { IsBackground = true };
+		input.Start();
+		float waitUntil = 0f;
+		while (true)
+		{
+			Engine.Step(1f / 30);
+			Thread.Sleep(33);
+			string command = null;
+			if (Time.realtimeSinceStartup >= waitUntil)
+			{
+				lock (pending) if (pending.Count > 0) command = pending.Dequeue();
+			}
+			if (command == null)
+			{
+				continue;
+			}
+			string[] parts = command.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+			if (parts.Length == 0)
+			{
+				continue;
+			}
+			switch (parts[0])
+			{
+				case "quit":
+					return;
+				case "windows":
+					Console.WriteLine("shown: " + string.Join(", ", scene.Windows.Values.Where(w => w.IsShown).Select(w => w.WindowType)));
+					break;
+				case "buttons":
+					Console.WriteLine(string.Join(", ", UnityEngine.Object.FindObjectsOfType<Button>(false)
+						.Where(b => b.gameObject.activeInHierarchy).Select(b => b.name).Distinct()));
+					break;
+				case "click":
+					Button button = parts.Length > 1 ? scene.FindButton(parts[1]) : null;
+					if (button == null) Console.WriteLine("no such button on screen");
+					else button.onClick.Invoke();
+					break;
+				case "tap":
+					scene.UI.PressTapClicked();
+					break;
+				case "down":
+					Engine.MouseDown(new Vector3(float.Parse(parts[1]), float.Parse(parts[2])));
+					break;
+				case "drag":
+					Engine.MouseMove(new Vector3(float.Parse(parts[1]), float.Parse(parts[2])));
+					break;
+				case "up":
+					Engine.MouseUp();
+					break;
+				case "wait":
+					waitUntil = Time.realtimeSinceStartup + float.Parse(parts[1]);
+					break;
+				default:
+					Console.WriteLine(Help);
+					break;
+			}
+		}
+	}
+
+	static readonly System.Collections.Generic.Queue<string> pending = new System.Collections.Generic.Queue<string>();
+}
