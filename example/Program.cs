@@ -12,7 +12,8 @@ public static class Program
 
 	public static void Main(string[] args)
 	{
-		Scene scene = SceneBuilder.Build();
+		Scene scene = null;
+		Engine.Run(() => scene = SceneBuilder.Build());
 		Console.WriteLine(Help);
 		Thread input = new Thread(() =>
 		{
@@ -51,8 +52,7 @@ public static class Program
 					Console.WriteLine("shown: " + string.Join(", ", scene.Windows.Values.Where(w => w.IsShown).Select(w => w.WindowType)));
 					break;
 				case "buttons":
-					Console.WriteLine(string.Join(", ", UnityEngine.Object.FindObjectsOfType<Button>(false)
-						.Where(b => b.gameObject.activeInHierarchy).Select(b => b.name).Distinct()));
+					Console.WriteLine(string.Join(", ", SceneBuilder.All<Button>(scene.Root, false).Select(b => b.name).Distinct()));
 					break;
 				case "click":
 					Button button = parts.Length > 1 ? scene.FindButton(parts[1]) : null;

@@ -18,13 +18,13 @@ public class Scene
 
 	public T Window<T>() where T : UIBaseWindow
 	{
-		return UnityEngine.Object.FindObjectsOfType<T>(true).FirstOrDefault() ?? Windows.Values.OfType<T>().FirstOrDefault();
+		return SceneBuilder.All<T>(Root, true).FirstOrDefault();
 	}
 
 	/// <summary>Active buttons whose object has the given name, as a player finds them on screen.</summary>
 	public Button FindButton(string name)
 	{
-		return UnityEngine.Object.FindObjectsOfType<Button>(false).FirstOrDefault(b => b.gameObject.activeInHierarchy && b.name == name);
+		return SceneBuilder.All<Button>(Root, false).FirstOrDefault(b => b.name == name);
 	}
 }
 
@@ -173,16 +173,14 @@ public static class SceneBuilder
 		// Windows are wired after UIManager so its own fields exist before any window looks them up.
 		Wire(ui);
 		ui.possibleBackgrounds = new List<Sprite> { NamedSprite("background_wood"), NamedSprite("background_stone"), NamedSprite("background_paper") };
-		foreach (Type type in typeof(UIBaseWindow).Assembly.GetTypes()
-			.Where(t => typeof(UIBaseWindow).IsAssignableFrom(t) && !t.IsAbstract).OrderBy(t => t.Name))
+		// One window per WindowType, of its class (UI + the value's name); one without a class of its own
+		// is a plain window.
+		foreach (WindowType windowType in Enum.GetValues(typeof(WindowType)))
 		{
-			if (!Enum.IsDefined(typeof(WindowType), WindowName(type)))
-			{
-				continue;
-			}
-			UIBaseWindow window = (UIBaseWindow)Child(root, type.Name).AddComponent(type);
-			window.WindowType = (WindowType)Enum.Parse(typeof(WindowType), WindowName(type));
-			scene.Windows[window.WindowType] = window;
+			Type type = typeof(UIBaseWindow).Assembly.GetType("UI" + windowType) ?? typeof(UIBaseWindow);
+			UIBaseWindow window = (UIBaseWindow)Child(root, windowType.ToString()).AddComponent(type);
+			window.WindowType = windowType;
+			scene.Windows[windowType] = window;
 		}
 		foreach (UIBaseWindow window in scene.Windows.Values.ToList())
 		{
@@ -191,12 +189,6 @@ public static class SceneBuilder
 			AddButtons(window);
 		}
 		NestWindows(scene);
-	}
-
-	/// <summary>The WindowType value of a window class: its name without the UI prefix.</summary>
-	static string WindowName(Type type)
-	{
-		return type.Name.StartsWith("UI") ? type.Name.Substring(2) : type.Name;
 	}
 
 	/// <summary>Windows that the menus open from their buttons are nested in them, not registered in UIManager.</summary>
@@ -300,7 +292,11 @@ public static class SceneBuilder
 		if (typeof(Component).IsAssignableFrom(type))
 		{
 			// A reference to a window that holds this object points at that window.
-			Component ancestor = owner.GetComponentInParent(type);
+			Component ancestor = null;
+			for (Transform t = owner.transform; t != null && ancestor == null; t = t.parent)
+			{
+				ancestor = t.GetComponent(type);
+			}
 			if (ancestor != null && typeof(UIBaseWindow).IsAssignableFrom(type))
 			{
 				return ancestor;
@@ -352,6 +348,26 @@ public static class SceneBuilder
 			return value;
 		}
 		return null;
+	}
+
+	/// <summary>Components of a type under an object, the inactive ones too when asked.</summary>
+	public static IEnumerable<T> All<T>(GameObject root, bool includeInactive)
+	{
+		if (!includeInactive && !root.activeSelf)
+		{
+			yield break;
+		}
+		foreach (T component in root.GetComponents<Component>().OfType<T>())
+		{
+			yield return component;
+		}
+		foreach (Transform child in root.transform)
+		{
+			foreach (T component in All<T>(child.gameObject, includeInactive))
+			{
+				yield return component;
+			}
+		}
 	}
 
 	public static GameObject Child(GameObject parent, string name)

@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Linq;
 using System.Text;
 using System.Text.Json;
 
@@ -14,8 +13,6 @@ namespace UnityEngine
 	public partial class TextAsset : Object
 	{
 		private readonly byte[] data;
-
-		public TextAsset() : this(string.Empty) { }
 
 		public TextAsset(string text) { data = Encoding.UTF8.GetBytes(text ?? string.Empty); }
 
@@ -32,15 +29,9 @@ namespace UnityEngine
 				return Encoding.UTF8.GetString(data, skip, data.Length - skip);
 			}
 		}
-
-		public override string ToString() { return text; }
 	}
 
-	public partial class Font : Object
-	{
-		public Font() { }
-		public Font(string name) { this.name = name; }
-	}
+	public partial class Font : Object { }
 
 	public partial class AudioClip : Object
 	{
@@ -49,11 +40,6 @@ namespace UnityEngine
 		public int frequency { get; private set; }
 		/// <summary>Seconds; 0 when unknown (a compressed file loaded by name only).</summary>
 		public float length { get { return frequency > 0 ? (float)samples / frequency : 0f; } }
-
-		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
-		{
-			return new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
-		}
 
 		/// <summary>Reads the length from a WAV file's header; other formats keep only the name.</summary>
 		internal static AudioClip FromFile(string file)
@@ -114,10 +100,8 @@ namespace UnityEngine
 
 		public AudioClip clip { get; set; }
 		public float volume { get { return m_Volume; } set { m_Volume = Math.Clamp(value, 0f, 1f); } }
-		public float pitch { get; set; } = 1f;
 		public bool loop { get; set; }
 		public bool mute { get; set; }
-		public bool playOnAwake { get; set; } = true;
 
 		/// <summary>True from Play until Stop or the clip's end (a clip of unknown length plays until stopped).</summary>
 		public bool isPlaying
@@ -126,7 +110,7 @@ namespace UnityEngine
 			{
 				if (!playing || clip == null) return false;
 				if (loop || clip.length <= 0f) return true;
-				return Time.time < startTime + clip.length / Math.Max(0.01f, Math.Abs(pitch));
+				return Time.time < startTime + clip.length;
 			}
 		}
 
@@ -173,7 +157,7 @@ namespace UnityEngine
 		public static Object Load(string path) { return Load(path, typeof(Object)); }
 
 		/// <summary>The asset at the path (no extension, '/' separated) of the wanted type; null when missing.</summary>
-		public static Object Load(string path, Type type)
+		private static Object Load(string path, Type type)
 		{
 			if (string.IsNullOrEmpty(path)) return null;
 			string basePath = Path.Combine(RootPath, path.Replace('\\', '/').TrimStart('/'));
@@ -190,33 +174,6 @@ namespace UnityEngine
 			}
 			if (type.IsAssignableFrom(typeof(AudioClip))) return LoadFile(Find(basePath, AudioExts), "audio");
 			return null;
-		}
-
-		public static T[] LoadAll<T>(string path) where T : Object { return LoadAll(path, typeof(T)).Cast<T>().ToArray(); }
-
-		public static Object[] LoadAll(string path) { return LoadAll(path, typeof(Object)); }
-
-		/// <summary>Every asset of the type in the folder (and its subfolders), or the one asset at the path.</summary>
-		public static Object[] LoadAll(string path, Type type)
-		{
-			string rel = (path ?? string.Empty).Replace('\\', '/').Trim('/');
-			string dir = Path.Combine(RootPath, rel);
-			var result = new List<Object>();
-			if (Directory.Exists(dir))
-			{
-				foreach (string file in Directory.GetFiles(dir, "*", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal))
-				{
-					string r = Path.GetRelativePath(RootPath, file).Replace('\\', '/');
-					Object o = Load(r.Substring(0, r.Length - Path.GetExtension(r).Length), type);
-					if (o != null && !result.Contains(o)) result.Add(o);
-				}
-			}
-			else
-			{
-				Object one = Load(rel, type);
-				if (one != null) result.Add(one);
-			}
-			return result.ToArray();
 		}
 
 		private static string Find(string basePath, string[] exts)
@@ -267,7 +224,7 @@ namespace UnityEngine
 	/// written at once. The file is read lazily and re-read when the persistent data path changes.</summary>
 	public static partial class PlayerPrefs
 	{
-		public const string FileName = "PlayerPrefs.json";
+		private const string FileName = "PlayerPrefs.json";
 		private static readonly object gate = new object();
 		private static Dictionary<string, object> values;
 		private static string loadedDir;

@@ -11,8 +11,6 @@ namespace UnityEngine
 {
 	public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, BGRA32 = 14, RGBAFloat = 20 }
 
-	public enum FilterMode { Point, Bilinear, Trilinear }
-
 	public enum TextureWrapMode { Repeat, Clamp }
 
 	public partial class Texture : Object
@@ -24,7 +22,6 @@ namespace UnityEngine
 		public int width { get { return m_Width; } }
 		public int height { get { return m_Height; } }
 		public TextureWrapMode wrapMode { get; set; }
-		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
 
 		/// <summary>Instantiate's copy: the clone gets its own pixels.</summary>
 		internal override Object CloneObject()
@@ -59,8 +56,6 @@ namespace UnityEngine
 	public partial class Texture2D : Texture
 	{
 		public TextureFormat format { get; private set; }
-		public int mipmapCount { get; private set; }
-		private bool hasMipMaps;
 		/// <summary>How many times Apply uploaded the pixels (there is no GPU: this is the upload record).</summary>
 		public int appliedCount { get; private set; }
 
@@ -68,14 +63,13 @@ namespace UnityEngine
 
 		public Texture2D(int width, int height, TextureFormat format, bool mipmap)
 		{
-			Init(width, height, format, mipmap);
+			Init(width, height, format);
 		}
 
-		private void Init(int w, int h, TextureFormat fmt, bool mipmap)
+		private void Init(int w, int h, TextureFormat fmt)
 		{
 			if (w < 0 || h < 0) throw new ArgumentException("Texture size must not be negative");
-			m_Width = w; m_Height = h; format = fmt; hasMipMaps = mipmap;
-			mipmapCount = mipmap ? 1 + (int)Math.Floor(Math.Log2(Math.Max(1, Math.Max(w, h)))) : 1;
+			m_Width = w; m_Height = h; format = fmt;
 			m_Pixels = new Color[w * h];
 		}
 
@@ -94,70 +88,16 @@ namespace UnityEngine
 
 		public Color GetPixel(int x, int y) { return PixelAt(x, y); }
 
-		public Color GetPixelBilinear(float u, float v)
-		{
-			float fx = u * m_Width - 0.5f, fy = v * m_Height - 0.5f;
-			int x0 = (int)Math.Floor(fx), y0 = (int)Math.Floor(fy);
-			float tx = fx - x0, ty = fy - y0;
-			Color a = Lerp(PixelAt(x0, y0), PixelAt(x0 + 1, y0), tx);
-			Color b = Lerp(PixelAt(x0, y0 + 1), PixelAt(x0 + 1, y0 + 1), tx);
-			return Lerp(a, b, ty);
-		}
-
-		private static Color Lerp(Color a, Color b, float t)
-		{
-			return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
-		}
-
 		public void SetPixel(int x, int y, Color color)
 		{
 			if (x < 0 || y < 0 || x >= m_Width || y >= m_Height) return;
 			Pixels[y * m_Width + x] = Store(color);
 		}
 
-		public Color[] GetPixels() { return (Color[])Pixels.Clone(); }
-
-		public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
-		{
-			CheckBlock(x, y, blockWidth, blockHeight);
-			Color[] result = new Color[blockWidth * blockHeight];
-			for (int j = 0; j < blockHeight; j++)
-				Array.Copy(Pixels, (y + j) * m_Width + x, result, j * blockWidth, blockWidth);
-			return result;
-		}
-
-		public void SetPixels(Color[] colors) { SetPixels(0, 0, m_Width, m_Height, colors); }
-
-		public Color32[] GetPixels32() { return Array.ConvertAll(Pixels, c => (Color32)c); }
-
-		public void SetPixels32(Color32[] colors) { SetPixels(Array.ConvertAll(colors ?? new Color32[0], c => (Color)c)); }
-
-		public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
-		{
-			CheckBlock(x, y, blockWidth, blockHeight);
-			if (colors == null || colors.Length < blockWidth * blockHeight)
-				throw new ArgumentException("Array size must be at least width*height");
-			for (int j = 0; j < blockHeight; j++)
-				for (int i = 0; i < blockWidth; i++)
-					Pixels[(y + j) * m_Width + x + i] = Store(colors[j * blockWidth + i]);
-		}
-
-		private void CheckBlock(int x, int y, int w, int h)
-		{
-			if (x < 0 || y < 0 || w < 0 || h < 0 || x + w > m_Width || y + h > m_Height)
-				throw new ArgumentException("Texture rectangle is out of bounds");
-		}
-
 		public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { appliedCount++; }
 
 		/// <summary>Changes the size; like Unity, the pixels are not scaled (the new contents are blank).</summary>
-		public bool Resize(int width, int height) { Init(width, height, format, hasMipMaps); return true; }
-
-		public bool Resize(int width, int height, TextureFormat format, bool hasMipMap)
-		{
-			Init(width, height, format, hasMipMap);
-			return true;
-		}
+		public bool Resize(int width, int height) { Init(width, height, format); return true; }
 
 		/// <summary>Decodes PNG/JPG bytes; the texture takes the image's size. False (texture unchanged) when not an image.</summary>
 		public bool LoadImage(byte[] data, bool markNonReadable = false)
@@ -170,7 +110,7 @@ namespace UnityEngine
 			using (img)
 			{
 				bool jpg = fmt != null && fmt.Name.Equals("JPEG", StringComparison.OrdinalIgnoreCase);
-				Init(img.Width, img.Height, jpg ? TextureFormat.RGB24 : TextureFormat.RGBA32, hasMipMaps);
+				Init(img.Width, img.Height, jpg ? TextureFormat.RGB24 : TextureFormat.RGBA32);
 				Rgba32[] raw = new Rgba32[img.Width * img.Height];
 				img.CopyPixelDataTo(raw);
 				for (int y = 0; y < m_Height; y++)
@@ -212,9 +152,7 @@ namespace UnityEngine
 			}
 		}
 
-		public byte[] EncodeToJPG() { return EncodeToJPG(75); }
-
-		public byte[] EncodeToJPG(int quality)
+		public byte[] EncodeToJPG(int quality = 75)
 		{
 			using (var img = ToImage())
 			using (var ms = new MemoryStream())
@@ -246,34 +184,23 @@ namespace UnityEngine
 	{
 		public static RenderTexture active { get; set; }
 		public int depth { get; private set; }
-		private bool created;
 
 		public RenderTexture(int width, int height, int depth)
 		{
 			m_Width = width; m_Height = height; this.depth = depth;
 		}
 
-		public bool Create() { created = true; m_Pixels = m_Pixels ?? new Color[m_Width * m_Height]; return true; }
-
-		public bool IsCreated() { return created; }
-
 		/// <summary>The contents become undefined: here, blank.</summary>
-		public void DiscardContents() { DiscardContents(true, true); }
-
-		public void DiscardContents(bool discardColor, bool discardDepth)
+		public void DiscardContents()
 		{
-			if (discardColor && m_Pixels != null) Array.Clear(m_Pixels, 0, m_Pixels.Length);
+			if (m_Pixels != null) Array.Clear(m_Pixels, 0, m_Pixels.Length);
 		}
-
-		/// <summary>Frees the contents: the next use starts blank.</summary>
-		public void Release() { created = false; m_Pixels = null; }
 	}
 
 	public partial class Sprite : Object
 	{
 		public Texture2D texture { get; private set; }
 		public Rect rect { get; private set; }
-		public Rect textureRect { get { return rect; } }
 		public Vector2 pivot { get; private set; }
 		public float pixelsPerUnit { get; private set; }
 

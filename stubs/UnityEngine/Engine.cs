@@ -23,7 +23,6 @@ namespace UnityEngine
 		public WaitForSeconds(float seconds) { m_Seconds = seconds; }
 	}
 	public sealed partial class WaitForFixedUpdate : YieldInstruction { }
-	public sealed partial class WaitForEndOfFrame : YieldInstruction { }
 	public abstract partial class CustomYieldInstruction : IEnumerator, IEngineWait
 	{
 		public abstract bool keepWaiting { get; }

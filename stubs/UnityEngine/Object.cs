@@ -61,14 +61,14 @@ namespace UnityEngine
 			else Engine.QueueDestroy(obj);
 		}
 
-		public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
-		/// <summary>Components of the type on active objects (or active objects themselves for GameObject).</summary>
-		public static Object[] FindObjectsOfType(Type type)
+		public static T[] FindObjectsOfType<T>(bool includeInactive = false) where T : Object => FindObjectsOfType(typeof(T), includeInactive).Cast<T>().ToArray();
+		/// <summary>Components of the type on active objects (all objects with includeInactive), or the objects themselves for GameObject.</summary>
+		public static Object[] FindObjectsOfType(Type type, bool includeInactive = false)
 		{
 			var r = new List<Object>();
 			foreach (var g in Engine.s_GameObjects.ToArray())
 			{
-				if (g.m_Destroyed || !g.activeInHierarchy) continue;
+				if (g.m_Destroyed || !(includeInactive || g.activeInHierarchy)) continue;
 				if (type.IsInstanceOfType(g)) r.Add(g);
 				foreach (var c in g.m_Components) if (type.IsInstanceOfType(c) && !c.m_Destroyed) r.Add(c);
 			}
@@ -144,6 +144,14 @@ namespace UnityEngine
 		public Component GetComponent(Type type) { foreach (var c in m_Components) if (type.IsInstanceOfType(c)) return c; return null; }
 		public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
 		public T[] GetComponents<T>() => m_Components.OfType<T>().ToArray();
+		/// <summary>First component of the type on this object or its ancestors (active ones unless includeInactive).</summary>
+		public Component GetComponentInParent(Type type, bool includeInactive = false)
+		{
+			for (var t = m_Transform; t != null; t = t.m_Parent)
+				if ((includeInactive || t.m_GameObject.activeInHierarchy) && t.m_GameObject.GetComponent(type) is Component c) return c;
+			return null;
+		}
+		public T GetComponentInParent<T>(bool includeInactive = false) => (T)(object)GetComponentInParent(typeof(T), includeInactive);
 
 		public static GameObject CreatePrimitive(PrimitiveType type)
 		{

@@ -23,9 +23,6 @@ namespace UnityEngine.Events
 		protected Delegate[] Snapshot() { return Listeners.ToArray(); }
 
 		public void RemoveAllListeners() { Listeners.Clear(); }
-
-		/// <summary>How many listeners are added (not a Unity member: the host's inspection).</summary>
-		public int listenerCount { get { return Listeners.Count; } }
 	}
 
 	[Serializable]
@@ -49,9 +46,6 @@ namespace UnityEngine.EventSystems
 {
 	public interface IEventSystemHandler { }
 	public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
-	public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
-	public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
-	public interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
 
 	/// <summary>Base of the UI components: active means enabled and its GameObject active in the hierarchy.
 	/// Adding one gives the GameObject a RectTransform, as UI objects have.</summary>
@@ -68,51 +62,25 @@ namespace UnityEngine.EventSystems
 
 	public partial class BaseEventData
 	{
-		private readonly EventSystem m_EventSystem;
+		protected readonly EventSystem m_EventSystem;
 
 		public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
-
-		public bool used { get; private set; }
-		public void Use() { used = true; }
-		public void Reset() { used = false; }
-
-		public GameObject selectedObject
-		{
-			get { return m_EventSystem != null ? m_EventSystem.currentSelectedGameObject : null; }
-			set { if (m_EventSystem != null) m_EventSystem.SetSelectedGameObject(value, this); }
-		}
 	}
 
 	public partial class PointerEventData : BaseEventData
 	{
 		public enum InputButton { Left = 0, Right = 1, Middle = 2 }
 
-		public PointerEventData(EventSystem eventSystem) : base(eventSystem)
-		{
-			eligibleForClick = false;
-			pointerId = -1;
-			clickCount = 0;
-			button = InputButton.Left;
-		}
+		public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 
-		public int pointerId { get; set; }
 		public Vector2 position { get; set; }
-		public Vector2 delta { get; set; }
-		public Vector2 pressPosition { get; set; }
 		public InputButton button { get; set; }
-		public int clickCount { get; set; }
-		public float clickTime { get; set; }
-		public bool eligibleForClick { get; set; }
-		public bool dragging { get; set; }
-		public GameObject pointerPress { get; set; }
-		public GameObject pointerEnter { get; set; }
 	}
 
 	/// <summary>The one event system; <see cref="current"/> makes one on a new GameObject when there is none.</summary>
 	public partial class EventSystem : UIBehaviour
 	{
 		private static EventSystem s_Current;
-		private GameObject m_Selected;
 
 		public static EventSystem current
 		{
@@ -122,22 +90,6 @@ namespace UnityEngine.EventSystems
 				return s_Current;
 			}
 			set { s_Current = value; }
-		}
-
-		internal static EventSystem existing { get { return s_Current == null ? null : s_Current; } }
-
-		public GameObject firstSelectedGameObject { get; set; }
-		public GameObject currentSelectedGameObject { get { return m_Selected; } }
-		public bool alreadySelecting { get; private set; }
-
-		public void SetSelectedGameObject(GameObject selected) { SetSelectedGameObject(selected, new BaseEventData(this)); }
-
-		public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
-		{
-			if (alreadySelecting) return;
-			alreadySelecting = true;
-			m_Selected = selected;
-			alreadySelecting = false;
 		}
 	}
 }
