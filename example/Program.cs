@@ -26,10 +26,16 @@ public static class Program
 		}) { IsBackground = true };
 		input.Start();
 		float waitUntil = 0f;
+		System.Collections.Generic.HashSet<WindowType> shown = new System.Collections.Generic.HashSet<WindowType>();
 		while (true)
 		{
 			Engine.Step(1f / 30);
 			Thread.Sleep(33);
+			foreach (UIBaseWindow window in scene.Windows.Values)
+			{
+				if (window.IsShown && shown.Add(window.WindowType)) Console.WriteLine("[window] " + window.WindowType + " shown");
+				else if (!window.IsShown && shown.Remove(window.WindowType)) Console.WriteLine("[window] " + window.WindowType + " hidden");
+			}
 			string command = null;
 			if (Time.realtimeSinceStartup >= waitUntil)
 			{

@@ -6,7 +6,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -18,7 +17,7 @@ namespace UnityEngine
 			public float length;
 		}
 
-		private static readonly List<Animator> all = new List<Animator>();
+		private static readonly HashSet<Animator> all = new HashSet<Animator>(ReferenceEqualityComparer.Instance);
 		private static readonly Action tickAll = TickAll;
 
 		private readonly Dictionary<string, State> states = new Dictionary<string, State>();
@@ -37,11 +36,8 @@ namespace UnityEngine
 		/// <summary>Every state started, in order (the host's record of what would be seen).</summary>
 		[NonSerialized] public readonly List<string> playedStates = new List<string>();
 
-		public Animator() { Register(); }
-
 		public void AddState(string state, float length, string eventMethod)
 		{
-			Register();
 			states[state] = new State { name = state, length = Math.Max(0f, length), eventMethod = eventMethod };
 			StartLate();
 		}
@@ -52,18 +48,10 @@ namespace UnityEngine
 			if (running && current == null) { running = false; Activate(); }
 		}
 
-		public bool HasState(int layerIndex, int stateID)
-		{
-			return states.Keys.Any(k => StringToHash(k) == stateID);
-		}
-
-		public static int StringToHash(string name) { return name == null ? 0 : name.GetHashCode(); }
-
 		/// <summary>Starts the state from its beginning, unless it is already the playing state and no time is
 		/// given. Does nothing while the Animator is not active and enabled (as Unity).</summary>
 		public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
 		{
-			Register();
 			if (!isActiveAndEnabled) return;
 			running = true;
 			State s;
@@ -114,29 +102,17 @@ namespace UnityEngine
 			if (!string.IsNullOrEmpty(current.eventMethod)) SendEvent(current.eventMethod);
 		}
 
-		/// <summary>Calls the method by name (private, protected or hiding with `new`, found on the most-derived
-		/// type first) on every MonoBehaviour of this GameObject.</summary>
+		/// <summary>Calls the method by name (private, protected or hiding with `new`: the most-derived one) on every
+		/// MonoBehaviour of this GameObject; an exception in it is logged.</summary>
 		private void SendEvent(string method)
 		{
 			foreach (MonoBehaviour mb in gameObject.GetComponents<MonoBehaviour>())
-			{
-				if (mb == null) continue;
-				for (Type t = mb.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
-				{
-					MethodInfo m = t.GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
-					if (m == null) continue;
-					m.Invoke(mb, null);
-					break;
-				}
-			}
+				if (mb != null) Engine.Call(mb, method);
 		}
 
-		private void Register()
+		public Animator()
 		{
-			lock (all)
-			{
-				if (!all.Any(a => ReferenceEquals(a, this))) all.Add(this);
-			}
+			lock (all) all.Add(this);
 			if (!Engine.FrameHooks.Contains(tickAll)) Engine.FrameHooks.Add(tickAll);
 		}
 
@@ -145,7 +121,7 @@ namespace UnityEngine
 			Animator[] list;
 			lock (all)
 			{
-				all.RemoveAll(a => a == null);
+				all.RemoveWhere(a => a == null);
 				list = all.ToArray();
 			}
 			foreach (Animator a in list)

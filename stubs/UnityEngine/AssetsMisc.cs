@@ -36,7 +36,6 @@ namespace UnityEngine
 	public partial class AudioClip : Object
 	{
 		public int samples { get; private set; }
-		public int channels { get; private set; }
 		public int frequency { get; private set; }
 		/// <summary>Seconds; 0 when unknown (a compressed file loaded by name only).</summary>
 		public float length { get { return frequency > 0 ? (float)samples / frequency : 0f; } }
@@ -56,7 +55,6 @@ namespace UnityEngine
 					int size = BitConverter.ToInt32(b, pos + 4);
 					if (id == "fmt ")
 					{
-						clip.channels = BitConverter.ToInt16(b, pos + 10);
 						clip.frequency = BitConverter.ToInt32(b, pos + 12);
 						blockAlign = BitConverter.ToInt16(b, pos + 20);
 					}
@@ -91,8 +89,10 @@ namespace UnityEngine
 
 	public partial class AudioSource : Behaviour
 	{
-		/// <summary>Every sound started by any source, in order.</summary>
+		/// <summary>Every sound started by any source since the last Engine.Reset, in order.</summary>
 		public static readonly List<AudioPlayRecord> Played = new List<AudioPlayRecord>();
+
+		static AudioSource() { Engine.ResetHooks.Add(() => Played.Clear()); }
 
 		private float m_Volume = 1f;
 		private bool playing;
@@ -131,6 +131,9 @@ namespace UnityEngine
 		}
 
 		public void Stop() { playing = false; }
+
+		/// <summary>A deactivated source stops, as Unity's does.</summary>
+		internal override void OnDeactivated() { base.OnDeactivated(); playing = false; }
 
 		private void Record(AudioClip c, float vol, bool oneShot)
 		{

@@ -17,14 +17,12 @@ namespace UnityEngine
 		private byte[] data;
 		private string m_Error;
 
-		/// <summary>The URL as asked for; the request goes to <see cref="MapUrl"/> of it.</summary>
+		/// <summary>The URL as asked for (the request goes to its GAME_URL_MAP rewrite).</summary>
 		public string url { get; private set; }
 		public bool isDone { get { return done; } }
-		public float progress { get { return done ? 1f : 0f; } }
 		/// <summary>Null on success; otherwise what failed ("404 Not Found", a timeout, a missing file...).</summary>
 		public string error { get { return done ? m_Error : null; } }
 		public byte[] bytes { get { return done && data != null ? data : new byte[0]; } }
-		public int bytesDownloaded { get { return bytes.Length; } }
 
 		public string text
 		{
@@ -58,7 +56,7 @@ namespace UnityEngine
 		}
 
 		/// <summary>Rewrites the URL by the first matching prefix of GAME_URL_MAP ("fromPrefix=toPrefix;...").</summary>
-		public static string MapUrl(string url)
+		private static string MapUrl(string url)
 		{
 			string map = Environment.GetEnvironmentVariable("GAME_URL_MAP");
 			if (string.IsNullOrEmpty(map) || url == null) return url;

@@ -1,6 +1,6 @@
 // Stand-in for Unity's engine: the UI components (UnityEngine.UI: Graphic, Text, Image, RawImage, Selectable,
-// Button, Slider, Toggle, InputField, SpriteState) and CanvasGroup. Nothing is
-// drawn: each component keeps its state and raises its events as Unity's does.
+// Button, Slider, Toggle, InputField, SpriteState) and CanvasGroup. Nothing is drawn: each component keeps
+// its state and raises its events as Unity's does.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -13,7 +13,6 @@ namespace UnityEngine
 		public float alpha { get { return m_Alpha; } set { m_Alpha = Mathf.Clamp01(value); } }
 		public bool interactable { get; set; } = true;
 		public bool blocksRaycasts { get; set; } = true;
-		public bool ignoreParentGroups { get; set; }
 	}
 }
 
@@ -22,32 +21,12 @@ namespace UnityEngine.UI
 	public abstract partial class Graphic : UIBehaviour
 	{
 		[SerializeField] private Color m_Color = Color.white;
-		[SerializeField] private bool m_RaycastTarget = true;
 
 		public virtual Color color { get { return m_Color; } set { m_Color = value; } }
-		public virtual bool raycastTarget { get { return m_RaycastTarget; } set { m_RaycastTarget = value; } }
-		public Material material { get; set; }
 		public RectTransform rectTransform { get { return transform as RectTransform; } }
-		public virtual Texture mainTexture { get { return null; } }
-
-		/// <summary>Sizes the RectTransform to the graphic's content in pixels.</summary>
-		public virtual void SetNativeSize() { }
-
-		protected void SetSize(float w, float h)
-		{
-			RectTransform rt = rectTransform;
-			if (rt == null) return;
-			rt.anchorMax = rt.anchorMin;
-			rt.sizeDelta = new Vector2(w, h);
-		}
 	}
 
-	public abstract partial class MaskableGraphic : Graphic
-	{
-		public bool maskable { get; set; } = true;
-	}
-
-	public partial class Text : MaskableGraphic
+	public partial class Text : Graphic
 	{
 		[SerializeField] private string m_Text = string.Empty;
 		public virtual string text { get { return m_Text; } set { m_Text = value ?? string.Empty; } }
@@ -55,43 +34,31 @@ namespace UnityEngine.UI
 		public int fontSize { get; set; } = 14;
 	}
 
-	public partial class Image : MaskableGraphic
+	public partial class Image : Graphic
 	{
 		public enum Type { Simple, Sliced, Tiled, Filled }
 
 		private float m_FillAmount = 1f;
 
 		public Sprite sprite { get; set; }
-		/// <summary>Shown instead of <see cref="sprite"/> when set (a button's state sprite).</summary>
-		public Sprite overrideSprite { get { return m_Override != null ? m_Override : sprite; } set { m_Override = value; } }
-		private Sprite m_Override;
 		public Type type { get; set; }
-		public bool preserveAspect { get; set; }
 		public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
-		public override Texture mainTexture { get { return overrideSprite != null ? overrideSprite.texture : null; } }
 
-		/// <summary>Canvas units per sprite pixel: the sprite's pixels per unit over the canvas's 100.</summary>
-		public float pixelsPerUnit { get { return overrideSprite != null ? overrideSprite.pixelsPerUnit / 100f : 1f; } }
-
-		public override void SetNativeSize()
+		/// <summary>Sizes the RectTransform to the sprite in canvas units (the sprite's pixels at its pixels per
+		/// unit over the canvas's reference 100).</summary>
+		public void SetNativeSize()
 		{
-			Sprite s = overrideSprite;
-			if (s == null) return;
-			SetSize(s.rect.width / pixelsPerUnit, s.rect.height / pixelsPerUnit);
+			RectTransform rt = rectTransform;
+			if (sprite == null || rt == null) return;
+			float scale = 100f / sprite.pixelsPerUnit;
+			rt.anchorMax = rt.anchorMin;
+			rt.sizeDelta = new Vector2(sprite.rect.width * scale, sprite.rect.height * scale);
 		}
 	}
 
-	public partial class RawImage : MaskableGraphic
+	public partial class RawImage : Graphic
 	{
 		public Texture texture { get; set; }
-		public Rect uvRect { get; set; } = new Rect(0f, 0f, 1f, 1f);
-		public override Texture mainTexture { get { return texture; } }
-
-		public override void SetNativeSize()
-		{
-			if (texture == null) return;
-			SetSize(Mathf.Round(texture.width * uvRect.width), Mathf.Round(texture.height * uvRect.height));
-		}
 	}
 
 	[Serializable]
@@ -102,16 +69,13 @@ namespace UnityEngine.UI
 		public Sprite disabledSprite { get; set; }
 	}
 
-	/// <summary>A control that is interactable only when it and every CanvasGroup above it allow it. With the
-	/// SpriteSwap transition its image shows the disabled sprite while not interactable.</summary>
+	/// <summary>A control, interactable only when it and every CanvasGroup above it allow it.</summary>
 	public partial class Selectable : UIBehaviour
 	{
-		public enum Transition { None, ColorTint, SpriteSwap, Animation }
-
-		[SerializeField] private bool m_Interactable = true;
-		[SerializeField] private SpriteState m_SpriteState;
-
 		[SerializeField] private Graphic m_TargetGraphic;
+
+		public bool interactable { get; set; } = true;
+		public SpriteState spriteState { get; set; }
 
 		/// <summary>The graphic showing the state; unset, it is the Graphic on the same object (as the editor
 		/// assigns when the component is added).</summary>
@@ -124,55 +88,22 @@ namespace UnityEngine.UI
 			}
 			set { m_TargetGraphic = value; }
 		}
-		public Transition transition { get; set; } = Transition.ColorTint;
 
 		public Image image { get { return targetGraphic as Image; } set { targetGraphic = value; } }
 
-		public bool interactable
-		{
-			get { return m_Interactable; }
-			set
-			{
-				if (m_Interactable == value) return;
-				m_Interactable = value;
-				EventSystem es = EventSystem.existing;
-				if (!value && es != null && es.currentSelectedGameObject == gameObject) es.SetSelectedGameObject(null);
-				UpdateState();
-			}
-		}
-
-		public SpriteState spriteState { get { return m_SpriteState; } set { m_SpriteState = value; UpdateState(); } }
-
-		/// <summary>Interactable and not blocked by a parent CanvasGroup.</summary>
 		public virtual bool IsInteractable()
 		{
-			if (!m_Interactable) return false;
+			if (!interactable) return false;
 			for (Transform t = transform; t != null; t = t.parent)
 			{
 				CanvasGroup group = t.GetComponent<CanvasGroup>();
-				if (group != null && group.enabled)
-				{
-					if (!group.interactable) return false;
-					if (group.ignoreParentGroups) break;
-				}
+				if (group != null && group.enabled && !group.interactable) return false;
 			}
 			return true;
 		}
-
-		public virtual void Select()
-		{
-			if (IsActive() && IsInteractable()) EventSystem.current.SetSelectedGameObject(gameObject);
-		}
-
-		/// <summary>Shows the image for the current state (SpriteSwap only).</summary>
-		protected void UpdateState()
-		{
-			if (transition != Transition.SpriteSwap || image == null) return;
-			image.overrideSprite = IsInteractable() ? null : m_SpriteState.disabledSprite;
-		}
 	}
 
-	public partial class Button : Selectable, IPointerClickHandler, ISubmitHandler
+	public partial class Button : Selectable, IPointerClickHandler
 	{
 		[Serializable]
 		public class ButtonClickedEvent : UnityEvent { }
@@ -184,16 +115,7 @@ namespace UnityEngine.UI
 		/// <summary>A left click runs onClick when the button is active and interactable.</summary>
 		public virtual void OnPointerClick(PointerEventData eventData)
 		{
-			if (eventData.button != PointerEventData.InputButton.Left) return;
-			Press();
-		}
-
-		public virtual void OnSubmit(BaseEventData eventData) { Press(); }
-
-		private void Press()
-		{
-			if (!IsActive() || !IsInteractable()) return;
-			m_OnClick.Invoke();
+			if (eventData.button == PointerEventData.InputButton.Left && IsActive() && IsInteractable()) m_OnClick.Invoke();
 		}
 	}
 
@@ -215,27 +137,21 @@ namespace UnityEngine.UI
 		public float maxValue { get { return m_MaxValue; } set { if (m_MaxValue == value) return; m_MaxValue = value; Set(m_Value); } }
 		public bool wholeNumbers { get { return m_WholeNumbers; } set { if (m_WholeNumbers == value) return; m_WholeNumbers = value; Set(m_Value); } }
 
-		public virtual float value { get { return m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; } set { Set(value); } }
+		/// <summary>Clamped to [minValue, maxValue] (rounded with wholeNumbers); a change raises onValueChanged,
+		/// whose listeners may set this or other sliders again.</summary>
+		public float value { get { return m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; } set { Set(value); } }
 
-		public float normalizedValue
-		{
-			get { return Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : Mathf.InverseLerp(m_MinValue, m_MaxValue, value); }
-			set { this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value); }
-		}
-
-		public virtual void SetValueWithoutNotify(float input) { Set(input, false); }
-
-		protected virtual void Set(float input, bool sendCallback = true)
+		private void Set(float input)
 		{
 			float v = Mathf.Clamp(input, Mathf.Min(m_MinValue, m_MaxValue), Mathf.Max(m_MinValue, m_MaxValue));
 			if (m_WholeNumbers) v = Mathf.Round(v);
 			if (m_Value == v) return;
 			m_Value = v;
-			if (sendCallback) m_OnValueChanged.Invoke(v);
+			m_OnValueChanged.Invoke(v);
 		}
 	}
 
-	public partial class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
+	public partial class Toggle : Selectable, IPointerClickHandler
 	{
 		[Serializable]
 		public class ToggleEvent : UnityEvent<bool> { }
@@ -257,16 +173,10 @@ namespace UnityEngine.UI
 			}
 		}
 
+		/// <summary>A left click flips isOn when the toggle is active and interactable.</summary>
 		public virtual void OnPointerClick(PointerEventData eventData)
 		{
-			if (eventData.button == PointerEventData.InputButton.Left) InternalToggle();
-		}
-
-		public virtual void OnSubmit(BaseEventData eventData) { InternalToggle(); }
-
-		private void InternalToggle()
-		{
-			if (IsActive() && IsInteractable()) isOn = !isOn;
+			if (eventData.button == PointerEventData.InputButton.Left && IsActive() && IsInteractable()) isOn = !isOn;
 		}
 	}
 
@@ -275,31 +185,20 @@ namespace UnityEngine.UI
 		[Serializable]
 		public class OnChangeEvent : UnityEvent<string> { }
 
-		[Serializable]
-		public class SubmitEvent : UnityEvent<string> { }
-
 		[SerializeField] private string m_Text = string.Empty;
 		[SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
-		[SerializeField] private SubmitEvent m_OnEndEdit = new SubmitEvent();
 
 		public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-		public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
-		/// <summary>The label showing the text, kept in step with it.</summary>
-		public Text textComponent { get; set; }
-		/// <summary>0 means no limit.</summary>
-		public int characterLimit { get; set; }
 
-		/// <summary>Setting a different text (cut to characterLimit) updates the label and raises onValueChanged.</summary>
+		/// <summary>Setting a different text raises onValueChanged.</summary>
 		public string text
 		{
 			get { return m_Text; }
 			set
 			{
 				string v = value ?? string.Empty;
-				if (characterLimit > 0 && v.Length > characterLimit) v = v.Substring(0, characterLimit);
 				if (m_Text == v) return;
 				m_Text = v;
-				if (textComponent != null) textComponent.text = v;
 				m_OnValueChanged.Invoke(v);
 			}
 		}
