@@ -53,6 +53,8 @@ public static class Program
 			switch (parts[0])
 			{
 				case "quit":
+					// Quitting destroys the scene, as closing the app does, so the scripts save what they keep.
+					Engine.Reset();
 					return;
 				case "windows":
 					Console.WriteLine("shown: " + string.Join(", ", scene.Windows.Values.Where(w => w.IsShown).Select(w => w.WindowType)));

@@ -102,7 +102,7 @@ public class MultiplayerController : IWSingletonMonoBehaviourAuto<MultiplayerCon
 		yield return null;
 
 		try {
-			new WebClient().OpenRead("http://www.google.com");
+			new WebClient().OpenRead(System.Environment.GetEnvironmentVariable("GAME_CONNECTION_CHECK_URL") ?? "http://127.0.0.1:1337/parse/health");
 		} catch {
 			if (timeOutedAction != null) {
 				timeOutedAction();

@@ -146,12 +146,12 @@ public class PuzzleCreator : IWSingletonMonoBehaviour<PuzzleCreator>
         GameEventsManager.Instance.AddActionToEvent(GameEventType.TileFixed, (parameters) => InitSaveLoadInformation(true));
     }
 
-    private void Init(Action act = null)
+    private void Init(Action act = null, PuzzleSaveLoadInformation game = null)
     {
-        StartCoroutine(InitCoroutine(act));
+        StartCoroutine(InitCoroutine(act, game));
     }
 
-    private IEnumerator InitCoroutine(Action act)
+    private IEnumerator InitCoroutine(Action act, PuzzleSaveLoadInformation game)
     {
         CreateImage();
         yield return null;
@@ -159,7 +159,7 @@ public class PuzzleCreator : IWSingletonMonoBehaviour<PuzzleCreator>
         InitGrid();
         yield return null;
 
-        yield return StartCoroutine(BuildGrid());
+        yield return StartCoroutine(BuildGrid(game));
         yield return null;
 
         if (act != null)
@@ -209,9 +209,9 @@ public class PuzzleCreator : IWSingletonMonoBehaviour<PuzzleCreator>
         grid.transform.position = image.transform.position;
     }
 
-    private IEnumerator BuildGrid()
+    private IEnumerator BuildGrid(PuzzleSaveLoadInformation game)
     {
-        yield return StartCoroutine(grid.Build());
+        yield return StartCoroutine(grid.Build(game));
     }
 
     public void StartSolvePuzzle(PuzzleSaveLoadInformation game = null, Action afterStartAction = null, bool needToInit = true, bool isTutorial = false, bool photoPuzzle = false, bool inBackground = false)
@@ -261,7 +261,7 @@ public class PuzzleCreator : IWSingletonMonoBehaviour<PuzzleCreator>
             Init(() =>
             {
                 initing = false;
-            });
+            }, game);
             
             // Init runs as a coroutine, so this waits until its callback clears the flag.
             while (initing)
@@ -733,6 +733,7 @@ public class PuzzleCreator : IWSingletonMonoBehaviour<PuzzleCreator>
         ApplyTilesCount(game.TilesCount, () =>
         {
             RotationEnabled = game.RotationEnabled;
+            SelectedPinPrefabIndex = game.PinIndex;
             bool photoPuzzle = game.Photo;
             StartSolvePuzzle(game, () =>
             {

@@ -114,11 +114,11 @@ public class PuzzleSaveLoadManager : IWSingletonScriptable<PuzzleSaveLoadManager
 			{
 				IWSingletonMonoBehaviourAuto<Catalog>.Instance.DeletePhotoPuzzleTexture(PuzzleSaveLoadInformations.CachedElements.Values.ToList()[0].TargetPackageId, PuzzleSaveLoadInformations.CachedElements.Values.ToList()[0].TargetPuzzleId);
 			}
-			PuzzleSaveLoadInformations.CachedElements.Remove(PuzzleSaveLoadInformations.CachedElements.Keys.First());
-			for (int k = 0; k < PuzzleSaveLoadInformations.CachedElements.Count; k++)
+			for (int k = 0; k < PuzzleSaveLoadInformations.CachedElements.Count - 1; k++)
 			{
 				PuzzleSaveLoadInformations.CachedElements[k.ToString()] = PuzzleSaveLoadInformations.CachedElements[(k + 1).ToString()];
 			}
+			PuzzleSaveLoadInformations.CachedElements.Remove((PuzzleSaveLoadInformations.CachedElements.Count - 1).ToString());
 		}
 		// The new game goes under the key equal to the current count, which makes it the last
 		// entry.

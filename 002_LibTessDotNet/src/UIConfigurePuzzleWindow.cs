@@ -538,7 +538,7 @@ public class UIConfigurePuzzleWindow : UIBaseWindow
 			return;
 		}
         
-		distortionSlider.value = Mathf.Max(distortionSlider.minValue, distortionSlider.value - DISTORTION_STEP);
+		distortionSlider.value = Mathf.Max(distortionSlider.minValue, Mathf.Round((distortionSlider.value - DISTORTION_STEP) * 10) / 10f);
 
 		UpdatePuzzle();
 	}

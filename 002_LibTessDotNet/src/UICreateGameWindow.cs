@@ -238,9 +238,8 @@ public class UICreateGameWindow : UIBaseWindow
 
     public void OnButtonPlay_Clicked()
     {
-        // The bet is parsed back from its label, so this depends on the "K" format: "5K" becomes
-        // 5000.
-        int targetBet = int.Parse(betValueLabel.text.Replace("K", "000").Replace(".", string.Empty));
+        // The bet is the slider's entry of BET_VALUES (its label "2.5K" does not parse back to 2500).
+        int targetBet = MultiplayerController.BET_VALUES[(int)betSlider.value];
 		if (targetBet > IWSingletonMonoBehaviourAuto<UserData>.Instance.ChipsCount)
         {
 			UIManager.Instance.ShowWindow(WindowType.ErrorWindow, new Dictionary<string, object>()

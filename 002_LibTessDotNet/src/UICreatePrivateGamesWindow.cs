@@ -29,9 +29,9 @@ public class UICreatePrivateGamesWindow : UIBaseWindow
             string key = inputSecretKey.text;     
             MultiplayerController.Instance.GetRoomList((RoomInfo[] rooms) =>
             {
-                // Expects every listed room to carry game_started and secret_key properties. A
-                // missing one throws inside the callback.
-                if (rooms.FirstOrDefault((RoomInfo x) => !((bool) x.customProperties["game_started"]) && ((string)x.customProperties["secret_key"]).Equals(key)) != null)
+                // Expects every listed room to carry the game_started property. A missing one
+                // throws inside the callback.
+                if (rooms.FirstOrDefault((RoomInfo x) => !((bool) x.customProperties["game_started"]) && key.Equals(x.customProperties["secret_key"])) != null)
                 {
                     UIManager.Instance.ShowWindow(WindowType.ErrorWindow, new Dictionary<string, object>()
                     {

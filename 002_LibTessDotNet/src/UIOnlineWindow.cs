@@ -182,6 +182,12 @@ public class UIOnlineWindow : UIBaseWindow
         Debug.Log("Get parse profile " + id);
         ParseUser.Query.WhereEqualTo("username", id).FirstOrDefaultAsync().ContinueWith(t =>
         {
+            if (t.IsCanceled || t.IsFaulted)
+            {
+                UIManager.Instance.ShowWindow(WindowType.ErrorWindow, new Dictionary<string, object> { { "body", LocalizationManager.Instance.GetLocalizedString("lbl_no_internet_body") }, { "header", LocalizationManager.Instance.GetLocalizedString("lbl_no_internet_header") } });
+                UIManager.Instance.HideWindow(WindowType.LoadingWindow);
+                return;
+            }
             if (t.Result == null)
             {
                 Debug.Log("Account with name " + id + " doesnt exist, so create it");

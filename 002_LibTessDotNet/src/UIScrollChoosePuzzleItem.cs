@@ -31,7 +31,8 @@ public class UIScrollChoosePuzzleItem : UIScrollItem
 
     public override void Init(object initingObject)
     {
-        Dictionary<string, object> parameters = initingObject as Dictionary<string, object>;
+        // The window sends a null row for a pack it cannot find: a row without a picture.
+        Dictionary<string, object> parameters = initingObject as Dictionary<string, object> ?? new Dictionary<string, object> { { ID_PARAMETER_NAME, null }, { TEXTURE_PARAMETER_NAME, null } };
         Texture2D texture = parameters[TEXTURE_PARAMETER_NAME] as Texture2D;
         targetId = parameters[ID_PARAMETER_NAME] as string;
         if (texture != null)

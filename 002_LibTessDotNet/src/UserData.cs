@@ -306,6 +306,7 @@ public class UserData : IWSingletonMonoBehaviourAuto<UserData>
                 ParseManager.Instance.UpdateParameter("experience", value);
             if (expChangedEvent != null)
                 expChangedEvent();
+            GameEventsManager.Instance.CallEvent(GameEventType.ExpierenceChanged, new Dictionary<string, object> { { "exp", expAmount } });
         }
     }
 

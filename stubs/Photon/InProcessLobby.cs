@@ -45,7 +45,7 @@ public static class InProcessLobby
         player.customProperties.MergeFrom(properties);
         room.players.Add(player);
         if (room.players.Count == 1) room.masterClientId = player.ID;
-        if (PhotonNetwork.room == room) Later(() => Send("OnPhotonPlayerConnected", player));
+        if (PhotonNetwork.inRoom && PhotonNetwork.room == room) Later(() => Send("OnPhotonPlayerConnected", player));
         return player;
     }
 
@@ -54,7 +54,7 @@ public static class InProcessLobby
     public static void RemovePlayer(Room room, PhotonPlayer player)
     {
         if (!room.players.Remove(player)) return;
-        bool watched = PhotonNetwork.room == room;
+        bool watched = PhotonNetwork.inRoom && PhotonNetwork.room == room;
         if (room.players.Count == 0) { rooms.Remove(room); return; }
         if (watched) Later(() => Send("OnPhotonPlayerDisconnected", player));
         if (room.masterClientId == player.ID)
@@ -72,8 +72,8 @@ public static class InProcessLobby
             ExecuteRpc(go, methodName, parameters ?? new object[0]);
     }
 
-    /// <summary>The connection drops: the client leaves its room and is disconnected; OnConnectionFail and
-    /// OnDisconnectedFromPhoton follow on the next frame.</summary>
+    /// <summary>The connection drops: the client leaves its room (keeping its last copy as PhotonNetwork.room, not inRoom)
+    /// and is disconnected; OnConnectionFail and OnDisconnectedFromPhoton follow on the next frame.</summary>
     public static void DropConnection()
     {
         var state = PhotonNetwork.networkingPeer.State;

@@ -121,7 +121,11 @@ public static class PhotonNetwork
     /// <summary>Leaves the room at once (an empty room is removed); OnLeftRoom follows on the next frame.</summary>
     public static bool LeaveRoom()
     {
-        if (room == null) return false;
+        if (!inRoom)
+        {
+            room = null;
+            return false;
+        }
         ExitRoom();
         peer.State = PeerState.Leaving;
         InProcessLobby.Later(() =>
@@ -176,7 +180,10 @@ public static class PhotonNetwork
     /// <summary>Connection lost without a goodbye (the host's DropConnection) or the stand-in reset.</summary>
     internal static void Drop(bool newLocalPlayer)
     {
+        var last = room;
         ExitRoom();
+        // A dropped client keeps its last room's data (the game reads the room's time while it reconnects).
+        if (!newLocalPlayer) room = last;
         peer.State = newLocalPlayer ? PeerState.PeerCreated : PeerState.Disconnected;
         if (newLocalPlayer) player = new PhotonPlayer(true, -1, string.Empty);
     }

@@ -60,7 +60,7 @@ public class Room : RoomInfo
     {
         if (propertiesToSet == null) return;
         customProperties.MergeFrom(propertiesToSet);
-        if (PhotonNetwork.room == this)
+        if (PhotonNetwork.inRoom && PhotonNetwork.room == this)
             InProcessLobby.Later(() => InProcessLobby.Send("OnPhotonCustomRoomPropertiesChanged", propertiesToSet));
     }
 

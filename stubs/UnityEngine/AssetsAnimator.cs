@@ -2,7 +2,8 @@
 // name, clip length, the method its animation event calls at the clip's end) and a defaultState. When the
 // object becomes active the default state plays; each frame (Engine.FrameHooks) the state's time advances by
 // Time.deltaTime * speed, and at the clip's end the event method is sent by name to every MonoBehaviour on
-// the GameObject, as an AnimationEvent is.
+// the GameObject, as an AnimationEvent is; a state may instead switch its object off at its end, as a clip
+// animating the object's active flag does.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,6 +16,7 @@ namespace UnityEngine
 		{
 			public string name, eventMethod;
 			public float length;
+			public bool deactivates;
 		}
 
 		private static readonly HashSet<Animator> all = new HashSet<Animator>(ReferenceEqualityComparer.Instance);
@@ -36,9 +38,9 @@ namespace UnityEngine
 		/// <summary>Every state started, in order (the host's record of what would be seen).</summary>
 		[NonSerialized] public readonly List<string> playedStates = new List<string>();
 
-		public void AddState(string state, float length, string eventMethod)
+		public void AddState(string state, float length, string eventMethod, bool deactivatesAtEnd = false)
 		{
-			states[state] = new State { name = state, length = Math.Max(0f, length), eventMethod = eventMethod };
+			states[state] = new State { name = state, length = Math.Max(0f, length), eventMethod = eventMethod, deactivates = deactivatesAtEnd };
 			StartLate();
 		}
 
@@ -99,7 +101,9 @@ namespace UnityEngine
 			m_StateTime += deltaTime * speed;
 			if (eventSent || m_StateTime < current.length) return;
 			eventSent = true;
-			if (!string.IsNullOrEmpty(current.eventMethod)) SendEvent(current.eventMethod);
+			State ended = current;
+			if (!string.IsNullOrEmpty(ended.eventMethod)) SendEvent(ended.eventMethod);
+			if (ended.deactivates) gameObject.SetActive(false);
 		}
 
 		/// <summary>Calls the method by name (private, protected or hiding with `new`: the most-derived one) on every

@@ -514,6 +514,8 @@ namespace UnityEngine
 	public static partial class GUI
 	{
 		internal static readonly List<(Rect rect, string text)> s_Labels = new List<(Rect, string)>();
+		/// <summary>The labels drawn by the last frame's OnGUI (the host's record of what would be seen).</summary>
+		public static IReadOnlyList<(Rect rect, string text)> drawnLabels => s_Labels;
 		public static int depth { get; set; }
 		public static void Label(Rect position, string text) => s_Labels.Add((position, text));
 	}

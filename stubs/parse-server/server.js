@@ -75,6 +75,8 @@ ParseServer.startApp({
   masterKeyIps: ['127.0.0.1', '::1'],
   // Users are created readable by everyone so the leaderboard and the account look-up see them.
   enforcePrivateUsers: false,
+  // The leaderboard fetches every user without a limit and ranks them itself (top 250 at most).
+  defaultLimit: 1000,
   allowClientClassCreation: false,
   verifyServerUrl: false,
 }).then(seed).then(() => console.log(`parse-server ready at ${serverURL}`), e => {

@@ -1,0 +1,610 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using Props = ExitGames.Client.Photon.Hashtable;
+
+// Online rooms and the game against the computer (J14, J15, J16) over the Photon stand-in; the test plays the
+// other clients through InProcessLobby. The account is the one the online window leaves in UserData.
+public class OnlineTests
+{
+	#region Helpers
+	const string MyId = "42";
+
+	static void Click(Scene scene, string name)
+	{
+		Button button = scene.FindButton(name);
+		Assert.True(button != null, "no active button " + name);
+		GameHost.Do(() => button.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null)));
+	}
+
+	/// <summary>A button of one window (several windows have buttons of the same name).</summary>
+	static void Click(Scene scene, WindowType window, string name)
+	{
+		Button button = SceneBuilder.All<Button>(scene.Windows[window].gameObject, false).First(b => b.name == name);
+		GameHost.Do(() => button.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null)));
+	}
+
+	static bool Shown(Scene scene, WindowType window)
+	{
+		return scene.Windows[window].IsShown;
+	}
+
+	static string ErrorHeader(Scene scene)
+	{
+		return Shown(scene, WindowType.ErrorWindow) ? ((UIErrorWindow)scene.Windows[WindowType.ErrorWindow]).headerLabel.text : null;
+	}
+
+	static void NoErrors()
+	{
+		Assert.True(Engine.ErrorLog.Count == 0, string.Join("\n", Engine.ErrorLog));
+	}
+
+	static string Text(string id)
+	{
+		return LocalizationManager.Instance.GetLocalizedString(id);
+	}
+
+	/// <summary>Start with an online account, then the main menu's online button: the secondary panel opens the free
+	/// games window, which connects and lists the rooms.</summary>
+	static Scene OpenOnline(int chips = 5000, Action before = null)
+	{
+		InProcessLobby.Reset();
+		Scene scene = GameHost.Start();
+		GameHost.Until(() => Shown(scene, WindowType.MainWindow), "main window");
+		GameHost.Do(() =>
+		{
+			UserData.Instance.NickName = "Tester";
+			UserData.Instance.Id = MyId;
+			UserData.Instance.ChipsCount = chips;
+			UserData.Instance.CoinsCount = 100;
+			before?.Invoke();
+			scene.UI.ShowWindow(WindowType.MainMenuPanel);
+		});
+		Engine.RunFor(0.5f);
+		Click(scene, "OnlineButton");
+		GameHost.Until(() => Shown(scene, WindowType.FreeGamesWindow) && !((UIFreeGamesWindow)scene.Windows[WindowType.FreeGamesWindow]).spinner.activeSelf, "room list");
+		return scene;
+	}
+
+	static List<UIScrollFreeGamesItem> Rows(Scene scene)
+	{
+		return SceneBuilder.All<UIScrollFreeGamesItem>(scene.Windows[WindowType.FreeGamesWindow].gameObject, false).ToList();
+	}
+
+	static void Join(UIScrollFreeGamesItem row)
+	{
+		Button button = SceneBuilder.All<Button>(row.gameObject, false).First(b => b.name == "JoinRoomButton");
+		GameHost.Do(() => button.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null)));
+		Engine.RunFor(0.2f);
+	}
+
+	static Props PlayerProps(string id)
+	{
+		return new Props { { "isReady", true }, { "score", 0 }, { "games", 3 }, { "wins", 1 }, { "player_id", id } };
+	}
+
+	/// <summary>A room made by another client, with the properties that the game's CreateRoom sets; its players are ready.</summary>
+	static Room OtherRoom(string name, int bet = 250, int tiles = 6, bool rotation = false, string key = null, bool started = false, params string[] players)
+	{
+		Props props = new Props { { "bet", bet }, { "tiles", tiles }, { "time", 2 }, { "bonuses", true }, { "rotation", rotation }, { "secret_key", key },
+			{ "game_started", started }, { "user_names", players }, { "host_device", "android" } };
+		Room room = InProcessLobby.AddRoom(name, new RoomOptions { maxPlayers = 4, customRoomProperties = props, customRoomPropertiesForLobby = props.Keys.Cast<string>().ToArray() });
+		foreach (string player in players)
+		{
+			InProcessLobby.AddPlayer(room, player, PlayerProps(player));
+		}
+		return room;
+	}
+
+	/// <summary>The game runs and its picture's pieces are laid out beside it.</summary>
+	static bool Playing(Scene scene)
+	{
+		return OnlineGameManager.Instance.GameStarted && scene.Puzzle.solvingPuzzle && !Shown(scene, WindowType.LoadingWindow)
+			&& scene.Puzzle.grid.tiles.SelectMany(r => r).All(t => t.FreeToMove && t.GetComponent<Collider>().enabled);
+	}
+
+	/// <summary>Once the pieces are laid out, puts each on its place as a drag there would: pieces connect (each
+	/// connection scores) and the picture completes.</summary>
+	static void Solve(Scene scene)
+	{
+		GameHost.Until(() => Playing(scene), "pieces laid out");
+		List<GridTile> tiles = scene.Puzzle.grid.tiles.SelectMany(r => r).ToList();
+		foreach (GridTile tile in tiles)
+		{
+			GameHost.Do(() =>
+			{
+				tile.transform.position = new Vector3(tile.StartPosition.x, tile.StartPosition.y, tile.transform.position.z);
+				tile.UpdateTile(true, true);
+			});
+			Engine.RunFor(0.1f);
+		}
+	}
+
+	/// <summary>Steps frames at about wall-clock pace (the game's timer reads the clock) until the condition holds.</summary>
+	static void RealTime(Func<bool> condition, string what, float seconds)
+	{
+		Stopwatch watch = Stopwatch.StartNew();
+		while (!condition())
+		{
+			Assert.True(watch.Elapsed.TotalSeconds < seconds, "timed out waiting for: " + what);
+			Engine.Step(1f / 30f);
+			Thread.Sleep(25);
+		}
+	}
+
+	/// <summary>The results of a game in a room of other clients: the player (first score) and the others.</summary>
+	static Scene Results(int chips, int tiles, params int[] scores)
+	{
+		Scene scene = OpenOnline(chips);
+		OtherRoom("results", 100, tiles, false, null, false, scores.Skip(1).Select((s, i) => "p" + (i + 1)).ToArray());
+		GameHost.Do(() => MultiplayerController.Instance.JoinRoom("results"));
+		GameHost.Until(() => PhotonNetwork.inRoom, "joined");
+		GameHost.Do(() =>
+		{
+			OnlineGameManager.Instance.Players = scores.Select((s, i) => new OnlinePlayerInformation
+			{ Id = i == 0 ? MyId : "p" + i, Nickname = i == 0 ? "Tester" : "p" + i, Score = s, Connected = true }).ToList();
+			scene.UI.ShowWindow(WindowType.ResultsWindow);
+		});
+		return scene;
+	}
+
+	static string RowText(Scene scene, string nickname, string label)
+	{
+		UIResultsWindow results = (UIResultsWindow)scene.Windows[WindowType.ResultsWindow];
+		foreach (object row in SceneBuilder.GetField<System.Collections.IList>(results, "playerInfos"))
+		{
+			if (SceneBuilder.GetField<Text>(row, "nicknameLabel").text == nickname)
+			{
+				return SceneBuilder.GetField<Text>(row, label).text;
+			}
+		}
+		return null;
+	}
+
+	/// <summary>Own room with one other client in it, ready; the player clicks Ready and the countdown starts the game.</summary>
+	static (Scene, Room, PhotonPlayer) OwnRoomGameStarting()
+	{
+		Scene scene = OpenOnline();
+		Click(scene, "CreateGameButton");
+		GameHost.Do(() => ((UICreateGameWindow)scene.Windows[WindowType.CreateGameWindow]).chunksSlider.value = 5);
+		Click(scene, WindowType.CreateGameWindow, "OnButtonPlay_Clicked");
+		GameHost.Until(() => Shown(scene, WindowType.RoomWindow), "room window");
+		Room room = PhotonNetwork.room;
+		PhotonPlayer other = InProcessLobby.AddPlayer(room, "Remote", PlayerProps("7"));
+		Click(scene, "OnReadyButton_Clicked");
+		Engine.RunFor(10.5f);
+		return (scene, room, other);
+	}
+	#endregion
+
+	#region J14 Rooms
+	[Fact]
+	public void RoomsListShowsOpenRoomsPassingTheFiltersAndAComputerRoom()
+	{
+		Scene scene = OpenOnline();
+		Assert.Equal(new[] { "AIRoom" }, Rows(scene).Select(r => r.targetRoomInfo.name));
+		OtherRoom("open", 250, 6, false, null, false, "Ann");
+		OtherRoom("spinning", 500, 7, true, null, false, "Bob", "Cid");
+		OtherRoom("rich", 5000, 6, false, null, false, "Dan");
+		OtherRoom("keyed", 250, 6, false, "k", false, "Eve");
+		OtherRoom("started", 250, 6, false, null, true, "Fay");
+		OtherRoom("full", 250, 6, false, null, false, "G1", "G2", "G3", "G4");
+		OtherRoom("huge", 250, 10, false, null, false, "Hal");
+		Engine.RunFor(1.1f);
+		Assert.Equal(new[] { "AIRoom", "open", "spinning" }, Rows(scene).Select(r => r.targetRoomInfo.name).OrderBy(n => n));
+		UIScrollFreeGamesItem spinning = Rows(scene).Single(r => r.targetRoomInfo.name == "spinning");
+		Assert.Equal(new[] { "Bob, Cid", "500", "2", "49" }, new[] { spinning.userNamesLabel.text, spinning.betLabel.text, spinning.timeLabel.text, spinning.chunksLabel.text });
+		Assert.True(spinning.rotationEnabledIcon.activeSelf);
+
+		// Filters: no rotated rooms, bets up to 250; turning off the other rotation choice too is refused.
+		Click(scene, "OnFiltersButton_Clicked");
+		Assert.True(Shown(scene, WindowType.FiltersWindow));
+		UIFiltersWindow filters = (UIFiltersWindow)scene.Windows[WindowType.FiltersWindow];
+		Click(scene, "OnWithRotationButton_Clicked");
+		Click(scene, "OnNoRotationButton_Clicked");
+		GameHost.Do(() => filters.maxBetSlider.value = 1);
+		Assert.Equal("250", filters.maxBetLabel.text);
+		Click(scene, WindowType.FiltersWindow, "OnOkButton_Clicked");
+		Assert.False(Shown(scene, WindowType.FiltersWindow));
+		Assert.True(RoomFiltersController.Instance.showNoRotation);
+		Assert.False(RoomFiltersController.Instance.showWithRotation);
+		Assert.Equal("100-250", ((UIFreeGamesWindow)scene.Windows[WindowType.FreeGamesWindow]).betIntervalLabel.text);
+		Engine.RunFor(1.1f);
+		Assert.Equal(new[] { "AIRoom", "open" }, Rows(scene).Select(r => r.targetRoomInfo.name).OrderBy(n => n));
+		RoomInfo ai = Rows(scene).Single(r => r.targetRoomInfo.name == "AIRoom").targetRoomInfo;
+		Assert.InRange((int)ai.customProperties["bet"], 100, 250);
+		Assert.False((bool)ai.customProperties["rotation"]);
+		NoErrors();
+	}
+
+	[Fact]
+	public void FailingConnectionCheckShowsTheNoInternetIcon()
+	{
+		Environment.SetEnvironmentVariable("GAME_CONNECTION_CHECK_URL", "http://127.0.0.1:1/health");
+		try
+		{
+			InProcessLobby.Reset();
+			Scene scene = GameHost.Start();
+			GameHost.Until(() => Shown(scene, WindowType.MainWindow), "main window");
+			GameHost.Do(() => UserData.Instance.NickName = "Tester");
+			GameHost.Do(() => scene.UI.ShowWindow(WindowType.MainMenuPanel));
+			Click(scene, "OnlineButton");
+			UIFreeGamesWindow games = (UIFreeGamesWindow)scene.Windows[WindowType.FreeGamesWindow];
+			GameHost.Until(() => games.noInternetIcon.activeSelf, "no-internet icon");
+			Assert.False(PhotonNetwork.connected);
+			Assert.Empty(Rows(scene));
+
+			Environment.SetEnvironmentVariable("GAME_CONNECTION_CHECK_URL", null);
+			GameHost.Until(() => !games.noInternetIcon.activeSelf && Rows(scene).Count == 1, "room list after the connection is back");
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("GAME_CONNECTION_CHECK_URL", null);
+		}
+	}
+
+	[Theory]
+	[InlineData("minBetSlider", 5, "minBet", 500)]
+	[InlineData("maxBetSlider", 0, "maxBet", 250)]
+	[InlineData("minTimeSlider", 10, "minTime", 2)]
+	[InlineData("maxTimeSlider", 1, "maxTime", 2)]
+	[InlineData("minChunksCountSlider", 11, "minChunksCount", 36)]
+	[InlineData("maxChunksCountSlider", 5, "maxChunksCount", 36)]
+	public void FilterMinimumStaysBelowMaximum(string slider, int value, string filter, int expected)
+	{
+		Scene scene = OpenOnline();
+		Click(scene, "OnFiltersButton_Clicked");
+		GameHost.Do(() => SceneBuilder.GetField<Slider>(scene.Windows[WindowType.FiltersWindow], slider).value = value);
+		Click(scene, WindowType.FiltersWindow, "OnOkButton_Clicked");
+		Assert.Equal(expected, typeof(RoomFiltersController).GetField(filter).GetValue(RoomFiltersController.Instance));
+	}
+
+	[Theory]
+	[InlineData(5000, 100, 1000, "500,1000")]
+	[InlineData(600, 100, 1000, "250,500")]
+	[InlineData(100, 100, 1000, "100")]
+	[InlineData(50, 100, 1000, "100")]
+	[InlineData(2000, 250, 500, "250,500")]
+	[InlineData(150, 250, 1000, "")]
+	public void ComputerRoomBetFitsChipsAndFilters(int chips, int minBet, int maxBet, string bets)
+	{
+		Scene scene = OpenOnline(chips, () =>
+		{
+			RoomFiltersController.Instance.minBet = minBet;
+			RoomFiltersController.Instance.maxBet = maxBet;
+		});
+		UIScrollFreeGamesItem ai = Rows(scene).SingleOrDefault(r => r.targetRoomInfo.name == "AIRoom");
+		if (bets == "")
+		{
+			Assert.Null(ai);
+			return;
+		}
+		Assert.Contains(ai.betLabel.text, bets.Split(','));
+	}
+	#endregion
+
+	#region J15 Game against the computer
+	[Fact]
+	public void GameAgainstTheComputer()
+	{
+		Scene scene = OpenOnline(50);
+		// A one-minute computer room: the window keeps the computer room while it fits the filters.
+		AIRoom ai = null;
+		GameHost.Do(() => ai = AIManager.Instance.GetCurrentRoom(100, 5, 1, true, false));
+		Engine.RunFor(1.1f);
+		UIScrollFreeGamesItem row = Rows(scene).Single(r => r.targetRoomInfo == ai);
+		Join(row);
+		Assert.Equal(Text("lbl_error_not_enough_chips_header"), ErrorHeader(scene));
+		Click(scene, WindowType.ErrorWindow, "OnOkButton_Clicked");
+
+		GameHost.Do(() => UserData.Instance.ChipsCount = 1000);
+		Join(row);
+		Assert.True(Shown(scene, WindowType.RoomWindow));
+		UIRoomWindow room = (UIRoomWindow)scene.Windows[WindowType.RoomWindow];
+		PhotonPlayer[] bots = ai.PlayersList.Where(p => !p.isLocal).ToArray();
+		Assert.InRange(bots.Length, 1, 2);
+		Assert.Equal(bots.Select(b => b.name).Concat(new[] { "Tester" }), room.roomPlayers.Where(p => p.active).Select(p => p.nicknameLabel.text));
+		Assert.Equal(bots[0].customProperties["games"].ToString(), room.roomPlayers[0].gamesCountLabel.text);
+		Assert.EndsWith("%", room.roomPlayers[0].winsPercentageLabel.text);
+		Click(scene, "OnReadyButton_Clicked");
+		Engine.RunFor(0.5f);
+		Assert.Equal("10", room.gameWillBeStartedInLabel.text);
+		Engine.RunFor(10f);
+		GameHost.Until(() => Playing(scene), "game started");
+		Assert.True(Shown(scene, WindowType.MultiplayerGameplayWindow));
+		Assert.Equal(900, UserData.Instance.ChipsCount);
+		Assert.Equal(1, UserData.Instance.GamesAmount);
+		string firstPuzzle = PuzzleCreator.Instance.CurrentPuzzleId;
+
+		// A bonus costs coins, then cools down.
+		Click(scene, WindowType.MultiplayerGameplayWindow, "OnRightButton_Clicked");
+		Engine.RunFor(0.5f);
+		Assert.True(Shown(scene, WindowType.OnlineGameplayRightPanel));
+		int price = BonusesManager.Instance.GetPrice(BonusType.ShowPicture);
+		Click(scene, "OnImageBonusButton_Clicked");
+		Assert.Equal(100 - price, UserData.Instance.CoinsCount);
+		Assert.True(BonusesManager.Instance.BonusWillBeReadySeconds(BonusType.ShowPicture) > 0);
+
+		// Connected pieces score; the opponents score over time; the top panel shows rank(score) and the time left;
+		// a completed picture brings the next one.
+		Solve(scene);
+		UITopPanel top = (UITopPanel)scene.Windows[WindowType.TopPanel];
+		Assert.True(Player.Instance.Score > 20);
+		Assert.EndsWith("(" + Player.Instance.Score + ")", top.statisticsLabel.text);
+		Assert.Matches(@"^0:[0-5]\d$", top.elapsedTimeLabel.text);
+		GameHost.Until(() => !Shown(scene, WindowType.LoadingWindow) && PuzzleCreator.Instance.CurrentPuzzleId != firstPuzzle, "next picture");
+		Solve(scene);
+
+		// Time out: the results rank the players, pay chips and experience to the top score, then back to the room.
+		RealTime(() => Shown(scene, WindowType.ResultsWindow), "results", 75f);
+		UIResultsWindow results = (UIResultsWindow)scene.Windows[WindowType.ResultsWindow];
+		Assert.Equal("+100", RowText(scene, "Tester", "chipsProfit"));
+		Assert.Equal("+1", RowText(scene, "Tester", "expProfit"));
+		Assert.Equal("Tester", SceneBuilder.GetField<Text>(SceneBuilder.GetField<System.Collections.IList>(results, "playerInfos")[0], "nicknameLabel").text);
+		Assert.All(OnlineGameManager.Instance.Players.Skip(1), p => Assert.InRange(p.Score, 1, Player.Instance.Score - 1));
+		Assert.Equal(1100, UserData.Instance.ChipsCount);
+		Assert.Equal(1, UserData.Instance.ExperienceAmount);
+		Assert.Equal(1, UserData.Instance.WinsAmount);
+		Assert.Equal(1, AchievementsManager.Instance.Achievements.Single(a => a.Type == AchievementType.trophy_online_win3).CurrentPoints);
+		Assert.EndsWith("(5)", SceneBuilder.GetField<Text>(results, "continueLabel").text);
+		GameHost.Until(() => Shown(scene, WindowType.RoomWindow), "back in the room");
+
+		// The next game's exit: the confirm window with "don't show again" leaves the game for the menu.
+		Click(scene, "OnReadyButton_Clicked");
+		Engine.RunFor(10.5f);
+		GameHost.Until(() => OnlineGameManager.Instance.GameStarted, "second game");
+		Click(scene, "LeftPanelButton");
+		Click(scene, WindowType.OnlineGameplayLeftPanel, "OnExitButton_Clicked");
+		Engine.RunFor(0.5f);
+		Assert.True(Shown(scene, WindowType.ExitConfirmWindow));
+		Toggle dontShow = SceneBuilder.All<Toggle>(scene.Windows[WindowType.ExitConfirmWindow].gameObject, false).Single();
+		GameHost.Do(() => dontShow.isOn = true);
+		Click(scene, WindowType.ExitConfirmWindow, "OnExitButton_Clicked");
+		Engine.RunFor(0.5f);
+		Assert.False(UserData.Instance.ShowExitConfirm);
+		Assert.False(OnlineGameManager.Instance.GameStarted);
+		Assert.False(AIManager.Instance.Activated);
+		Assert.True(Shown(scene, WindowType.MainMenuPanel));
+		Assert.False(Shown(scene, WindowType.MultiplayerGameplayWindow));
+		Assert.Equal(1000, UserData.Instance.ChipsCount);
+		NoErrors();
+	}
+
+	[Theory]
+	[InlineData("5,3", "2,0")]
+	[InlineData("3,5", "0,2")]
+	[InlineData("4,4", "1,1")]
+	[InlineData("5,5,1", "1.5,1.5,0")]
+	[InlineData("5,1,1", "2,0.5,0.5")]
+	[InlineData("1,3,5", "0,1,2")]
+	[InlineData("2,2,2", "1,1,1")]
+	[InlineData("5,5,5,1", "1.33,1.33,1.33,0")]
+	[InlineData("5,5,1,1", "1.5,1.5,0.5,0.5")]
+	[InlineData("5,5,3,1", "1.5,1.5,1,0")]
+	[InlineData("3,5,1,1", "1.25,1.75,0.5,0.5")]
+	[InlineData("1,5,1,1", "0.825,1.5,0.825,0.825")]
+	[InlineData("8,10,3,0", "1.5,2,0.5,0")]
+	[InlineData("5,10,5,0", "0.5,2,0.5,0")]
+	public void PayoutCoefficientsByRankAndTies(string scoresList, string coefficientsList)
+	{
+		int[] scores = scoresList.Split(',').Select(int.Parse).ToArray();
+		float[] coefficients = coefficientsList.Split(',').Select(c => float.Parse(c, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+		Scene scene = Results(1000, 5, scores);
+		Assert.Equal(1000 + (int)(100 * coefficients[0]), UserData.Instance.ChipsCount);
+		for (int i = 0; i < scores.Length; i++)
+		{
+			int profit = (int)(100 * (coefficients[i] - 1));
+			Assert.Equal(profit > 0 ? "+" + profit : profit.ToString(), RowText(scene, i == 0 ? "Tester" : "p" + i, "chipsProfit"));
+		}
+	}
+
+	[Theory]
+	[InlineData(5, 1)]
+	[InlineData(7, 1)]
+	[InlineData(8, 2)]
+	[InlineData(9, 3)]
+	[InlineData(10, 4)]
+	[InlineData(11, 5)]
+	public void ExperienceForTheTopScoreGrowsWithPieces(int tiles, int experience)
+	{
+		Scene scene = Results(1000, tiles, 5, 3);
+		Assert.Equal(experience, UserData.Instance.ExperienceAmount);
+		Assert.Equal("+" + experience, RowText(scene, "Tester", "expProfit"));
+		Assert.Equal("", RowText(scene, "p1", "expProfit"));
+		Assert.Equal(1, UserData.Instance.OnlineWinsInRow);
+	}
+
+	[Theory]
+	[InlineData(1000, true)]
+	[InlineData(50, false)]
+	public void ResultsReturnToTheRoomOnlyWhileChipsCoverTheBet(int chips, bool toRoom)
+	{
+		Scene scene = Results(chips, 5, 1, 3);
+		Assert.Equal(0, UserData.Instance.OnlineWinsInRow);
+		Engine.RunFor(6.5f);
+		Assert.False(Shown(scene, WindowType.ResultsWindow));
+		Assert.Equal(toRoom, Shown(scene, WindowType.RoomWindow));
+		Assert.Equal(toRoom, PhotonNetwork.inRoom);
+		Assert.Equal(!toRoom, Shown(scene, WindowType.SingleplayGameplayWindow));
+	}
+
+	/// <summary>Points the game's computer players would score in the time at the mean pace (random factor 1).</summary>
+	static int MeanPoints(int tiles, float seconds)
+	{
+		float[] secondsPerPoint = { 4.9f, 6.4f, 7.2f, 9.5f, 10.8f, 12f, 13.7f };
+		int perCycle = tiles * (tiles - 1) * 2, score = 0;
+		for (float t = 1f + secondsPerPoint[tiles - 5]; t <= seconds; score++)
+		{
+			t += secondsPerPoint[tiles - 5] / (1f + (score + 1) % perCycle / (float)perCycle);
+		}
+		return score;
+	}
+
+	[Theory]
+	[InlineData(5)]
+	[InlineData(11)]
+	public void ComputerOpponentsScoreAtThePaceOfThePieceCount(int tiles)
+	{
+		Scene scene = OpenOnline();
+		AIRoom ai = null;
+		GameHost.Do(() =>
+		{
+			ai = AIManager.Instance.GetCurrentRoom(100, tiles, 10, true, false);
+			MultiplayerController.Instance.JoinAIRoom(ai);
+			OnlineGameManager.Instance.StartGame();
+		});
+		GameHost.Until(() => Playing(scene), "game started");
+		Engine.RunFor(600f, 0.1f);
+		int expected = MeanPoints(tiles, 600f);
+		Assert.All(ai.PlayersList.Where(p => !p.isLocal), b => Assert.InRange((int)b.customProperties["score"], expected * 3 / 4, expected * 5 / 4));
+	}
+	#endregion
+
+	#region J16 Own rooms
+	[Fact]
+	public void OwnRoomIsCreatedWithTheChosenSettings()
+	{
+		Scene scene = OpenOnline(100);
+		Click(scene, "CreateGameButton");
+		UICreateGameWindow create = (UICreateGameWindow)scene.Windows[WindowType.CreateGameWindow];
+		GameHost.Do(() => { create.betSlider.value = 1; create.timeSlider.value = 1; create.chunksSlider.value = 6; });
+		Click(scene, "OnButtonRotationEnabled_Clicked");
+		Click(scene, "OnButtonBonusesDisabled_Clicked");
+		Assert.Equal(new[] { "250", "1", "36" }, new[] { create.betValueLabel.text, create.timeValueLabel.text, create.chunksValueLabel.text });
+		Assert.Equal(create.optionEnabledSprite, create.withRotationButton.image.sprite);
+		Assert.Equal(create.optionEnabledSprite, create.noBonusesButton.image.sprite);
+		Click(scene, WindowType.CreateGameWindow, "OnButtonPlay_Clicked");
+		Assert.Equal(Text("lbl_error_not_enough_chips_header"), ErrorHeader(scene));
+		Assert.Empty(InProcessLobby.Rooms);
+
+		GameHost.Do(() => UserData.Instance.ChipsCount = 5000);
+		Click(scene, WindowType.CreateGameWindow, "OnButtonPlay_Clicked");
+		GameHost.Until(() => Shown(scene, WindowType.RoomWindow), "room window");
+		RoomInfo listed = PhotonNetwork.GetRoomList().Single();
+		Assert.Equal(PhotonNetwork.room.name, listed.name);
+		Assert.Equal(new object[] { 250, 6, 1, false, true, false, "android" },
+			new[] { "bet", "tiles", "time", "bonuses", "rotation", "game_started", "host_device" }.Select(k => listed.customProperties[k]));
+		Assert.Equal(new[] { "Tester" }, (string[])listed.customProperties["user_names"]);
+		Assert.True(PhotonNetwork.isMasterClient);
+		UIRoomWindow room = (UIRoomWindow)scene.Windows[WindowType.RoomWindow];
+		Assert.Equal("250", room.chipsAmount.text);
+		Assert.Equal(new[] { "Tester" }, room.roomPlayers.Where(p => p.active).Select(p => p.nicknameLabel.text));
+	}
+
+	[Fact]
+	public void PrivateRoomsNeedAnUnusedKeyAndAreJoinedByKey()
+	{
+		Scene scene = OpenOnline();
+		OtherRoom("open", 250, 6, false, null, false, "Ann");
+		Room theirs = OtherRoom("theirs", 250, 6, false, "abc", false, "Bob");
+		Click(scene, "CreateGameButton");
+		GameHost.Do(() => ((UICreateGameWindow)scene.Windows[WindowType.CreateGameWindow]).privateToggle.isOn = true);
+		Click(scene, WindowType.CreateGameWindow, "OnButtonPlay_Clicked");
+		Assert.True(Shown(scene, WindowType.CreatePrivateGamesWindow));
+		UICreatePrivateGamesWindow keyWindow = (UICreatePrivateGamesWindow)scene.Windows[WindowType.CreatePrivateGamesWindow];
+		GameHost.Do(() => keyWindow.inputSecretKey.text = "abc");
+		Click(scene, WindowType.CreatePrivateGamesWindow, "OnButtonPlay_Clicked");
+		Assert.Equal(Text("lbl_error_existing_key_header"), ErrorHeader(scene));
+		Click(scene, WindowType.ErrorWindow, "OnOkButton_Clicked");
+		GameHost.Do(() => keyWindow.inputSecretKey.text = "xyz");
+		Click(scene, WindowType.CreatePrivateGamesWindow, "OnButtonPlay_Clicked");
+		GameHost.Until(() => Shown(scene, WindowType.RoomWindow), "room window");
+		Assert.Equal("xyz", PhotonNetwork.room.customProperties["secret_key"]);
+		Click(scene, WindowType.RoomWindow, "OnCloseButton_Clicked");
+		GameHost.Until(() => !PhotonNetwork.inRoom && Shown(scene, WindowType.SecondaryPanel), "back to the online menu");
+
+		Click(scene, "PrivateGamesButton");
+		UIPrivateGamesWindow join = (UIPrivateGamesWindow)scene.Windows[WindowType.PrivateGamesWindow];
+		GameHost.Do(() => join.secretKey.text = "nope");
+		Click(scene, "OnJoinToGameButton_Clicked");
+		GameHost.Until(() => ErrorHeader(scene) == Text("lbl_error_wrong_key_header"), "wrong-key error");
+		Click(scene, WindowType.ErrorWindow, "OnOkButton_Clicked");
+		GameHost.Do(() => join.secretKey.text = "abc");
+		Click(scene, "OnJoinToGameButton_Clicked");
+		GameHost.Until(() => Shown(scene, WindowType.RoomWindow), "room window");
+		Assert.Same(theirs, PhotonNetwork.room);
+		Assert.Equal(new[] { "Bob", "Tester" }, ((UIRoomWindow)scene.Windows[WindowType.RoomWindow]).roomPlayers.Where(p => p.active).Select(p => p.nicknameLabel.text));
+		NoErrors();
+	}
+
+	// A match with another client: the master picks the puzzle and sends DownloadPuzzleRPC; each client reports
+	// HandleOtherPlayerDownloadedPuzzleRPC once its picture is loaded; at the room's count StartGameRPC starts all.
+	[Fact]
+	public void MatchWithAnotherClientFollowsTheRpcPath()
+	{
+		(Scene scene, Room room, PhotonPlayer other) = OwnRoomGameStarting();
+		GameHost.Until(() => InProcessLobby.SentRpcs.Any(r => r.MethodName == "HandleOtherPlayerDownloadedPuzzleRPC"), "own picture loaded");
+		InProcessLobby.SentRpc download = InProcessLobby.SentRpcs.Single(r => r.MethodName == "DownloadPuzzleRPC");
+		Assert.Equal(PhotonTargets.All, download.Target);
+		Assert.True((bool)room.customProperties["game_started"]);
+		Engine.RunFor(1f);
+		Assert.False(OnlineGameManager.Instance.GameStarted);
+		GameHost.Do(() => InProcessLobby.ReceiveRpc("HandleOtherPlayerDownloadedPuzzleRPC"));
+		GameHost.Until(() => Playing(scene), "game started");
+		Assert.Equal(download.Parameters, InProcessLobby.SentRpcs.Single(r => r.MethodName == "StartGameRPC").Parameters);
+		Assert.Equal(download.Parameters[1], PuzzleCreator.Instance.CurrentPuzzleId);
+
+		// The other client's score arrives as a player property.
+		GameHost.Do(() => other.SetCustomProperties(new Props { { "score", 4 } }));
+		Engine.RunFor(0.2f);
+		Assert.Equal(4, OnlineGameManager.Instance.Players.Single(p => p.Id == "7").Score);
+
+		// The first to complete a picture sends the next one to all; one already received is used as it is.
+		Solve(scene);
+		GameHost.Until(() => InProcessLobby.SentRpcs.Any(r => r.MethodName == "GetNewPuzzleRPC"), "next picture sent");
+		InProcessLobby.SentRpc next = InProcessLobby.SentRpcs.Single(r => r.MethodName == "GetNewPuzzleRPC");
+		GameHost.Until(() => !Shown(scene, WindowType.LoadingWindow) && PuzzleCreator.Instance.CurrentPuzzleId == (string)next.Parameters[1], "second picture");
+		GameHost.Do(() => InProcessLobby.ReceiveRpc("GetNewPuzzleRPC", download.Parameters));
+		Solve(scene);
+		GameHost.Until(() => !Shown(scene, WindowType.LoadingWindow) && PuzzleCreator.Instance.CurrentPuzzleId == (string)download.Parameters[1], "received picture");
+		Assert.Single(InProcessLobby.SentRpcs, r => r.MethodName == "GetNewPuzzleRPC");
+
+		// The other client leaves the game, then the room; the player's exit sends LeaveGameRPC.
+		GameHost.Do(() => InProcessLobby.ReceiveRpc("LeaveGameRPC", "7"));
+		Assert.True(OnlineGameManager.Instance.Players.Single(p => p.Id == "7").Quited);
+		GameHost.Do(() => InProcessLobby.RemovePlayer(room, other));
+		Engine.RunFor(0.2f);
+		Assert.False(OnlineGameManager.Instance.Players.Single(p => p.Id == "7").Connected);
+		GameHost.Do(() => UserData.Instance.ShowExitConfirm = false);
+		Click(scene, "LeftPanelButton");
+		Click(scene, WindowType.OnlineGameplayLeftPanel, "OnExitButton_Clicked");
+		Engine.RunFor(0.5f);
+		Assert.Equal(new object[] { MyId }, InProcessLobby.SentRpcs.Single(r => r.MethodName == "LeaveGameRPC").Parameters);
+		Assert.False(PhotonNetwork.inRoom);
+		Assert.Empty(InProcessLobby.Rooms);
+		NoErrors();
+	}
+
+	[Fact]
+	public void DroppedConnectionReconnectsToTheRoom()
+	{
+		(Scene scene, Room room, PhotonPlayer other) = OwnRoomGameStarting();
+		GameHost.Until(() => InProcessLobby.SentRpcs.Any(r => r.MethodName == "HandleOtherPlayerDownloadedPuzzleRPC"), "own picture loaded");
+		GameHost.Do(() => InProcessLobby.ReceiveRpc("HandleOtherPlayerDownloadedPuzzleRPC"));
+		GameHost.Until(() => Playing(scene), "game started");
+
+		Environment.SetEnvironmentVariable("GAME_CONNECTION_CHECK_URL", "http://127.0.0.1:1/health");
+		try
+		{
+			GameHost.Do(InProcessLobby.DropConnection);
+			Engine.RunFor(9f);
+			Assert.False(Shown(scene, WindowType.PlayerDisconnectedWindow));
+			Assert.False(PhotonNetwork.connected);
+			Engine.RunFor(2.5f);
+			Assert.True(Shown(scene, WindowType.PlayerDisconnectedWindow));
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("GAME_CONNECTION_CHECK_URL", null);
+		}
+		GameHost.Until(() => PhotonNetwork.inRoom && !Shown(scene, WindowType.PlayerDisconnectedWindow), "rejoined");
+		Assert.Same(room, PhotonNetwork.room);
+		Assert.True(OnlineGameManager.Instance.GameStarted);
+	}
+	#endregion
+}

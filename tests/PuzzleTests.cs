@@ -1,0 +1,355 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The single-player puzzle: Play scatters the pieces, the mouse drags them, neighbours snap, groups fix at home,
+/// rotation and double clicks, completion, the next picture and the first launch's tutorial.
+/// </summary>
+public class PuzzleTests
+{
+	#region Player's actions
+	static Scene Started()
+	{
+		Scene scene = GameHost.Start();
+		GameHost.Until(() => scene.Windows[WindowType.MainWindow].IsShown, "main window");
+		return scene;
+	}
+
+	/// <summary>Opens the configure window on a picture as the picture list does (with the remembered piece count),
+	/// turns rotation on if asked and presses Play; returns once the pieces lie in the storage.</summary>
+	static void Play(Scene scene, string pack, string picture, int side, bool rotation = false)
+	{
+		UIBaseWindow window = scene.Windows[WindowType.ConfigurePuzzleWindow];
+		GameHost.Do(() =>
+		{
+			UserData.Instance.LastTilesCountValue = side;
+			UIChoosePackWindow.CurrentPackId = pack;
+			UIChoosePuzzleWindow.CurrentPuzzleId = picture;
+			UIManager.Instance.ShowWindow(WindowType.ConfigurePuzzleWindow, new Dictionary<string, object>
+			{
+				{ UIConfigurePuzzleWindow.TargetPackIdParameterName, pack }, { UIConfigurePuzzleWindow.TargetPuzzleIdParameterName, picture }
+			});
+		});
+		GameHost.Until(() => SceneBuilder.GetField<bool>(window, "imageDefined") && !SceneBuilder.GetField<bool>(window, "updatingPuzzleNow"), "preview");
+		if (scene.Puzzle.RotationEnabled != rotation)
+		{
+			Click(scene, "RotationClicked");
+		}
+		Click(scene, "Play");
+		Scattered(scene);
+	}
+
+	static void Scattered(Scene scene)
+	{
+		GameHost.Until(() => scene.Puzzle.solvingPuzzle && !GridTile.rotatedNow
+			&& Tiles(scene).All(t => t.FreeToMove && t.GetComponent<Collider>().enabled), "pieces in the storage");
+	}
+
+	static void Click(Scene scene, string button)
+	{
+		GameHost.Do(() => scene.FindButton(button).onClick.Invoke());
+	}
+
+	static IEnumerable<GridTile> Tiles(Scene scene)
+	{
+		return scene.Puzzle.grid.tiles.SelectMany(row => row);
+	}
+
+	static GridTile Tile(Scene scene, int row, int column)
+	{
+		return scene.Puzzle.grid.tiles[row][column];
+	}
+
+	static Vector3 Screen(Vector3 world)
+	{
+		return Camera.main.WorldToScreenPoint(world);
+	}
+
+	static GridTile Under(Vector3 world)
+	{
+		RaycastHit hit;
+		return Physics.Raycast(Camera.main.ScreenPointToRay(Screen(world)), out hit) ? hit.collider.GetComponent<GridTile>() : null;
+	}
+
+	/// <summary>Where to take hold of a piece: its centre, or a point around it when other pieces cover the centre;
+	/// null when the piece can't be reached.</summary>
+	static Vector3? Grip(GridTile tile)
+	{
+		Vector2 q = PuzzleCreator.Instance.grid.quadSize / 4f;
+		for (int i = 0; i < 9; i++)
+		{
+			Vector3 offset = new Vector3((i % 3 - 1) * q.x, (i / 3 - 1) * q.y);
+			if (Under(tile.transform.position + offset) == tile)
+			{
+				return offset;
+			}
+		}
+		return null;
+	}
+
+	/// <summary>Presses the mouse on the piece, drags it so its centre comes to the point and releases it.</summary>
+	static void Drag(GridTile tile, Vector3 to)
+	{
+		Vector3 grip = Grip(tile) ?? throw new Xunit.Sdk.XunitException(tile.name + " is covered");
+		Vector3 from = Screen(tile.transform.position + grip), target = Screen(to + grip);
+		Engine.MouseDown(from);
+		Engine.Step();
+		Engine.MouseMove((from + target) / 2f);
+		Engine.Step();
+		Engine.MouseMove(target);
+		Engine.Step();
+		Engine.MouseUp();
+		// A player takes longer than a double click's half second before taking the same piece again.
+		Engine.RunFor(0.5f);
+	}
+
+	static void DoubleClick(GridTile tile)
+	{
+		Vector3 point = Screen(tile.transform.position + Grip(tile).Value);
+		for (int i = 0; i < 2; i++)
+		{
+			Engine.MouseDown(point);
+			Engine.Step();
+			Engine.MouseUp();
+			Engine.Step();
+		}
+		GameHost.Until(() => !GridTile.rotatedNow, "the turn");
+	}
+
+	static float Angle(GridTile tile)
+	{
+		return Mathf.DeltaAngle(0f, tile.transform.eulerAngles.z);
+	}
+
+	/// <summary>Turns each free piece upright with double clicks and drags it home, until every piece is fixed.</summary>
+	static void Solve(Scene scene)
+	{
+		while (Tiles(scene).Any(t => t.FreeToMove))
+		{
+			GridTile tile = Tiles(scene).First(t => t.FreeToMove && Grip(t) != null);
+			while (Mathf.Abs(Angle(tile)) > 1f)
+			{
+				DoubleClick(tile);
+			}
+			Drag(tile, tile.StartPosition);
+			Assert.False(tile.FreeToMove, tile.name + " fixed at home");
+		}
+	}
+
+	static void AssertJoined(GridTile a, GridTile b)
+	{
+		Vector3 home = b.StartPosition - a.StartPosition, now = b.transform.position - a.transform.position;
+		Assert.Equal(home.x, now.x, 2);
+		Assert.Equal(home.y, now.y, 2);
+		Assert.Contains(b, a.GetChunkWithThisTile());
+	}
+	#endregion
+
+	[Fact]
+	public void PlayScattersThePiecesAndDraggingEachHomeSolvesThePuzzle()
+	{
+		Scene scene = Started();
+		int completedWith = 0;
+		GameHost.Do(() => GameEventsManager.Instance.AddActionToEvent(GameEventType.PuzzleCompleted, p => completedWith = (int)p["tilesCount"]));
+		Play(scene, "nature", "nature_02", 3);
+
+		Assert.True(scene.Windows[WindowType.SingleplayGameplayWindow].IsShown);
+		Assert.False(scene.Windows[WindowType.ConfigurePuzzleWindow].IsShown);
+		float half = scene.Puzzle.texture.width / 2f;
+		Assert.All(Tiles(scene), t => Assert.True(Mathf.Abs(t.transform.position.x) > half, t.name + " beside the picture"));
+		Solve(scene);
+		Animator completion = SceneBuilder.GetField<Animator>(scene.UI, "puzzleCompletedImg");
+		GameHost.Until(() => completion.gameObject.activeSelf, "completion picture");
+		GameHost.Until(() => scene.Windows[WindowType.PuzzleCompletedPanel].IsShown, "completed panel");
+		Assert.True(scene.Windows[WindowType.MainMenuPanel].IsShown);
+		Assert.Equal(9, completedWith);
+		Assert.All(Tiles(scene), t => Assert.Equal(t.StartPosition.x, t.transform.position.x, 3));
+	}
+
+	[Fact]
+	public void APieceReleasedByItsNeighbourSnapsAndTheGroupMovesAndFixesAsOne()
+	{
+		Scene scene = Started();
+		Play(scene, "cities", "cities_01", 2);
+		GridTile a = Tile(scene, 0, 0), b = Tile(scene, 0, 1);
+		Vector3 spot = a.StartPosition + new Vector3(100f, 150f);
+
+		Drag(a, spot);
+		Drag(b, spot + (b.StartPosition - a.StartPosition) + new Vector3(20f, -15f));
+		AssertJoined(a, b);
+		Assert.True(a.FreeToMove && b.FreeToMove);
+
+		Drag(a, spot + new Vector3(-60f, 40f));
+		AssertJoined(a, b);
+		Drag(b, b.StartPosition + new Vector3(25f, 20f));
+		Assert.False(a.FreeToMove || b.FreeToMove);
+		Assert.Equal(a.StartPosition.x, a.transform.position.x, 3);
+		Assert.Equal(b.StartPosition.y, b.transform.position.y, 3);
+	}
+
+	[Fact]
+	public void WithRotationThePiecesStartTurnedAndADoubleClickTurnsAGroupAQuarter()
+	{
+		Scene scene = Started();
+		Play(scene, "nature", "nature_02", 3, rotation: true);
+		Assert.All(Tiles(scene), t => Assert.Equal(0f, Mathf.DeltaAngle(Angle(t), Mathf.Round(Angle(t) / 90f) * 90f), 1));
+		Assert.Contains(Tiles(scene), t => Mathf.Abs(Angle(t)) > 1f);
+
+		// Two upright neighbours joined turn together about their middle.
+		GridTile a = Tile(scene, 1, 1), b = Tile(scene, 1, 2);
+		foreach (GridTile tile in new[] { a, b })
+		{
+			while (Mathf.Abs(Angle(tile)) > 1f)
+			{
+				DoubleClick(tile);
+			}
+		}
+		Vector3 spot = a.StartPosition + new Vector3(-80f, -150f);
+		Drag(a, spot);
+		Drag(b, spot + (b.StartPosition - a.StartPosition) + new Vector3(10f, 10f));
+		AssertJoined(a, b);
+		Vector3 middle = (a.transform.position + b.transform.position) / 2f;
+		DoubleClick(a);
+		Assert.Equal(90f, Angle(a), 1);
+		Assert.Equal(90f, Angle(b), 1);
+		Vector3 turned = b.transform.position - a.transform.position;
+		Assert.Equal(0f, turned.x, 1);
+		Assert.Equal(b.StartPosition.x - a.StartPosition.x, turned.y, 1);
+		Assert.Equal(middle.x, (a.transform.position.x + b.transform.position.x) / 2f, 1);
+
+		Solve(scene);
+		GameHost.Until(() => scene.Windows[WindowType.PuzzleCompletedPanel].IsShown, "completed panel");
+	}
+
+	[Fact]
+	public void TheFirstLaunchTapBuildsATutorialPuzzleAndTheFirstJoinEndsIt()
+	{
+		Scene scene = Started();
+		Assert.True(UserData.Instance.FirstLaunch);
+		Click(scene, "PressTap");
+		GameHost.Until(() => scene.Windows[WindowType.TipPanel].IsShown, "tip panel");
+		Assert.Equal(3, scene.Puzzle.tilesCount);
+		Assert.Equal("nature", UIChoosePackWindow.CurrentPackId);
+		Assert.Equal("nature_01", UIChoosePuzzleWindow.CurrentPuzzleId);
+		Scattered(scene);
+
+		GridTile a = Tile(scene, 0, 0), b = Tile(scene, 1, 0);
+		Vector3 spot = a.StartPosition + new Vector3(200f, 100f);
+		Drag(a, spot);
+		Assert.True(scene.Windows[WindowType.TipPanel].IsShown);
+		Drag(b, spot + (b.StartPosition - a.StartPosition) + new Vector3(-10f, 10f));
+		AssertJoined(a, b);
+		GameHost.Until(() => !scene.Windows[WindowType.TipPanel].IsShown, "tip hidden");
+		Assert.False(UserData.Instance.FirstLaunch);
+
+		scene = GameHost.Restart();
+		GameHost.Until(() => !scene.Windows[WindowType.LoadingWindow].IsShown, "start");
+		Assert.False(UserData.Instance.FirstLaunch);
+		Click(scene, "PressTap");
+		Assert.True(scene.Windows[WindowType.MainMenuPanel].IsShown);
+		Assert.False(scene.Windows[WindowType.TipPanel].IsShown);
+	}
+
+	[Fact]
+	public void TheCompletedPanelsNextButtonBuildsTheFollowingPicture()
+	{
+		Scene scene = Started();
+		Play(scene, "nature", "nature_01", 2);
+		Solve(scene);
+		GameHost.Until(() => scene.Windows[WindowType.PuzzleCompletedPanel].IsShown, "completed panel");
+
+		Click(scene, "NextPuzzleButtonClicked");
+		GameHost.Until(() => scene.Puzzle.CurrentPuzzleId == "nature_02" && scene.Puzzle.solvingPuzzle, "next puzzle");
+		Scattered(scene);
+		Assert.False(scene.Windows[WindowType.PuzzleCompletedPanel].IsShown);
+		Assert.Equal(1024, scene.Puzzle.texture.height);
+		Assert.Equal(4, Tiles(scene).Count());
+	}
+
+	#region Rules
+	[Theory]
+	[InlineData("nature", "nature_01", false, "nature_02")]
+	[InlineData("nature", "nature_03", false, "cities_01")]
+	[InlineData("animals", "animals_04", false, "nature_01")]
+	[InlineData("cities", "cities_02", true, "nature_01")]
+	public void NextPuzzleFollowsTheCatalogAndWrapsAround(string pack, string picture, bool photo, string next)
+	{
+		Scene scene = Started();
+		string found = null;
+		GameHost.Do(() =>
+		{
+			scene.Puzzle.CurrentPackId = pack;
+			scene.Puzzle.CurrentPuzzleId = picture;
+			scene.Puzzle.PhotoPuzzle = photo;
+			typeof(PuzzleCreator).GetMethod("GetNextPuzzle", BindingFlags.Instance | BindingFlags.NonPublic)
+				.Invoke(scene.Puzzle, new object[] { (Action<string, string>)((p, id) => found = id) });
+		});
+		GameHost.Until(() => found != null, "next puzzle");
+		Assert.Equal(next, found);
+	}
+
+	/// <summary>Each piece gets its own storage slot beside the picture, inside the view, for pictures of every shape.</summary>
+	[Theory]
+	[InlineData("nature", "nature_01", 2)]
+	[InlineData("nature", "nature_03", 4)]
+	[InlineData("cities", "cities_02", 5)]
+	public void TheStorageHoldsEveryPieceBesideThePicture(string pack, string picture, int side)
+	{
+		Scene scene = Started();
+		Play(scene, pack, picture, side);
+		Camera camera = Camera.main;
+		float half = scene.Puzzle.texture.width / 2f, cell = scene.Puzzle.grid.quadSize.x / 2f;
+		foreach (GridTile tile in Tiles(scene))
+		{
+			Vector3 viewport = camera.WorldToViewportPoint(tile.transform.position);
+			Assert.True(Mathf.Abs(tile.transform.position.x) - cell >= half - 1f, tile.name + " beside the picture");
+			Assert.InRange(viewport.x, 0f, 1f);
+			Assert.InRange(viewport.y, 0f, 1f);
+		}
+		Assert.Equal(side * side, Tiles(scene).Select(t => new Vector2(t.transform.position.x, t.transform.position.y)).Distinct().Count());
+	}
+
+	/// <summary>A piece fixes within the connect radius of its home and snaps within it of a neighbour's knob; the radius
+	/// is a quarter of a piece's width, at most 60.</summary>
+	[Theory]
+	[InlineData(2, 58f, true)]
+	[InlineData(2, 63f, false)]
+	[InlineData(5, 49f, true)]
+	[InlineData(5, 54f, false)]
+	public void FixingAndSnappingNeedTheConnectRadius(int side, float distance, bool joins)
+	{
+		Scene scene = Started();
+		Play(scene, "cities", "cities_01", side);
+		Vector3 offset = new Vector3(0.6f, 0.8f) * distance;
+		GridTile a = Tile(scene, 0, 0), b = Tile(scene, side - 1, 0), c = Tile(scene, side - 1, 1);
+
+		Drag(a, a.StartPosition + offset);
+		Assert.Equal(!joins, a.FreeToMove);
+
+		Vector3 spot = b.StartPosition + new Vector3(150f, -200f);
+		Drag(b, spot);
+		Drag(c, spot + (c.StartPosition - b.StartPosition) + offset);
+		Assert.Equal(joins, b.GetChunkWithThisTile().Contains(c));
+	}
+
+	[Fact]
+	public void ProgressIsTheShareOfJoinedKnobsRoundedDown()
+	{
+		Scene scene = Started();
+		Play(scene, "nature", "nature_02", 3);
+		GridTile a = Tile(scene, 1, 1), b = Tile(scene, 1, 2), c = Tile(scene, 2, 1);
+		Vector3 spot = a.StartPosition + new Vector3(-100f, -150f);
+		Func<int> progress = () => PuzzleSaveLoadManager.Instance.GetSaveLoadInformation("nature", "nature_02").ProgressPercents;
+
+		Drag(a, spot);
+		Drag(b, spot + (b.StartPosition - a.StartPosition) + new Vector3(10f, 0f));
+		Assert.Equal(8, progress()); // 2 of 24 knobs
+		Drag(c, spot + (c.StartPosition - a.StartPosition) + new Vector3(0f, 10f));
+		Assert.Equal(16, progress());
+	}
+	#endregion
+}

@@ -1,0 +1,464 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using Xunit.Abstractions;
+
+public class SavesTests
+{
+	static ITestOutputHelper Out;
+	public SavesTests(ITestOutputHelper o) { Out = o; }
+	static void Dump(Scene scene) { foreach (GridTile t in Tiles(scene)) Out.WriteLine(t.name + " " + t.transform.position + " home " + t.StartPosition + " free " + t.FreeToMove + " pins " + string.Join(",", t.Pins.Select(p => p.connectedWithBrother))); foreach (var e in Engine.ErrorLog) Out.WriteLine("ERR " + e); }
+	#region Helpers
+	static string SaveFile { get { return Path.Combine(GameHost.DataPath, "savedGames"); } }
+
+	static string PhotoFile(string id) { return Path.Combine(GameHost.DataPath, PuzzleSaveLoadManager.PHOTO_PUZZLE_PACKAGE_NAME, id + ".jpg"); }
+
+	/// <summary>The games in the save file, oldest first.</summary>
+	static List<PuzzleSaveLoadInformation> Saved()
+	{
+		if (!File.Exists(SaveFile))
+		{
+			return new List<PuzzleSaveLoadInformation>();
+		}
+		return new IWConfigCachedContainer<PuzzleSaveLoadInformation>("puzzleSaveLoadInformations")
+			.Deserialize(IWConfig.Create(File.ReadAllText(SaveFile))).CachedElements.Values.ToList();
+	}
+
+	static List<GridTile> Tiles(Scene scene) { return scene.Puzzle.grid.tiles.SelectMany(r => r).ToList(); }
+
+	static T Field<T>(object target, string name) { return SceneBuilder.GetField<T>(target, name); }
+
+	/// <summary>Presses the named button of a window, as the player taps it.</summary>
+	static void Click(UIBaseWindow window, string name)
+	{
+		GameHost.Do(() => SceneBuilder.All<Button>(window.gameObject, false).First(b => b.name == name).onClick.Invoke());
+	}
+
+	static void Click(Scene scene, string name) { GameHost.Do(() => scene.FindButton(name).onClick.Invoke()); }
+
+	/// <summary>Presses a piece where no other lies over it, moves it to a world point and releases it there.</summary>
+	static void Drag(Scene scene, GridTile tile, Vector3 to)
+	{
+		Bounds bounds = tile.GetComponent<Renderer>().bounds;
+		Vector3 grip = Enumerable.Range(0, 81).Select(i => scene.Camera.WorldToScreenPoint(new Vector3(Mathf.Lerp(bounds.min.x, bounds.max.x, (i % 9 + 0.5f) / 9f), Mathf.Lerp(bounds.min.y, bounds.max.y, (i / 9 + 0.5f) / 9f), bounds.center.z)))
+			.Where(p => Physics.Raycast(scene.Camera.ScreenPointToRay(p), out RaycastHit hit) && hit.collider.gameObject == tile.gameObject)
+			.OrderBy(p => (p - scene.Camera.WorldToScreenPoint(bounds.center)).sqrMagnitude).First();
+		Vector3 move = scene.Camera.WorldToScreenPoint(to) - scene.Camera.WorldToScreenPoint(tile.transform.position);
+		Engine.MouseDown(grip);
+		Engine.Step();
+		Engine.MouseMove(grip + move / 2);
+		Engine.Step();
+		Engine.MouseMove(grip + move);
+		Engine.Step();
+		Engine.MouseUp();
+		Engine.RunFor(0.2f);
+	}
+
+	/// <summary>A first launch whose tap starts the guided puzzle (3x3 of the first picture), solved until its first save.</summary>
+	static Scene StartGuidedPuzzle()
+	{
+		Scene scene = GameHost.Start();
+		GameHost.Until(() => scene.Windows[WindowType.MainWindow].IsShown, "main window");
+		GameHost.Do(scene.UI.PressTapClicked);
+		GameHost.Until(() => Saved().Count == 1 && Saved()[0].TileInformations.CachedElements.Count == 9, "first save");
+		return scene;
+	}
+
+	/// <summary>Waits until a saved game has been rebuilt: a new grid, the loading window gone.</summary>
+	static void Rebuilt(Scene scene, object oldTiles)
+	{
+		GameHost.Until(() => scene.Puzzle.solvingPuzzle && scene.Puzzle.grid.tiles != oldTiles && !scene.Windows[WindowType.LoadingWindow].IsShown, "rebuilt puzzle");
+		Engine.RunFor(0.2f);
+	}
+
+	/// <summary>Every piece where the save has it, turned as saved, with the saved knob directions.</summary>
+	static void AssertAsSaved(Scene scene, PuzzleSaveLoadInformation game)
+	{
+		List<GridTile> tiles = Tiles(scene);
+		List<TileSaveLoadInformation> saved = game.TileInformations.CachedElements.Values.ToList();
+		Assert.Equal(game.TilesCount * game.TilesCount, tiles.Count);
+		for (int i = 0; i < tiles.Count; i++)
+		{
+			Assert.Equal(saved[i].Position.x, tiles[i].transform.position.x, 0.01f);
+			Assert.Equal(saved[i].Position.y, tiles[i].transform.position.y, 0.01f);
+			Assert.True(Quaternion.Angle(saved[i].Rotation, tiles[i].transform.rotation) < 0.1f);
+			Assert.Equal(saved[i].PinsDirections, new List<bool> { tiles[i].LeftPinIsConvex(), tiles[i].TopPinIsConvex(), tiles[i].RightPinIsConvex(), tiles[i].BottomPinIsConvex() });
+		}
+	}
+
+	static PuzzleSaveLoadInformation Game(string pack, string puzzle, bool photo = false)
+	{
+		PuzzleSaveLoadInformation game = new PuzzleSaveLoadInformation { TargetPackageId = pack, TargetPuzzleId = puzzle, Photo = photo, TilesCount = 2 };
+		game.TileInformations.CachedElements.Add("0", new TileSaveLoadInformation { Position = new Vector3(1.5f, -2f, 9f), Rotation = Quaternion.Euler(0, 0, 90), PinsDirections = new List<bool> { true, false, true, false } });
+		return game;
+	}
+
+	static Scene Fresh()
+	{
+		Scene scene = GameHost.Start();
+		GameHost.Until(() => scene.Windows[WindowType.MainWindow].IsShown, "main window");
+		return scene;
+	}
+	#endregion
+
+	#region Jobs
+	// J7: a release, a fix and a connection each save; the incomplete-puzzles window lists the save and rebuilds it.
+	[Fact]
+	public void SolvingSavesAndIncompleteWindowRebuildsTheGame()
+	{
+		Scene scene = StartGuidedPuzzle();
+		List<GridTile> tiles = Tiles(scene);
+		Vector3 spot = new Vector3(-600f, 0f, tiles[2].transform.position.z);
+		Drag(scene, tiles[2], spot);
+		Assert.Equal(-600f, Saved()[0].TileInformations.CachedElements["2"].Position.x, 0.1f);
+		Drag(scene, tiles[0], tiles[0].StartPosition);
+		Assert.False(tiles[0].FreeToMove);
+		Drag(scene, tiles[1], tiles[1].StartPosition);
+		Dump(scene);
+		PuzzleSaveLoadInformation game = Saved().Single();
+		Assert.Equal(new object[] { "nature", "nature_01", 3, false, false, 8 }, new object[] { game.TargetPackageId, game.TargetPuzzleId, game.TilesCount, game.RotationEnabled, game.Photo, game.ProgressPercents });
+
+		GameHost.Do(scene.UI.PressTapClicked);
+		Click(scene, "IncompletedPuzzlesButton");
+		UIBaseWindow window = scene.Windows[WindowType.IncompletedPuzzlesWindow];
+		List<UIScrollIncompletedPuzzleItem> rows = SceneBuilder.All<UIScrollIncompletedPuzzleItem>(window.gameObject, false).ToList();
+		Assert.Equal(9, rows.Count);
+		Assert.Equal(new[] { "9", "8%" }, new[] { Field<Text>(rows[0], "chunksCountLabel").text, Field<Text>(rows[0], "progressLabel").text });
+		GameHost.Until(() => Field<RawImage>(rows[0], "puzzleImage").texture != Field<Texture>(rows[0], "defaultSprite"), "preview");
+		Assert.All(rows.Skip(1), r => Assert.False(Field<Button>(r, "button").interactable));
+
+		object oldTiles = scene.Puzzle.grid.tiles;
+		GameHost.Do(() => Field<Button>(rows[0], "button").onClick.Invoke());
+		Rebuilt(scene, oldTiles);
+		Assert.False(window.IsShown);
+		AssertAsSaved(scene, game);
+		Assert.False(Tiles(scene)[0].FreeToMove);
+		Assert.True(Tiles(scene)[2].FreeToMove);
+	}
+
+	// J1: a restart resumes the last save; a save that is already complete opens on the completed panel.
+	[Fact]
+	public void RestartResumesTheLastSave()
+	{
+		Scene scene = StartGuidedPuzzle();
+		PuzzleSaveLoadInformation game = Saved()[0];
+		scene = GameHost.Restart();
+		Rebuilt(scene, null);
+		AssertAsSaved(scene, game);
+		Assert.False(scene.Windows[WindowType.PuzzleCompletedPanel].IsShown);
+
+		// Every piece laid home before the game could notice: the save is complete.
+		GameHost.Do(() =>
+		{
+			Tiles(scene).ForEach(t => t.transform.position = t.StartPosition);
+			scene.Puzzle.InitSaveLoadInformation();
+		});
+		scene = GameHost.Restart();
+		Rebuilt(scene, null);
+		GameHost.Until(() => scene.Windows[WindowType.PuzzleCompletedPanel].IsShown, "completed panel");
+		Assert.True(scene.Puzzle.PuzzleIsCompleted());
+		Assert.True(scene.Windows[WindowType.MainMenuPanel].IsShown);
+	}
+
+	// J7: a picture with a save asks "continue or new" on Play: continue loads it, new starts afresh and replaces it.
+	[Theory]
+	[InlineData(true)]
+	[InlineData(false)]
+	public void PlayOnSavedPictureAsksContinueOrNew(bool continueSaved)
+	{
+		Scene scene = StartGuidedPuzzle();
+		PuzzleSaveLoadInformation game = Saved()[0];
+		GameHost.Do(() => UserData.Instance.LastTilesCountValue = 2);
+		GameHost.Do(scene.UI.PressTapClicked);
+		Click(scene, "ChoosePackButton");
+		UIBaseWindow packs = scene.Windows[WindowType.ChoosePackWindow];
+		GameHost.Until(() => SceneBuilder.All<UIScrollChoosePackItem>(packs.gameObject, false).Any(r => Field<Button>(r, "packButton").interactable), "pack rows");
+		GameHost.Do(() => Field<Button>(SceneBuilder.All<UIScrollChoosePackItem>(packs.gameObject, false).First(), "packButton").onClick.Invoke());
+		UIBaseWindow pictures = scene.Windows[WindowType.ChoosePuzzleWindow];
+		GameHost.Until(() => pictures.IsShown && Field<Button>(SceneBuilder.All<UIScrollChoosePuzzleItem>(pictures.gameObject, false).First(), "puzzleButton").interactable, "picture rows");
+		GameHost.Do(() => Field<Button>(SceneBuilder.All<UIScrollChoosePuzzleItem>(pictures.gameObject, false).First(), "puzzleButton").onClick.Invoke());
+		UIBaseWindow configure = scene.Windows[WindowType.ConfigurePuzzleWindow];
+		GameHost.Until(() => Field<RawImage>(configure, "imgPreview").texture == scene.Camera.targetTexture && !Field<GameObject>(configure, "loadingIcon").activeSelf, "preview");
+
+		Click(configure, "Play");
+		UIBaseWindow dialog = scene.Windows[WindowType.ConfirmDialog];
+		Assert.True(dialog.IsShown);
+		Assert.Contains("Continue it or start a new one", Field<Text>(dialog, "bodyText").text);
+		object oldTiles = scene.Puzzle.grid.tiles;
+		Click(dialog, continueSaved ? "OnOkButton_Clicked" : "OnCancelButton_Clicked");
+		Rebuilt(scene, oldTiles);
+		if (continueSaved)
+		{
+			AssertAsSaved(scene, game);
+		}
+		else
+		{
+			Assert.Equal(4, Tiles(scene).Count);
+			GameHost.Until(() => Saved()[0].TilesCount == 2, "new save");
+			Assert.Single(Saved());
+		}
+	}
+
+	// J9: a picked photo, its area chosen and dragged, cropped to 850x850, played, saved beside the saves, resumed, and deleted with its save on completion.
+	[Fact]
+	public void PhotoPuzzleFromPickedPicture()
+	{
+		Scene scene = Fresh();
+		GameHost.Do(() =>
+		{
+			UserData.Instance.FirstLaunch = false;
+			UserData.Instance.LastTilesCountValue = 2;
+		});
+		string photo = WritePicture(1200, 1000);
+		AndroidCamera.PickedPhotoPath = photo;
+		try
+		{
+			GameHost.Do(scene.UI.PressTapClicked);
+			Click(scene, "PhotoPuzzleButton");
+			UIBaseWindow window = scene.Windows[WindowType.ConfigurePhotoPuzzleWindow];
+			Click(window, "OnGetImageFromGalleryButton_Clicked");
+			UIChoosePhotoAreaWindow area = (UIChoosePhotoAreaWindow)scene.Windows[WindowType.ChoosePhotoAreaWindow];
+			GameHost.Until(() => area.IsShown, "area window");
+			RectTransform topLeft = Field<RectTransform>(area, "topLeftBorderPointer"), bottomRight = Field<RectTransform>(area, "bottomRightBorderPointer");
+			float half = 850f / (1000f / 850f) / 2f;
+			Assert.Equal(new Vector3(-half, half, 0f), topLeft.localPosition);
+			Assert.Equal(new Vector3(half, -half, 0f), bottomRight.localPosition);
+
+			// The top-left corner dragged up-left by 30 pixels: the square grows, the opposite corner stays.
+			Engine.MouseMove(new Vector3(300f, 500f));
+			GameHost.Do(() => area.OnBorderPoint_BeginDrag(topLeft));
+			Engine.MouseMove(new Vector3(270f, 530f));
+			GameHost.Do(() => area.OnBorderPoint_Drag(topLeft));
+			Assert.Equal(new Vector3(-half - 30f, half + 30f, 0f), topLeft.localPosition);
+			Assert.Equal(-half - 30f, Field<RectTransform>(area, "bottomLeftBorderPointer").localPosition.x, 3);
+			Assert.Equal(half, bottomRight.localPosition.x, 3);
+			// The area dragged right and down.
+			Engine.MouseMove(new Vector3(640f, 360f));
+			GameHost.Do(area.OnDraggableArea_BeginDrag);
+			Engine.MouseMove(new Vector3(650f, 355f));
+			GameHost.Do(area.OnDraggableArea_Drag);
+			float scale = 1000f / 850f;
+			Assert.Equal(-half - 30f + 10f * scale, topLeft.localPosition.x, 3);
+			Assert.Equal(-half - 5f * scale, bottomRight.localPosition.y, 3);
+			int size = (int)((topLeft.localPosition.y - bottomRight.localPosition.y) * scale);
+			int startX = (int)((topLeft.localPosition.x + 510f) * scale), startY = (int)((bottomRight.localPosition.y + 425f) * scale);
+
+			Click(area, "OnOkButton_Clicked");
+			GameHost.Until(() => !scene.Windows[WindowType.LoadingWindow].IsShown && Field<RawImage>(window, "imgPreview").texture == scene.Camera.targetTexture, "photo preview");
+			Texture2D cropped = scene.Puzzle.texture;
+			Assert.Equal(new[] { 850, 850 }, new[] { cropped.width, cropped.height });
+			Assert.Equal(startX / 1199f, cropped.GetPixel(0, 0).r, 0.01f);
+			Assert.Equal((startX + size - 1) / 1199f, cropped.GetPixel(849, 849).r, 0.01f);
+			Assert.Equal((startY + size - 1) / 999f, cropped.GetPixel(849, 849).g, 0.01f);
+
+			Click(window, "Play");
+			GameHost.Until(() => Saved().Count == 1, "photo save");
+			PuzzleSaveLoadInformation game = Saved()[0];
+			Assert.Equal(new object[] { "photoPuzzlePackage", "photoPuzzle0", true }, new object[] { game.TargetPackageId, game.TargetPuzzleId, game.Photo });
+			Assert.True(File.Exists(PhotoFile("photoPuzzle0")));
+
+			scene = GameHost.Restart();
+			Rebuilt(scene, null);
+			Assert.True(scene.Puzzle.PhotoPuzzle);
+			Assert.Equal(850, scene.Puzzle.texture.width);
+			AssertAsSaved(scene, game);
+			foreach (GridTile tile in Tiles(scene))
+			{
+				if (tile.FreeToMove)
+				{
+					Drag(scene, tile, tile.StartPosition);
+				}
+			}
+			Dump(scene);
+			GameHost.Until(() => scene.Windows[WindowType.PuzzleCompletedPanel].IsShown, "completed");
+			Assert.Empty(Saved());
+			Assert.False(File.Exists(PhotoFile("photoPuzzle0")));
+		}
+		finally
+		{
+			AndroidCamera.PickedPhotoPath = null;
+		}
+	}
+
+	// J9: a picture under 850 pixels on a side shows the wrong-size error; a missing file is a failed pick.
+	[Theory]
+	[InlineData(849, 1000)]
+	[InlineData(1000, 849)]
+	[InlineData(0, 0)]
+	public void TooSmallOrMissingPhotoIsRefused(int width, int height)
+	{
+		Scene scene = Fresh();
+		AndroidCamera.PickedPhotoPath = width == 0 ? Path.Combine(GameHost.DataPath, "none.png") : WritePicture(width, height);
+		try
+		{
+			GameHost.Do(() => UserData.Instance.FirstLaunch = false);
+			GameHost.Do(scene.UI.PressTapClicked);
+			Click(scene, "PhotoPuzzleButton");
+			UIBaseWindow window = scene.Windows[WindowType.ConfigurePhotoPuzzleWindow];
+			Click(window, "OnGetImageFromCameraButton_Clicked");
+			Assert.True(scene.Windows[WindowType.LoadingWindow].IsShown);
+			GameHost.Until(() => !scene.Windows[WindowType.LoadingWindow].IsShown, "pick answered");
+			Assert.False(scene.Windows[WindowType.ChoosePhotoAreaWindow].IsShown);
+			UIErrorWindow error = (UIErrorWindow)scene.Windows[WindowType.ErrorWindow];
+			Assert.Equal(width != 0, error.IsShown);
+			if (width != 0)
+			{
+				Assert.Contains("850", error.bodyLabel.text);
+			}
+		}
+		finally
+		{
+			AndroidCamera.PickedPhotoPath = null;
+		}
+	}
+
+	/// <summary>A PNG whose red grows with x and green with y.</summary>
+	static string WritePicture(int width, int height)
+	{
+		Texture2D texture = new Texture2D(width, height);
+		for (int y = 0; y < height; y++)
+		{
+			for (int x = 0; x < width; x++)
+			{
+				texture.SetPixel(x, y, new Color(x / (width - 1f), y / (height - 1f), 0f));
+			}
+		}
+		string path = Path.Combine(GameHost.DataPath, "picked.png");
+		File.WriteAllBytes(path, texture.EncodeToPNG());
+		return path;
+	}
+	#endregion
+
+	#region Rules
+	[Fact]
+	public void NineSlotsDropTheOldestAndItsPhoto()
+	{
+		Scene scene = Fresh();
+		GameHost.Do(() =>
+		{
+			scene.Puzzle.texture = new Texture2D(8, 8);
+			PuzzleSaveLoadManager manager = PuzzleSaveLoadManager.Instance;
+			manager.SaveGame(Game("any", "photoPuzzle0", true));
+			for (int i = 1; i <= 9; i++)
+			{
+				Assert.True(File.Exists(PhotoFile("photoPuzzle0")));
+				manager.SaveGame(Game("nature", "p" + i));
+			}
+		});
+		Assert.Equal(Enumerable.Range(1, 9).Select(i => "p" + i), Saved().Select(g => g.TargetPuzzleId));
+		Assert.Equal(Enumerable.Range(0, 9).Select(i => i.ToString()), PuzzleSaveLoadManager.Instance.PuzzleSaveLoadInformations.CachedElements.Keys);
+		Assert.False(File.Exists(PhotoFile("photoPuzzle0")));
+	}
+
+	[Fact]
+	public void SavingAPuzzleAgainReplacesItsEarlierSaveAtTheEnd()
+	{
+		Fresh();
+		PuzzleSaveLoadInformation again = Game("nature", "a");
+		GameHost.Do(() =>
+		{
+			foreach (string id in new[] { "a", "b", "c" })
+			{
+				PuzzleSaveLoadManager.Instance.SaveGame(Game("nature", id));
+			}
+			PuzzleSaveLoadManager.Instance.SaveGame(Game("cities", "b"));
+			PuzzleSaveLoadManager.Instance.SaveGame(again);
+		});
+		Assert.Equal(new[] { "nature/b", "nature/c", "cities/b", "nature/a" }, Saved().Select(g => g.TargetPackageId + "/" + g.TargetPuzzleId));
+		Assert.Same(again, PuzzleSaveLoadManager.Instance.GetGameForLoading());
+		Assert.Same(again, PuzzleSaveLoadManager.Instance.GetSaveLoadInformation("nature", "a"));
+	}
+
+	[Fact]
+	public void SavesWithANullIdAreDroppedOnLoad()
+	{
+		Fresh();
+		File.WriteAllText(SaveFile, "{\"puzzleSaveLoadInformations\":[{\"targetPackageId\":null,\"targetPuzzleId\":\"x\"},"
+			+ "{\"targetPackageId\":\"nature\",\"targetPuzzleId\":null},{\"targetPackageId\":\"nature\",\"targetPuzzleId\":\"ok\"}]}");
+		GameHost.Do(() => PuzzleSaveLoadManager.Instance.Refresh());
+		List<PuzzleSaveLoadInformation> games = PuzzleSaveLoadManager.Instance.PuzzleSaveLoadInformations.CachedElements.Values.ToList();
+		Assert.Equal("ok", games.Single().TargetPuzzleId);
+	}
+
+	[Theory]
+	[InlineData("", "photoPuzzle0")]
+	[InlineData("photoPuzzle0,photoPuzzle2", "photoPuzzle1")]
+	[InlineData("photoPuzzle1,photoPuzzle0", "photoPuzzle2")]
+	[InlineData("-photoPuzzle0", "photoPuzzle0")]
+	public void PhotoPuzzleIdIsTheLowestFree(string saved, string expected)
+	{
+		Scene scene = Fresh();
+		GameHost.Do(() =>
+		{
+			scene.Puzzle.texture = new Texture2D(8, 8);
+			foreach (string id in saved.Split(',', StringSplitOptions.RemoveEmptyEntries))
+			{
+				// A leading '-' is a catalog game that happens to bear the name.
+				PuzzleSaveLoadManager.Instance.SaveGame(Game("nature", id.TrimStart('-'), !id.StartsWith("-")));
+			}
+		});
+		Assert.Equal(expected, PuzzleSaveLoadManager.Instance.GetPhotoPuzzleId());
+	}
+
+	[Fact]
+	public void SaveRoundTripsThroughConfigAndJson()
+	{
+		PuzzleSaveLoadInformation game = Game("nature", "nature_02", true);
+		game.RotationEnabled = true;
+		game.DistortionFactor = 0.3f;
+		game.PinIndex = 1;
+		game.ProgressPercents = 42;
+		game.TileInformations.CachedElements.Add("1", new TileSaveLoadInformation { Position = new Vector3(-0.125f, 1e6f, 0f), PinsDirections = new List<bool> { false, false, true, true } });
+		string json = game.Serialize().ToJson();
+		PuzzleSaveLoadInformation back = new PuzzleSaveLoadInformation().Deserialize(IWConfig.Create(json));
+		Assert.Equal(new object[] { "nature", "nature_02", true, true, 0.3f, 1, 2, 42 },
+			new object[] { back.TargetPackageId, back.TargetPuzzleId, back.Photo, back.RotationEnabled, back.DistortionFactor, back.PinIndex, back.TilesCount, back.ProgressPercents });
+		List<TileSaveLoadInformation> tiles = back.TileInformations.CachedElements.Values.ToList();
+		Assert.Equal(new Vector3(1.5f, -2f, 9f), tiles[0].Position);
+		Assert.Equal(new Vector3(-0.125f, 1e6f, 0f), tiles[1].Position);
+		Assert.True(Quaternion.Angle(Quaternion.Euler(0, 0, 90), tiles[0].Rotation) < 0.01f);
+		Assert.Equal(new List<bool> { false, false, true, true }, tiles[1].PinsDirections);
+		// A save without the flags reads as a non-rotating catalog game.
+		PuzzleSaveLoadInformation bare = new PuzzleSaveLoadInformation().Deserialize(IWConfig.Create("{\"targetPackageId\":\"p\"}"));
+		Assert.False(bare.Photo || bare.RotationEnabled);
+		Assert.Empty(bare.TileInformations.CachedElements);
+	}
+
+	[Fact]
+	public void MiniJsonDecodesNumbersBooleansAndNestedLists()
+	{
+		Hashtable table = (Hashtable)IWMiniJSON.jsonDecode(" {\"n\": [1, -2.5, 3e2, [true, false, null]], \"s\": \"a\\\"b\\u0041\\n\", \"o\": {}} ");
+		ArrayList list = (ArrayList)table["n"];
+		Assert.Equal(new object[] { 1.0, -2.5, 300.0 }, list.GetRange(0, 3).ToArray());
+		Assert.Equal(new object[] { true, false, null }, ((ArrayList)list[3]).ToArray());
+		Assert.Equal("a\"bA\n", table["s"]);
+		Assert.Empty((Hashtable)table["o"]);
+		Assert.Equal(table["s"], ((Hashtable)IWMiniJSON.jsonDecode(IWMiniJSON.jsonEncode(table)))["s"]);
+		Assert.Equal("[0.1,true,null,\"x\"]", IWMiniJSON.jsonEncode(new ArrayList { 0.1f, true, null, "x" }));
+		Assert.Null(IWMiniJSON.jsonDecode("{\"a\":1} trailing"));
+		Assert.Null(IWMiniJSON.jsonDecode("[1,"));
+	}
+
+	[Fact]
+	public void BilinearScaleInterpolatesBetweenPixelCentres()
+	{
+		Texture2D texture = new Texture2D(2, 2);
+		texture.SetPixel(0, 0, new Color(0f, 0f, 0f));
+		texture.SetPixel(1, 0, Color.white);
+		texture.SetPixel(0, 1, Color.white);
+		texture.SetPixel(1, 1, Color.white);
+		TextureScale.Bilinear(texture, 4, 4);
+		Assert.Equal(new[] { 4, 4 }, new[] { texture.width, texture.height });
+		// Corners keep the corner pixels; (1,1) sits a quarter of the way from black towards the others.
+		Assert.Equal(0f, texture.GetPixel(0, 0).r, 0.003f);
+		Assert.Equal(1f, texture.GetPixel(3, 3).r, 0.003f);
+		Assert.Equal(1f - 0.75f * 0.75f, texture.GetPixel(1, 1).r, 0.003f);
+		Assert.Equal(0.75f, texture.GetPixel(2, 0).r, 0.003f);
+	}
+	#endregion
+}
