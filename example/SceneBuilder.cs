@@ -90,7 +90,7 @@ public static class SceneBuilder
 		creator.splinesMaterial = new Material(Shader.Find("Sprites/Default"));
 		creator.puzzleBlocker = Child(go, "PuzzleBlocker");
 		creator.localeSpinner = Child(go, "Spinner");
-		creator.prefabs_pins = new List<TilePinPrefab> { Pin(go, "Pin0", 1f), Pin(go, "Pin1", 1.6f) };
+		creator.prefabs_pins = new List<TilePinPrefab> { Pin(go, "Pin0", 1f), Pin(go, "Pin1", 1.3f) };
 
 		GameObject gridGo = Child(go, "Grid");
 		Grid grid = gridGo.AddComponent<Grid>();

@@ -10,15 +10,10 @@ using Xunit;
 public class MenusTests
 {
 	static T F<T>(object target, string field) => SceneBuilder.GetField<T>(target, field);
-
 	static IEnumerable<GridTile> Tiles(Scene scene) => scene.Puzzle.grid.tiles.SelectMany(r => r);
-
 	static Achievement Trophy(AchievementType type) => AchievementsManager.Instance.GetAchievementByType(type);
-
 	static bool On(BonusType type) => BonusesManager.Instance.BonusIsActivated(type);
-
 	static bool Shown(Scene scene, WindowType type) => scene.Windows[type].IsShown;
-
 	static string Localized(string key) => LocalizationManager.Instance.GetLocalizedString(key);
 
 	/// <summary>Clicks an active button as a player's tap on it does.</summary>
@@ -79,14 +74,8 @@ public class MenusTests
 	static void WithAccount(string account, Action test)
 	{
 		GooglePlayConnection.Account = account;
-		try
-		{
-			test();
-		}
-		finally
-		{
-			GooglePlayConnection.Account = null;
-		}
+		try { test(); }
+		finally { GooglePlayConnection.Account = null; }
 	}
 
 	[Fact]
@@ -332,11 +321,7 @@ public class MenusTests
 	public void VolumesAreClamped(int set, int kept)
 	{
 		GameHost.Start();
-		GameHost.Do(() =>
-		{
-			UserData.Instance.SoundVolume = set;
-			UserData.Instance.MusicVolume = set;
-		});
+		GameHost.Do(() => UserData.Instance.SoundVolume = UserData.Instance.MusicVolume = set);
 		AudioSource music = AudioManager.Instance.gameObject.GetComponents<AudioSource>().Single(a => a.loop);
 		Assert.Equal((kept, kept, kept > 0), (UserData.Instance.SoundVolume, UserData.Instance.MusicVolume, music.isPlaying));
 	}

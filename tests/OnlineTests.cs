@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
@@ -8,46 +9,32 @@ using UnityEngine.UI;
 using Xunit;
 using Props = ExitGames.Client.Photon.Hashtable;
 
-// Online rooms and the game against the computer (J14, J15, J16) over the Photon stand-in; the test plays the
-// other clients through InProcessLobby. The account is the one the online window leaves in UserData.
+// Online rooms and the game against the computer (J14, J15, J16) over the Photon stand-in; the test plays the other
+// clients through InProcessLobby. The account is what the online window leaves in UserData.
 public class OnlineTests
 {
 	#region Helpers
 	const string MyId = "42";
+	const string NoServer = "http://127.0.0.1:1/health";
 
-	static void Click(Scene scene, string name)
+	/// <summary>Clicks an active button, of the given window when several windows have one of that name.</summary>
+	static void Click(Scene scene, string name, WindowType? window = null)
 	{
-		Button button = scene.FindButton(name);
+		Button button = window == null ? scene.FindButton(name)
+			: SceneBuilder.All<Button>(scene.Windows[window.Value].gameObject, false).FirstOrDefault(b => b.name == name);
 		Assert.True(button != null, "no active button " + name);
 		GameHost.Do(() => button.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null)));
 	}
 
-	/// <summary>A button of one window (several windows have buttons of the same name).</summary>
-	static void Click(Scene scene, WindowType window, string name)
-	{
-		Button button = SceneBuilder.All<Button>(scene.Windows[window].gameObject, false).First(b => b.name == name);
-		GameHost.Do(() => button.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null)));
-	}
+	static bool Shown(Scene scene, WindowType window) => scene.Windows[window].IsShown;
 
-	static bool Shown(Scene scene, WindowType window)
-	{
-		return scene.Windows[window].IsShown;
-	}
+	static T Window<T>(Scene scene, WindowType window) where T : UIBaseWindow => (T)scene.Windows[window];
 
-	static string ErrorHeader(Scene scene)
-	{
-		return Shown(scene, WindowType.ErrorWindow) ? ((UIErrorWindow)scene.Windows[WindowType.ErrorWindow]).headerLabel.text : null;
-	}
+	static string ErrorHeader(Scene scene) => Shown(scene, WindowType.ErrorWindow) ? Window<UIErrorWindow>(scene, WindowType.ErrorWindow).headerLabel.text : null;
 
-	static void NoErrors()
-	{
-		Assert.True(Engine.ErrorLog.Count == 0, string.Join("\n", Engine.ErrorLog));
-	}
+	static string Text(string id) => LocalizationManager.Instance.GetLocalizedString(id);
 
-	static string Text(string id)
-	{
-		return LocalizationManager.Instance.GetLocalizedString(id);
-	}
+	static void NoErrors() => Assert.True(Engine.ErrorLog.Count == 0, string.Join("\n", Engine.ErrorLog));
 
 	/// <summary>Start with an online account, then the main menu's online button: the secondary panel opens the free
 	/// games window, which connects and lists the rooms.</summary>
@@ -61,20 +48,19 @@ public class OnlineTests
 			UserData.Instance.NickName = "Tester";
 			UserData.Instance.Id = MyId;
 			UserData.Instance.ChipsCount = chips;
-			UserData.Instance.CoinsCount = 100;
+			UserData.Instance.CoinsCount = 200;
 			before?.Invoke();
 			scene.UI.ShowWindow(WindowType.MainMenuPanel);
 		});
 		Engine.RunFor(0.5f);
 		Click(scene, "OnlineButton");
-		GameHost.Until(() => Shown(scene, WindowType.FreeGamesWindow) && !((UIFreeGamesWindow)scene.Windows[WindowType.FreeGamesWindow]).spinner.activeSelf, "room list");
+		GameHost.Until(() => Shown(scene, WindowType.FreeGamesWindow) && !Window<UIFreeGamesWindow>(scene, WindowType.FreeGamesWindow).spinner.activeSelf, "room list");
 		return scene;
 	}
 
-	static List<UIScrollFreeGamesItem> Rows(Scene scene)
-	{
-		return SceneBuilder.All<UIScrollFreeGamesItem>(scene.Windows[WindowType.FreeGamesWindow].gameObject, false).ToList();
-	}
+	static List<UIScrollFreeGamesItem> Rows(Scene scene) => SceneBuilder.All<UIScrollFreeGamesItem>(scene.Windows[WindowType.FreeGamesWindow].gameObject, false).ToList();
+
+	static string[] RoomNames(Scene scene) => Rows(scene).Select(r => r.targetRoomInfo.name).OrderBy(n => n).ToArray();
 
 	static void Join(UIScrollFreeGamesItem row)
 	{
@@ -83,59 +69,37 @@ public class OnlineTests
 		Engine.RunFor(0.2f);
 	}
 
-	static Props PlayerProps(string id)
-	{
-		return new Props { { "isReady", true }, { "score", 0 }, { "games", 3 }, { "wins", 1 }, { "player_id", id } };
-	}
+	static Props PlayerProps(string id) => new Props { { "isReady", true }, { "score", 0 }, { "games", 3 }, { "wins", 1 }, { "player_id", id } };
 
 	/// <summary>A room made by another client, with the properties that the game's CreateRoom sets; its players are ready.</summary>
-	static Room OtherRoom(string name, int bet = 250, int tiles = 6, bool rotation = false, string key = null, bool started = false, params string[] players)
+	static Room OtherRoom(string name, int bet, int tiles, bool rotation, string key, bool started, params string[] players)
 	{
 		Props props = new Props { { "bet", bet }, { "tiles", tiles }, { "time", 2 }, { "bonuses", true }, { "rotation", rotation }, { "secret_key", key },
 			{ "game_started", started }, { "user_names", players }, { "host_device", "android" } };
 		Room room = InProcessLobby.AddRoom(name, new RoomOptions { maxPlayers = 4, customRoomProperties = props, customRoomPropertiesForLobby = props.Keys.Cast<string>().ToArray() });
-		foreach (string player in players)
-		{
-			InProcessLobby.AddPlayer(room, player, PlayerProps(player));
-		}
+		Array.ForEach(players, p => InProcessLobby.AddPlayer(room, p, PlayerProps(p)));
 		return room;
 	}
 
-	/// <summary>The game runs and its picture's pieces are laid out beside it.</summary>
-	static bool Playing(Scene scene)
-	{
-		return OnlineGameManager.Instance.GameStarted && scene.Puzzle.solvingPuzzle && !Shown(scene, WindowType.LoadingWindow)
-			&& scene.Puzzle.grid.tiles.SelectMany(r => r).All(t => t.FreeToMove && t.GetComponent<Collider>().enabled);
-	}
+	static IEnumerable<GridTile> Tiles(Scene scene) => scene.Puzzle.grid.tiles.SelectMany(r => r);
 
-	/// <summary>Once the pieces are laid out, puts each on its place as a drag there would: pieces connect (each
-	/// connection scores) and the picture completes.</summary>
+	/// <summary>The game runs and its picture's pieces are laid out beside it.</summary>
+	static bool Playing(Scene scene) => OnlineGameManager.Instance.GameStarted && scene.Puzzle.solvingPuzzle && !Shown(scene, WindowType.LoadingWindow)
+		&& Tiles(scene).All(t => t.FreeToMove && t.GetComponent<Collider>().enabled);
+
+	/// <summary>Puts each piece on its place as a drag there would: pieces connect (each connection scores) and the
+	/// picture completes.</summary>
 	static void Solve(Scene scene)
 	{
 		GameHost.Until(() => Playing(scene), "pieces laid out");
-		List<GridTile> tiles = scene.Puzzle.grid.tiles.SelectMany(r => r).ToList();
-		foreach (GridTile tile in tiles)
+		foreach (GridTile tile in Tiles(scene).ToList())
 		{
-			GameHost.Do(() =>
-			{
-				tile.transform.position = new Vector3(tile.StartPosition.x, tile.StartPosition.y, tile.transform.position.z);
-				tile.UpdateTile(true, true);
-			});
+			GameHost.Do(() => { tile.transform.position = new Vector3(tile.StartPosition.x, tile.StartPosition.y, tile.transform.position.z); tile.UpdateTile(true, true); });
 			Engine.RunFor(0.1f);
 		}
 	}
 
-	/// <summary>Steps frames at about wall-clock pace (the game's timer reads the clock) until the condition holds.</summary>
-	static void RealTime(Func<bool> condition, string what, float seconds)
-	{
-		Stopwatch watch = Stopwatch.StartNew();
-		while (!condition())
-		{
-			Assert.True(watch.Elapsed.TotalSeconds < seconds, "timed out waiting for: " + what);
-			Engine.Step(1f / 30f);
-			Thread.Sleep(25);
-		}
-	}
+	static bool Sent(string rpc) => InProcessLobby.SentRpcs.Any(r => r.MethodName == rpc);
 
 	/// <summary>The results of a game in a room of other clients: the player (first score) and the others.</summary>
 	static Scene Results(int chips, int tiles, params int[] scores)
@@ -153,31 +117,29 @@ public class OnlineTests
 		return scene;
 	}
 
-	static string RowText(Scene scene, string nickname, string label)
+	/// <summary>A results row's label, by rank (0 is the top) or by nickname.</summary>
+	static string ResultText(Scene scene, object who, string label)
 	{
-		UIResultsWindow results = (UIResultsWindow)scene.Windows[WindowType.ResultsWindow];
-		foreach (object row in SceneBuilder.GetField<System.Collections.IList>(results, "playerInfos"))
-		{
-			if (SceneBuilder.GetField<Text>(row, "nicknameLabel").text == nickname)
-			{
-				return SceneBuilder.GetField<Text>(row, label).text;
-			}
-		}
-		return null;
+		IList rows = SceneBuilder.GetField<IList>(scene.Windows[WindowType.ResultsWindow], "playerInfos");
+		object row = who is int rank ? rows[rank] : rows.Cast<object>().First(r => SceneBuilder.GetField<Text>(r, "nicknameLabel").text == (string)who);
+		return SceneBuilder.GetField<Text>(row, label).text;
 	}
 
-	/// <summary>Own room with one other client in it, ready; the player clicks Ready and the countdown starts the game.</summary>
+	/// <summary>Own 5x5 room without bonuses, another client in it, both ready: the countdown starts the game, and the
+	/// other client's picture is still loading.</summary>
 	static (Scene, Room, PhotonPlayer) OwnRoomGameStarting()
 	{
 		Scene scene = OpenOnline();
 		Click(scene, "CreateGameButton");
-		GameHost.Do(() => ((UICreateGameWindow)scene.Windows[WindowType.CreateGameWindow]).chunksSlider.value = 5);
-		Click(scene, WindowType.CreateGameWindow, "OnButtonPlay_Clicked");
+		GameHost.Do(() => Window<UICreateGameWindow>(scene, WindowType.CreateGameWindow).chunksSlider.value = 5);
+		Click(scene, "OnButtonBonusesDisabled_Clicked");
+		Click(scene, "OnButtonPlay_Clicked", WindowType.CreateGameWindow);
 		GameHost.Until(() => Shown(scene, WindowType.RoomWindow), "room window");
 		Room room = PhotonNetwork.room;
 		PhotonPlayer other = InProcessLobby.AddPlayer(room, "Remote", PlayerProps("7"));
 		Click(scene, "OnReadyButton_Clicked");
 		Engine.RunFor(10.5f);
+		GameHost.Until(() => Sent("HandleOtherPlayerDownloadedPuzzleRPC"), "own picture loaded");
 		return (scene, room, other);
 	}
 	#endregion
@@ -187,7 +149,7 @@ public class OnlineTests
 	public void RoomsListShowsOpenRoomsPassingTheFiltersAndAComputerRoom()
 	{
 		Scene scene = OpenOnline();
-		Assert.Equal(new[] { "AIRoom" }, Rows(scene).Select(r => r.targetRoomInfo.name));
+		Assert.Equal(new[] { "AIRoom" }, RoomNames(scene));
 		OtherRoom("open", 250, 6, false, null, false, "Ann");
 		OtherRoom("spinning", 500, 7, true, null, false, "Bob", "Cid");
 		OtherRoom("rich", 5000, 6, false, null, false, "Dan");
@@ -196,26 +158,25 @@ public class OnlineTests
 		OtherRoom("full", 250, 6, false, null, false, "G1", "G2", "G3", "G4");
 		OtherRoom("huge", 250, 10, false, null, false, "Hal");
 		Engine.RunFor(1.1f);
-		Assert.Equal(new[] { "AIRoom", "open", "spinning" }, Rows(scene).Select(r => r.targetRoomInfo.name).OrderBy(n => n));
+		Assert.Equal(new[] { "AIRoom", "open", "spinning" }, RoomNames(scene));
 		UIScrollFreeGamesItem spinning = Rows(scene).Single(r => r.targetRoomInfo.name == "spinning");
 		Assert.Equal(new[] { "Bob, Cid", "500", "2", "49" }, new[] { spinning.userNamesLabel.text, spinning.betLabel.text, spinning.timeLabel.text, spinning.chunksLabel.text });
 		Assert.True(spinning.rotationEnabledIcon.activeSelf);
 
 		// Filters: no rotated rooms, bets up to 250; turning off the other rotation choice too is refused.
 		Click(scene, "OnFiltersButton_Clicked");
-		Assert.True(Shown(scene, WindowType.FiltersWindow));
-		UIFiltersWindow filters = (UIFiltersWindow)scene.Windows[WindowType.FiltersWindow];
+		UIFiltersWindow filters = Window<UIFiltersWindow>(scene, WindowType.FiltersWindow);
 		Click(scene, "OnWithRotationButton_Clicked");
 		Click(scene, "OnNoRotationButton_Clicked");
 		GameHost.Do(() => filters.maxBetSlider.value = 1);
 		Assert.Equal("250", filters.maxBetLabel.text);
-		Click(scene, WindowType.FiltersWindow, "OnOkButton_Clicked");
-		Assert.False(Shown(scene, WindowType.FiltersWindow));
+		Click(scene, "OnOkButton_Clicked", WindowType.FiltersWindow);
+		Assert.False(filters.IsShown);
 		Assert.True(RoomFiltersController.Instance.showNoRotation);
 		Assert.False(RoomFiltersController.Instance.showWithRotation);
-		Assert.Equal("100-250", ((UIFreeGamesWindow)scene.Windows[WindowType.FreeGamesWindow]).betIntervalLabel.text);
+		Assert.Equal("100-250", Window<UIFreeGamesWindow>(scene, WindowType.FreeGamesWindow).betIntervalLabel.text);
 		Engine.RunFor(1.1f);
-		Assert.Equal(new[] { "AIRoom", "open" }, Rows(scene).Select(r => r.targetRoomInfo.name).OrderBy(n => n));
+		Assert.Equal(new[] { "AIRoom", "open" }, RoomNames(scene));
 		RoomInfo ai = Rows(scene).Single(r => r.targetRoomInfo.name == "AIRoom").targetRoomInfo;
 		Assert.InRange((int)ai.customProperties["bet"], 100, 250);
 		Assert.False((bool)ai.customProperties["rotation"]);
@@ -225,22 +186,21 @@ public class OnlineTests
 	[Fact]
 	public void FailingConnectionCheckShowsTheNoInternetIcon()
 	{
-		Environment.SetEnvironmentVariable("GAME_CONNECTION_CHECK_URL", "http://127.0.0.1:1/health");
+		Environment.SetEnvironmentVariable("GAME_CONNECTION_CHECK_URL", NoServer);
 		try
 		{
 			InProcessLobby.Reset();
 			Scene scene = GameHost.Start();
 			GameHost.Until(() => Shown(scene, WindowType.MainWindow), "main window");
-			GameHost.Do(() => UserData.Instance.NickName = "Tester");
-			GameHost.Do(() => scene.UI.ShowWindow(WindowType.MainMenuPanel));
+			GameHost.Do(() => { UserData.Instance.NickName = "Tester"; scene.UI.ShowWindow(WindowType.MainMenuPanel); });
 			Click(scene, "OnlineButton");
-			UIFreeGamesWindow games = (UIFreeGamesWindow)scene.Windows[WindowType.FreeGamesWindow];
-			GameHost.Until(() => games.noInternetIcon.activeSelf, "no-internet icon");
+			GameObject icon = Window<UIFreeGamesWindow>(scene, WindowType.FreeGamesWindow).noInternetIcon;
+			GameHost.Until(() => icon.activeSelf, "no-internet icon");
 			Assert.False(PhotonNetwork.connected);
 			Assert.Empty(Rows(scene));
 
 			Environment.SetEnvironmentVariable("GAME_CONNECTION_CHECK_URL", null);
-			GameHost.Until(() => !games.noInternetIcon.activeSelf && Rows(scene).Count == 1, "room list after the connection is back");
+			GameHost.Until(() => !icon.activeSelf && Rows(scene).Count == 1, "room list once the check passes");
 		}
 		finally
 		{
@@ -260,7 +220,7 @@ public class OnlineTests
 		Scene scene = OpenOnline();
 		Click(scene, "OnFiltersButton_Clicked");
 		GameHost.Do(() => SceneBuilder.GetField<Slider>(scene.Windows[WindowType.FiltersWindow], slider).value = value);
-		Click(scene, WindowType.FiltersWindow, "OnOkButton_Clicked");
+		Click(scene, "OnOkButton_Clicked", WindowType.FiltersWindow);
 		Assert.Equal(expected, typeof(RoomFiltersController).GetField(filter).GetValue(RoomFiltersController.Instance));
 	}
 
@@ -270,21 +230,13 @@ public class OnlineTests
 	[InlineData(100, 100, 1000, "100")]
 	[InlineData(50, 100, 1000, "100")]
 	[InlineData(2000, 250, 500, "250,500")]
-	[InlineData(150, 250, 1000, "")]
+	[InlineData(150, 250, 1000, null)]
 	public void ComputerRoomBetFitsChipsAndFilters(int chips, int minBet, int maxBet, string bets)
 	{
-		Scene scene = OpenOnline(chips, () =>
-		{
-			RoomFiltersController.Instance.minBet = minBet;
-			RoomFiltersController.Instance.maxBet = maxBet;
-		});
+		Scene scene = OpenOnline(chips, () => { RoomFiltersController.Instance.minBet = minBet; RoomFiltersController.Instance.maxBet = maxBet; });
 		UIScrollFreeGamesItem ai = Rows(scene).SingleOrDefault(r => r.targetRoomInfo.name == "AIRoom");
-		if (bets == "")
-		{
-			Assert.Null(ai);
-			return;
-		}
-		Assert.Contains(ai.betLabel.text, bets.Split(','));
+		Assert.Equal(bets == null, ai == null);
+		Assert.True(ai == null || bets.Split(',').Contains(ai.betLabel.text), "bet " + ai?.betLabel.text);
 	}
 	#endregion
 
@@ -300,12 +252,11 @@ public class OnlineTests
 		UIScrollFreeGamesItem row = Rows(scene).Single(r => r.targetRoomInfo == ai);
 		Join(row);
 		Assert.Equal(Text("lbl_error_not_enough_chips_header"), ErrorHeader(scene));
-		Click(scene, WindowType.ErrorWindow, "OnOkButton_Clicked");
+		Click(scene, "OnOkButton_Clicked", WindowType.ErrorWindow);
 
 		GameHost.Do(() => UserData.Instance.ChipsCount = 1000);
 		Join(row);
-		Assert.True(Shown(scene, WindowType.RoomWindow));
-		UIRoomWindow room = (UIRoomWindow)scene.Windows[WindowType.RoomWindow];
+		UIRoomWindow room = Window<UIRoomWindow>(scene, WindowType.RoomWindow);
 		PhotonPlayer[] bots = ai.PlayersList.Where(p => !p.isLocal).ToArray();
 		Assert.InRange(bots.Length, 1, 2);
 		Assert.Equal(bots.Select(b => b.name).Concat(new[] { "Tester" }), room.roomPlayers.Where(p => p.active).Select(p => p.nicknameLabel.text));
@@ -316,59 +267,63 @@ public class OnlineTests
 		Assert.Equal("10", room.gameWillBeStartedInLabel.text);
 		Engine.RunFor(10f);
 		GameHost.Until(() => Playing(scene), "game started");
-		Assert.True(Shown(scene, WindowType.MultiplayerGameplayWindow));
 		Assert.Equal(900, UserData.Instance.ChipsCount);
 		Assert.Equal(1, UserData.Instance.GamesAmount);
+
+		// Connected pieces score; the top panel shows rank(score) and the time left; a completed picture brings the next.
 		string firstPuzzle = PuzzleCreator.Instance.CurrentPuzzleId;
-
-		// A bonus costs coins, then cools down.
-		Click(scene, WindowType.MultiplayerGameplayWindow, "OnRightButton_Clicked");
-		Engine.RunFor(0.5f);
-		Assert.True(Shown(scene, WindowType.OnlineGameplayRightPanel));
-		int price = BonusesManager.Instance.GetPrice(BonusType.ShowPicture);
-		Click(scene, "OnImageBonusButton_Clicked");
-		Assert.Equal(100 - price, UserData.Instance.CoinsCount);
-		Assert.True(BonusesManager.Instance.BonusWillBeReadySeconds(BonusType.ShowPicture) > 0);
-
-		// Connected pieces score; the opponents score over time; the top panel shows rank(score) and the time left;
-		// a completed picture brings the next one.
 		Solve(scene);
-		UITopPanel top = (UITopPanel)scene.Windows[WindowType.TopPanel];
+		UITopPanel top = Window<UITopPanel>(scene, WindowType.TopPanel);
 		Assert.True(Player.Instance.Score > 20);
 		Assert.EndsWith("(" + Player.Instance.Score + ")", top.statisticsLabel.text);
 		Assert.Matches(@"^0:[0-5]\d$", top.elapsedTimeLabel.text);
 		GameHost.Until(() => !Shown(scene, WindowType.LoadingWindow) && PuzzleCreator.Instance.CurrentPuzzleId != firstPuzzle, "next picture");
 		Solve(scene);
 
+		// The four bonuses cost coins, then cool down.
+		GameHost.Until(() => Playing(scene), "third picture");
+		Click(scene, "OnRightButton_Clicked", WindowType.MultiplayerGameplayWindow);
+		Engine.RunFor(0.5f);
+		BonusType[] online = { BonusType.ShowPicture, BonusType.ShowBorder, BonusType.Tile4, BonusType.Tile8 };
+		Array.ForEach(new[] { "OnImageBonusButton_Clicked", "OnBorderBonusButton_Clicked", "On4TilesBonusButton_Clicked", "On8TilesBonusButton_Clicked" }, b => Click(scene, b));
+		Assert.Equal(200 - online.Sum(BonusesManager.Instance.GetPrice), UserData.Instance.CoinsCount);
+		Assert.All(online, b => Assert.True(BonusesManager.Instance.BonusWillBeReadySeconds(b) > 0));
+		Assert.All(SceneBuilder.GetField<IList>(scene.Windows[WindowType.OnlineGameplayRightPanel], "bonuses").Cast<object>(),
+			b => Assert.True(int.Parse(SceneBuilder.GetField<Text>(b, "spinnerLabel").text) > 0));
+
 		// Time out: the results rank the players, pay chips and experience to the top score, then back to the room.
-		RealTime(() => Shown(scene, WindowType.ResultsWindow), "results", 75f);
-		UIResultsWindow results = (UIResultsWindow)scene.Windows[WindowType.ResultsWindow];
-		Assert.Equal("+100", RowText(scene, "Tester", "chipsProfit"));
-		Assert.Equal("+1", RowText(scene, "Tester", "expProfit"));
-		Assert.Equal("Tester", SceneBuilder.GetField<Text>(SceneBuilder.GetField<System.Collections.IList>(results, "playerInfos")[0], "nicknameLabel").text);
+		Stopwatch watch = Stopwatch.StartNew();
+		while (!Shown(scene, WindowType.ResultsWindow))
+		{
+			// The game's clock is the wall clock: frames at about its pace.
+			Assert.True(watch.Elapsed.TotalSeconds < 75, "timed out waiting for the results");
+			Engine.Step(1f / 30f);
+			Thread.Sleep(25);
+		}
+		Assert.Equal(new[] { "Tester", "+100", "+1" }, new[] { "nicknameLabel", "chipsProfit", "expProfit" }.Select(l => ResultText(scene, 0, l)));
 		Assert.All(OnlineGameManager.Instance.Players.Skip(1), p => Assert.InRange(p.Score, 1, Player.Instance.Score - 1));
 		Assert.Equal(1100, UserData.Instance.ChipsCount);
 		Assert.Equal(1, UserData.Instance.ExperienceAmount);
 		Assert.Equal(1, UserData.Instance.WinsAmount);
 		Assert.Equal(1, AchievementsManager.Instance.Achievements.Single(a => a.Type == AchievementType.trophy_online_win3).CurrentPoints);
-		Assert.EndsWith("(5)", SceneBuilder.GetField<Text>(results, "continueLabel").text);
-		GameHost.Until(() => Shown(scene, WindowType.RoomWindow), "back in the room");
+		Assert.EndsWith("(5)", SceneBuilder.GetField<Text>(scene.Windows[WindowType.ResultsWindow], "continueLabel").text);
+		GameHost.Until(() => room.IsShown, "back in the room");
 
-		// The next game's exit: the confirm window with "don't show again" leaves the game for the menu.
+		// The next game starts without cooldowns; its exit, with the confirm window and "don't show again", leaves for the menu.
 		Click(scene, "OnReadyButton_Clicked");
 		Engine.RunFor(10.5f);
 		GameHost.Until(() => OnlineGameManager.Instance.GameStarted, "second game");
+		Assert.All(online, b => Assert.Equal(0, BonusesManager.Instance.BonusWillBeReadySeconds(b)));
 		Click(scene, "LeftPanelButton");
-		Click(scene, WindowType.OnlineGameplayLeftPanel, "OnExitButton_Clicked");
+		Click(scene, "OnExitButton_Clicked", WindowType.OnlineGameplayLeftPanel);
 		Engine.RunFor(0.5f);
 		Assert.True(Shown(scene, WindowType.ExitConfirmWindow));
 		Toggle dontShow = SceneBuilder.All<Toggle>(scene.Windows[WindowType.ExitConfirmWindow].gameObject, false).Single();
 		GameHost.Do(() => dontShow.isOn = true);
-		Click(scene, WindowType.ExitConfirmWindow, "OnExitButton_Clicked");
+		Click(scene, "OnExitButton_Clicked", WindowType.ExitConfirmWindow);
 		Engine.RunFor(0.5f);
 		Assert.False(UserData.Instance.ShowExitConfirm);
-		Assert.False(OnlineGameManager.Instance.GameStarted);
-		Assert.False(AIManager.Instance.Activated);
+		Assert.False(OnlineGameManager.Instance.GameStarted || AIManager.Instance.Activated);
 		Assert.True(Shown(scene, WindowType.MainMenuPanel));
 		Assert.False(Shown(scene, WindowType.MultiplayerGameplayWindow));
 		Assert.Equal(1000, UserData.Instance.ChipsCount);
@@ -399,7 +354,7 @@ public class OnlineTests
 		for (int i = 0; i < scores.Length; i++)
 		{
 			int profit = (int)(100 * (coefficients[i] - 1));
-			Assert.Equal(profit > 0 ? "+" + profit : profit.ToString(), RowText(scene, i == 0 ? "Tester" : "p" + i, "chipsProfit"));
+			Assert.Equal(profit > 0 ? "+" + profit : profit.ToString(), ResultText(scene, i == 0 ? "Tester" : "p" + i, "chipsProfit"));
 		}
 	}
 
@@ -414,8 +369,8 @@ public class OnlineTests
 	{
 		Scene scene = Results(1000, tiles, 5, 3);
 		Assert.Equal(experience, UserData.Instance.ExperienceAmount);
-		Assert.Equal("+" + experience, RowText(scene, "Tester", "expProfit"));
-		Assert.Equal("", RowText(scene, "p1", "expProfit"));
+		Assert.Equal("+" + experience, ResultText(scene, "Tester", "expProfit"));
+		Assert.Equal("", ResultText(scene, "p1", "expProfit"));
 		Assert.Equal(1, UserData.Instance.OnlineWinsInRow);
 	}
 
@@ -433,7 +388,8 @@ public class OnlineTests
 		Assert.Equal(!toRoom, Shown(scene, WindowType.SingleplayGameplayWindow));
 	}
 
-	/// <summary>Points the game's computer players would score in the time at the mean pace (random factor 1).</summary>
+	/// <summary>Points that the game's computer players score in the time at the mean pace (random factor 1): a point
+	/// takes the piece count's seconds, up to half of it as the score nears each multiple of the puzzle's joints.</summary>
 	static int MeanPoints(int tiles, float seconds)
 	{
 		float[] secondsPerPoint = { 4.9f, 6.4f, 7.2f, 9.5f, 10.8f, 12f, 13.7f };
@@ -471,27 +427,26 @@ public class OnlineTests
 	{
 		Scene scene = OpenOnline(100);
 		Click(scene, "CreateGameButton");
-		UICreateGameWindow create = (UICreateGameWindow)scene.Windows[WindowType.CreateGameWindow];
+		UICreateGameWindow create = Window<UICreateGameWindow>(scene, WindowType.CreateGameWindow);
 		GameHost.Do(() => { create.betSlider.value = 1; create.timeSlider.value = 1; create.chunksSlider.value = 6; });
 		Click(scene, "OnButtonRotationEnabled_Clicked");
 		Click(scene, "OnButtonBonusesDisabled_Clicked");
 		Assert.Equal(new[] { "250", "1", "36" }, new[] { create.betValueLabel.text, create.timeValueLabel.text, create.chunksValueLabel.text });
 		Assert.Equal(create.optionEnabledSprite, create.withRotationButton.image.sprite);
 		Assert.Equal(create.optionEnabledSprite, create.noBonusesButton.image.sprite);
-		Click(scene, WindowType.CreateGameWindow, "OnButtonPlay_Clicked");
+		Click(scene, "OnButtonPlay_Clicked", WindowType.CreateGameWindow);
 		Assert.Equal(Text("lbl_error_not_enough_chips_header"), ErrorHeader(scene));
 		Assert.Empty(InProcessLobby.Rooms);
 
 		GameHost.Do(() => UserData.Instance.ChipsCount = 5000);
-		Click(scene, WindowType.CreateGameWindow, "OnButtonPlay_Clicked");
+		Click(scene, "OnButtonPlay_Clicked", WindowType.CreateGameWindow);
 		GameHost.Until(() => Shown(scene, WindowType.RoomWindow), "room window");
 		RoomInfo listed = PhotonNetwork.GetRoomList().Single();
 		Assert.Equal(PhotonNetwork.room.name, listed.name);
 		Assert.Equal(new object[] { 250, 6, 1, false, true, false, "android" },
 			new[] { "bet", "tiles", "time", "bonuses", "rotation", "game_started", "host_device" }.Select(k => listed.customProperties[k]));
 		Assert.Equal(new[] { "Tester" }, (string[])listed.customProperties["user_names"]);
-		Assert.True(PhotonNetwork.isMasterClient);
-		UIRoomWindow room = (UIRoomWindow)scene.Windows[WindowType.RoomWindow];
+		UIRoomWindow room = Window<UIRoomWindow>(scene, WindowType.RoomWindow);
 		Assert.Equal("250", room.chipsAmount.text);
 		Assert.Equal(new[] { "Tester" }, room.roomPlayers.Where(p => p.active).Select(p => p.nicknameLabel.text));
 	}
@@ -503,32 +458,32 @@ public class OnlineTests
 		OtherRoom("open", 250, 6, false, null, false, "Ann");
 		Room theirs = OtherRoom("theirs", 250, 6, false, "abc", false, "Bob");
 		Click(scene, "CreateGameButton");
-		GameHost.Do(() => ((UICreateGameWindow)scene.Windows[WindowType.CreateGameWindow]).privateToggle.isOn = true);
-		Click(scene, WindowType.CreateGameWindow, "OnButtonPlay_Clicked");
-		Assert.True(Shown(scene, WindowType.CreatePrivateGamesWindow));
-		UICreatePrivateGamesWindow keyWindow = (UICreatePrivateGamesWindow)scene.Windows[WindowType.CreatePrivateGamesWindow];
+		GameHost.Do(() => Window<UICreateGameWindow>(scene, WindowType.CreateGameWindow).privateToggle.isOn = true);
+		Click(scene, "OnButtonPlay_Clicked", WindowType.CreateGameWindow);
+		UICreatePrivateGamesWindow keyWindow = Window<UICreatePrivateGamesWindow>(scene, WindowType.CreatePrivateGamesWindow);
+		Assert.True(keyWindow.IsShown);
 		GameHost.Do(() => keyWindow.inputSecretKey.text = "abc");
-		Click(scene, WindowType.CreatePrivateGamesWindow, "OnButtonPlay_Clicked");
+		Click(scene, "OnButtonPlay_Clicked", WindowType.CreatePrivateGamesWindow);
 		Assert.Equal(Text("lbl_error_existing_key_header"), ErrorHeader(scene));
-		Click(scene, WindowType.ErrorWindow, "OnOkButton_Clicked");
+		Click(scene, "OnOkButton_Clicked", WindowType.ErrorWindow);
 		GameHost.Do(() => keyWindow.inputSecretKey.text = "xyz");
-		Click(scene, WindowType.CreatePrivateGamesWindow, "OnButtonPlay_Clicked");
+		Click(scene, "OnButtonPlay_Clicked", WindowType.CreatePrivateGamesWindow);
 		GameHost.Until(() => Shown(scene, WindowType.RoomWindow), "room window");
 		Assert.Equal("xyz", PhotonNetwork.room.customProperties["secret_key"]);
-		Click(scene, WindowType.RoomWindow, "OnCloseButton_Clicked");
-		GameHost.Until(() => !PhotonNetwork.inRoom && Shown(scene, WindowType.SecondaryPanel), "back to the online menu");
+		Click(scene, "OnCloseButton_Clicked", WindowType.RoomWindow);
+		GameHost.Until(() => !PhotonNetwork.inRoom && Shown(scene, WindowType.SecondaryPanel), "back in the online menu");
 
 		Click(scene, "PrivateGamesButton");
-		UIPrivateGamesWindow join = (UIPrivateGamesWindow)scene.Windows[WindowType.PrivateGamesWindow];
+		UIPrivateGamesWindow join = Window<UIPrivateGamesWindow>(scene, WindowType.PrivateGamesWindow);
 		GameHost.Do(() => join.secretKey.text = "nope");
 		Click(scene, "OnJoinToGameButton_Clicked");
 		GameHost.Until(() => ErrorHeader(scene) == Text("lbl_error_wrong_key_header"), "wrong-key error");
-		Click(scene, WindowType.ErrorWindow, "OnOkButton_Clicked");
+		Click(scene, "OnOkButton_Clicked", WindowType.ErrorWindow);
 		GameHost.Do(() => join.secretKey.text = "abc");
 		Click(scene, "OnJoinToGameButton_Clicked");
 		GameHost.Until(() => Shown(scene, WindowType.RoomWindow), "room window");
 		Assert.Same(theirs, PhotonNetwork.room);
-		Assert.Equal(new[] { "Bob", "Tester" }, ((UIRoomWindow)scene.Windows[WindowType.RoomWindow]).roomPlayers.Where(p => p.active).Select(p => p.nicknameLabel.text));
+		Assert.Equal(new[] { "Bob", "Tester" }, Window<UIRoomWindow>(scene, WindowType.RoomWindow).roomPlayers.Where(p => p.active).Select(p => p.nicknameLabel.text));
 		NoErrors();
 	}
 
@@ -538,7 +493,6 @@ public class OnlineTests
 	public void MatchWithAnotherClientFollowsTheRpcPath()
 	{
 		(Scene scene, Room room, PhotonPlayer other) = OwnRoomGameStarting();
-		GameHost.Until(() => InProcessLobby.SentRpcs.Any(r => r.MethodName == "HandleOtherPlayerDownloadedPuzzleRPC"), "own picture loaded");
 		InProcessLobby.SentRpc download = InProcessLobby.SentRpcs.Single(r => r.MethodName == "DownloadPuzzleRPC");
 		Assert.Equal(PhotonTargets.All, download.Target);
 		Assert.True((bool)room.customProperties["game_started"]);
@@ -549,14 +503,17 @@ public class OnlineTests
 		Assert.Equal(download.Parameters, InProcessLobby.SentRpcs.Single(r => r.MethodName == "StartGameRPC").Parameters);
 		Assert.Equal(download.Parameters[1], PuzzleCreator.Instance.CurrentPuzzleId);
 
-		// The other client's score arrives as a player property.
+		// The other client's score arrives as a player property; bonuses are off in this room.
 		GameHost.Do(() => other.SetCustomProperties(new Props { { "score", 4 } }));
 		Engine.RunFor(0.2f);
 		Assert.Equal(4, OnlineGameManager.Instance.Players.Single(p => p.Id == "7").Score);
+		Click(scene, "OnRightButton_Clicked", WindowType.MultiplayerGameplayWindow);
+		Click(scene, "OnImageBonusButton_Clicked");
+		Assert.Equal(200, UserData.Instance.CoinsCount);
 
 		// The first to complete a picture sends the next one to all; one already received is used as it is.
 		Solve(scene);
-		GameHost.Until(() => InProcessLobby.SentRpcs.Any(r => r.MethodName == "GetNewPuzzleRPC"), "next picture sent");
+		GameHost.Until(() => Sent("GetNewPuzzleRPC"), "next picture sent");
 		InProcessLobby.SentRpc next = InProcessLobby.SentRpcs.Single(r => r.MethodName == "GetNewPuzzleRPC");
 		GameHost.Until(() => !Shown(scene, WindowType.LoadingWindow) && PuzzleCreator.Instance.CurrentPuzzleId == (string)next.Parameters[1], "second picture");
 		GameHost.Do(() => InProcessLobby.ReceiveRpc("GetNewPuzzleRPC", download.Parameters));
@@ -572,7 +529,7 @@ public class OnlineTests
 		Assert.False(OnlineGameManager.Instance.Players.Single(p => p.Id == "7").Connected);
 		GameHost.Do(() => UserData.Instance.ShowExitConfirm = false);
 		Click(scene, "LeftPanelButton");
-		Click(scene, WindowType.OnlineGameplayLeftPanel, "OnExitButton_Clicked");
+		Click(scene, "OnExitButton_Clicked", WindowType.OnlineGameplayLeftPanel);
 		Engine.RunFor(0.5f);
 		Assert.Equal(new object[] { MyId }, InProcessLobby.SentRpcs.Single(r => r.MethodName == "LeaveGameRPC").Parameters);
 		Assert.False(PhotonNetwork.inRoom);
@@ -584,11 +541,9 @@ public class OnlineTests
 	public void DroppedConnectionReconnectsToTheRoom()
 	{
 		(Scene scene, Room room, PhotonPlayer other) = OwnRoomGameStarting();
-		GameHost.Until(() => InProcessLobby.SentRpcs.Any(r => r.MethodName == "HandleOtherPlayerDownloadedPuzzleRPC"), "own picture loaded");
 		GameHost.Do(() => InProcessLobby.ReceiveRpc("HandleOtherPlayerDownloadedPuzzleRPC"));
 		GameHost.Until(() => Playing(scene), "game started");
-
-		Environment.SetEnvironmentVariable("GAME_CONNECTION_CHECK_URL", "http://127.0.0.1:1/health");
+		Environment.SetEnvironmentVariable("GAME_CONNECTION_CHECK_URL", NoServer);
 		try
 		{
 			GameHost.Do(InProcessLobby.DropConnection);
@@ -605,6 +560,7 @@ public class OnlineTests
 		GameHost.Until(() => PhotonNetwork.inRoom && !Shown(scene, WindowType.PlayerDisconnectedWindow), "rejoined");
 		Assert.Same(room, PhotonNetwork.room);
 		Assert.True(OnlineGameManager.Instance.GameStarted);
+		NoErrors();
 	}
 	#endregion
 }

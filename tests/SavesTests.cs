@@ -6,13 +6,14 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
-using Xunit.Abstractions;
 
-public class SavesTests
+public class SavesTests : IDisposable
 {
-	static ITestOutputHelper Out;
-	public SavesTests(ITestOutputHelper o) { Out = o; }
-	static void Dump(Scene scene) { foreach (GridTile t in Tiles(scene)) Out.WriteLine(t.name + " " + t.transform.position + " home " + t.StartPosition + " free " + t.FreeToMove + " pins " + string.Join(",", t.Pins.Select(p => p.connectedWithBrother))); foreach (var e in Engine.ErrorLog) Out.WriteLine("ERR " + e); }
+	public void Dispose()
+	{
+		AndroidCamera.PickedPhotoPath = null;
+	}
+
 	#region Helpers
 	static string SaveFile { get { return Path.Combine(GameHost.DataPath, "savedGames"); } }
 
@@ -21,11 +22,7 @@ public class SavesTests
 	/// <summary>The games in the save file, oldest first.</summary>
 	static List<PuzzleSaveLoadInformation> Saved()
 	{
-		if (!File.Exists(SaveFile))
-		{
-			return new List<PuzzleSaveLoadInformation>();
-		}
-		return new IWConfigCachedContainer<PuzzleSaveLoadInformation>("puzzleSaveLoadInformations")
+		return !File.Exists(SaveFile) ? new List<PuzzleSaveLoadInformation>() : new IWConfigCachedContainer<PuzzleSaveLoadInformation>("puzzleSaveLoadInformations")
 			.Deserialize(IWConfig.Create(File.ReadAllText(SaveFile))).CachedElements.Values.ToList();
 	}
 
@@ -33,13 +30,21 @@ public class SavesTests
 
 	static T Field<T>(object target, string name) { return SceneBuilder.GetField<T>(target, name); }
 
+	static List<T> Rows<T>(UIBaseWindow window) { return SceneBuilder.All<T>(window.gameObject, false).ToList(); }
+
 	/// <summary>Presses the named button of a window, as the player taps it.</summary>
 	static void Click(UIBaseWindow window, string name)
 	{
 		GameHost.Do(() => SceneBuilder.All<Button>(window.gameObject, false).First(b => b.name == name).onClick.Invoke());
 	}
 
-	static void Click(Scene scene, string name) { GameHost.Do(() => scene.FindButton(name).onClick.Invoke()); }
+	/// <summary>A returning player opens the main menu and presses one of its buttons.</summary>
+	static void Menu(Scene scene, string button)
+	{
+		GameHost.Do(() => UserData.Instance.FirstLaunch = false);
+		GameHost.Do(scene.UI.PressTapClicked);
+		GameHost.Do(() => scene.FindButton(button).onClick.Invoke());
+	}
 
 	/// <summary>Presses a piece where no other lies over it, moves it to a world point and releases it there.</summary>
 	static void Drag(Scene scene, GridTile tile, Vector3 to)
@@ -119,14 +124,12 @@ public class SavesTests
 		Drag(scene, tiles[0], tiles[0].StartPosition);
 		Assert.False(tiles[0].FreeToMove);
 		Drag(scene, tiles[1], tiles[1].StartPosition);
-		Dump(scene);
 		PuzzleSaveLoadInformation game = Saved().Single();
 		Assert.Equal(new object[] { "nature", "nature_01", 3, false, false, 8 }, new object[] { game.TargetPackageId, game.TargetPuzzleId, game.TilesCount, game.RotationEnabled, game.Photo, game.ProgressPercents });
 
-		GameHost.Do(scene.UI.PressTapClicked);
-		Click(scene, "IncompletedPuzzlesButton");
+		Menu(scene, "IncompletedPuzzlesButton");
 		UIBaseWindow window = scene.Windows[WindowType.IncompletedPuzzlesWindow];
-		List<UIScrollIncompletedPuzzleItem> rows = SceneBuilder.All<UIScrollIncompletedPuzzleItem>(window.gameObject, false).ToList();
+		List<UIScrollIncompletedPuzzleItem> rows = Rows<UIScrollIncompletedPuzzleItem>(window);
 		Assert.Equal(9, rows.Count);
 		Assert.Equal(new[] { "9", "8%" }, new[] { Field<Text>(rows[0], "chunksCountLabel").text, Field<Text>(rows[0], "progressLabel").text });
 		GameHost.Until(() => Field<RawImage>(rows[0], "puzzleImage").texture != Field<Texture>(rows[0], "defaultSprite"), "preview");
@@ -174,14 +177,12 @@ public class SavesTests
 		Scene scene = StartGuidedPuzzle();
 		PuzzleSaveLoadInformation game = Saved()[0];
 		GameHost.Do(() => UserData.Instance.LastTilesCountValue = 2);
-		GameHost.Do(scene.UI.PressTapClicked);
-		Click(scene, "ChoosePackButton");
-		UIBaseWindow packs = scene.Windows[WindowType.ChoosePackWindow];
-		GameHost.Until(() => SceneBuilder.All<UIScrollChoosePackItem>(packs.gameObject, false).Any(r => Field<Button>(r, "packButton").interactable), "pack rows");
-		GameHost.Do(() => Field<Button>(SceneBuilder.All<UIScrollChoosePackItem>(packs.gameObject, false).First(), "packButton").onClick.Invoke());
-		UIBaseWindow pictures = scene.Windows[WindowType.ChoosePuzzleWindow];
-		GameHost.Until(() => pictures.IsShown && Field<Button>(SceneBuilder.All<UIScrollChoosePuzzleItem>(pictures.gameObject, false).First(), "puzzleButton").interactable, "picture rows");
-		GameHost.Do(() => Field<Button>(SceneBuilder.All<UIScrollChoosePuzzleItem>(pictures.gameObject, false).First(), "puzzleButton").onClick.Invoke());
+		Menu(scene, "ChoosePackButton");
+		UIBaseWindow packs = scene.Windows[WindowType.ChoosePackWindow], pictures = scene.Windows[WindowType.ChoosePuzzleWindow];
+		GameHost.Until(() => Rows<UIScrollChoosePackItem>(packs).Any(r => Field<Button>(r, "packButton").interactable), "pack rows");
+		GameHost.Do(() => Field<Button>(Rows<UIScrollChoosePackItem>(packs)[0], "packButton").onClick.Invoke());
+		GameHost.Until(() => pictures.IsShown && Field<Button>(Rows<UIScrollChoosePuzzleItem>(pictures)[0], "puzzleButton").interactable, "picture rows");
+		GameHost.Do(() => Field<Button>(Rows<UIScrollChoosePuzzleItem>(pictures)[0], "puzzleButton").onClick.Invoke());
 		UIBaseWindow configure = scene.Windows[WindowType.ConfigurePuzzleWindow];
 		GameHost.Until(() => Field<RawImage>(configure, "imgPreview").texture == scene.Camera.targetTexture && !Field<GameObject>(configure, "loadingIcon").activeSelf, "preview");
 
@@ -209,80 +210,64 @@ public class SavesTests
 	public void PhotoPuzzleFromPickedPicture()
 	{
 		Scene scene = Fresh();
-		GameHost.Do(() =>
+		GameHost.Do(() => UserData.Instance.LastTilesCountValue = 2);
+		AndroidCamera.PickedPhotoPath = WritePicture(1200, 1000);
+		Menu(scene, "PhotoPuzzleButton");
+		UIBaseWindow window = scene.Windows[WindowType.ConfigurePhotoPuzzleWindow];
+		Click(window, "OnGetImageFromGalleryButton_Clicked");
+		UIChoosePhotoAreaWindow area = (UIChoosePhotoAreaWindow)scene.Windows[WindowType.ChoosePhotoAreaWindow];
+		GameHost.Until(() => area.IsShown, "area window");
+		RectTransform topLeft = Field<RectTransform>(area, "topLeftBorderPointer"), bottomRight = Field<RectTransform>(area, "bottomRightBorderPointer");
+		float half = 850f / (1000f / 850f) / 2f;
+		Assert.Equal(new Vector3(-half, half, 0f), topLeft.localPosition);
+		Assert.Equal(new Vector3(half, -half, 0f), bottomRight.localPosition);
+
+		// The top-left corner dragged up-left by 30 pixels: the square grows, the opposite corner stays.
+		Engine.MouseMove(new Vector3(300f, 500f));
+		GameHost.Do(() => area.OnBorderPoint_BeginDrag(topLeft));
+		Engine.MouseMove(new Vector3(270f, 530f));
+		GameHost.Do(() => area.OnBorderPoint_Drag(topLeft));
+		Assert.Equal(new Vector3(-half - 30f, half + 30f, 0f), topLeft.localPosition);
+		Assert.Equal(-half - 30f, Field<RectTransform>(area, "bottomLeftBorderPointer").localPosition.x, 3);
+		Assert.Equal(half, bottomRight.localPosition.x, 3);
+		// The area dragged right and down.
+		Engine.MouseMove(new Vector3(640f, 360f));
+		GameHost.Do(area.OnDraggableArea_BeginDrag);
+		Engine.MouseMove(new Vector3(650f, 355f));
+		GameHost.Do(area.OnDraggableArea_Drag);
+		float scale = 1000f / 850f;
+		Assert.Equal(-half - 30f + 10f * scale, topLeft.localPosition.x, 3);
+		Assert.Equal(-half - 5f * scale, bottomRight.localPosition.y, 3);
+		int size = (int)((topLeft.localPosition.y - bottomRight.localPosition.y) * scale);
+		int startX = (int)((topLeft.localPosition.x + 510f) * scale), startY = (int)((bottomRight.localPosition.y + 425f) * scale);
+
+		Click(area, "OnOkButton_Clicked");
+		GameHost.Until(() => !scene.Windows[WindowType.LoadingWindow].IsShown && Field<RawImage>(window, "imgPreview").texture == scene.Camera.targetTexture, "photo preview");
+		Texture2D cropped = scene.Puzzle.texture;
+		Assert.Equal(new[] { 850, 850 }, new[] { cropped.width, cropped.height });
+		Assert.Equal(startX / 1199f, cropped.GetPixel(0, 0).r, 0.01f);
+		Assert.Equal((startX + size - 1) / 1199f, cropped.GetPixel(849, 849).r, 0.01f);
+		Assert.Equal((startY + size - 1) / 999f, cropped.GetPixel(849, 849).g, 0.01f);
+
+		Click(window, "Play");
+		GameHost.Until(() => Saved().Count == 1, "photo save");
+		PuzzleSaveLoadInformation game = Saved()[0];
+		Assert.Equal(new object[] { "photoPuzzlePackage", "photoPuzzle0", true }, new object[] { game.TargetPackageId, game.TargetPuzzleId, game.Photo });
+		Assert.True(File.Exists(PhotoFile("photoPuzzle0")));
+
+		scene = GameHost.Restart();
+		Rebuilt(scene, null);
+		Assert.True(scene.Puzzle.PhotoPuzzle);
+		Assert.Equal(850, scene.Puzzle.texture.width);
+		AssertAsSaved(scene, game);
+		// Each piece still loose is laid home (a chunk goes with it).
+		foreach (GridTile tile in Tiles(scene).Where(t => t.FreeToMove))
 		{
-			UserData.Instance.FirstLaunch = false;
-			UserData.Instance.LastTilesCountValue = 2;
-		});
-		string photo = WritePicture(1200, 1000);
-		AndroidCamera.PickedPhotoPath = photo;
-		try
-		{
-			GameHost.Do(scene.UI.PressTapClicked);
-			Click(scene, "PhotoPuzzleButton");
-			UIBaseWindow window = scene.Windows[WindowType.ConfigurePhotoPuzzleWindow];
-			Click(window, "OnGetImageFromGalleryButton_Clicked");
-			UIChoosePhotoAreaWindow area = (UIChoosePhotoAreaWindow)scene.Windows[WindowType.ChoosePhotoAreaWindow];
-			GameHost.Until(() => area.IsShown, "area window");
-			RectTransform topLeft = Field<RectTransform>(area, "topLeftBorderPointer"), bottomRight = Field<RectTransform>(area, "bottomRightBorderPointer");
-			float half = 850f / (1000f / 850f) / 2f;
-			Assert.Equal(new Vector3(-half, half, 0f), topLeft.localPosition);
-			Assert.Equal(new Vector3(half, -half, 0f), bottomRight.localPosition);
-
-			// The top-left corner dragged up-left by 30 pixels: the square grows, the opposite corner stays.
-			Engine.MouseMove(new Vector3(300f, 500f));
-			GameHost.Do(() => area.OnBorderPoint_BeginDrag(topLeft));
-			Engine.MouseMove(new Vector3(270f, 530f));
-			GameHost.Do(() => area.OnBorderPoint_Drag(topLeft));
-			Assert.Equal(new Vector3(-half - 30f, half + 30f, 0f), topLeft.localPosition);
-			Assert.Equal(-half - 30f, Field<RectTransform>(area, "bottomLeftBorderPointer").localPosition.x, 3);
-			Assert.Equal(half, bottomRight.localPosition.x, 3);
-			// The area dragged right and down.
-			Engine.MouseMove(new Vector3(640f, 360f));
-			GameHost.Do(area.OnDraggableArea_BeginDrag);
-			Engine.MouseMove(new Vector3(650f, 355f));
-			GameHost.Do(area.OnDraggableArea_Drag);
-			float scale = 1000f / 850f;
-			Assert.Equal(-half - 30f + 10f * scale, topLeft.localPosition.x, 3);
-			Assert.Equal(-half - 5f * scale, bottomRight.localPosition.y, 3);
-			int size = (int)((topLeft.localPosition.y - bottomRight.localPosition.y) * scale);
-			int startX = (int)((topLeft.localPosition.x + 510f) * scale), startY = (int)((bottomRight.localPosition.y + 425f) * scale);
-
-			Click(area, "OnOkButton_Clicked");
-			GameHost.Until(() => !scene.Windows[WindowType.LoadingWindow].IsShown && Field<RawImage>(window, "imgPreview").texture == scene.Camera.targetTexture, "photo preview");
-			Texture2D cropped = scene.Puzzle.texture;
-			Assert.Equal(new[] { 850, 850 }, new[] { cropped.width, cropped.height });
-			Assert.Equal(startX / 1199f, cropped.GetPixel(0, 0).r, 0.01f);
-			Assert.Equal((startX + size - 1) / 1199f, cropped.GetPixel(849, 849).r, 0.01f);
-			Assert.Equal((startY + size - 1) / 999f, cropped.GetPixel(849, 849).g, 0.01f);
-
-			Click(window, "Play");
-			GameHost.Until(() => Saved().Count == 1, "photo save");
-			PuzzleSaveLoadInformation game = Saved()[0];
-			Assert.Equal(new object[] { "photoPuzzlePackage", "photoPuzzle0", true }, new object[] { game.TargetPackageId, game.TargetPuzzleId, game.Photo });
-			Assert.True(File.Exists(PhotoFile("photoPuzzle0")));
-
-			scene = GameHost.Restart();
-			Rebuilt(scene, null);
-			Assert.True(scene.Puzzle.PhotoPuzzle);
-			Assert.Equal(850, scene.Puzzle.texture.width);
-			AssertAsSaved(scene, game);
-			foreach (GridTile tile in Tiles(scene))
-			{
-				if (tile.FreeToMove)
-				{
-					Drag(scene, tile, tile.StartPosition);
-				}
-			}
-			Dump(scene);
-			GameHost.Until(() => scene.Windows[WindowType.PuzzleCompletedPanel].IsShown, "completed");
-			Assert.Empty(Saved());
-			Assert.False(File.Exists(PhotoFile("photoPuzzle0")));
+			Drag(scene, tile, tile.StartPosition);
 		}
-		finally
-		{
-			AndroidCamera.PickedPhotoPath = null;
-		}
+		GameHost.Until(() => scene.Windows[WindowType.PuzzleCompletedPanel].IsShown, "completed");
+		Assert.Empty(Saved());
+		Assert.False(File.Exists(PhotoFile("photoPuzzle0")));
 	}
 
 	// J9: a picture under 850 pixels on a side shows the wrong-size error; a missing file is a failed pick.
@@ -294,26 +279,17 @@ public class SavesTests
 	{
 		Scene scene = Fresh();
 		AndroidCamera.PickedPhotoPath = width == 0 ? Path.Combine(GameHost.DataPath, "none.png") : WritePicture(width, height);
-		try
+		Menu(scene, "PhotoPuzzleButton");
+		UIBaseWindow window = scene.Windows[WindowType.ConfigurePhotoPuzzleWindow];
+		Click(window, "OnGetImageFromCameraButton_Clicked");
+		Assert.True(scene.Windows[WindowType.LoadingWindow].IsShown);
+		GameHost.Until(() => !scene.Windows[WindowType.LoadingWindow].IsShown, "pick answered");
+		Assert.False(scene.Windows[WindowType.ChoosePhotoAreaWindow].IsShown);
+		UIErrorWindow error = (UIErrorWindow)scene.Windows[WindowType.ErrorWindow];
+		Assert.Equal(width != 0, error.IsShown);
+		if (width != 0)
 		{
-			GameHost.Do(() => UserData.Instance.FirstLaunch = false);
-			GameHost.Do(scene.UI.PressTapClicked);
-			Click(scene, "PhotoPuzzleButton");
-			UIBaseWindow window = scene.Windows[WindowType.ConfigurePhotoPuzzleWindow];
-			Click(window, "OnGetImageFromCameraButton_Clicked");
-			Assert.True(scene.Windows[WindowType.LoadingWindow].IsShown);
-			GameHost.Until(() => !scene.Windows[WindowType.LoadingWindow].IsShown, "pick answered");
-			Assert.False(scene.Windows[WindowType.ChoosePhotoAreaWindow].IsShown);
-			UIErrorWindow error = (UIErrorWindow)scene.Windows[WindowType.ErrorWindow];
-			Assert.Equal(width != 0, error.IsShown);
-			if (width != 0)
-			{
-				Assert.Contains("850", error.bodyLabel.text);
-			}
-		}
-		finally
-		{
-			AndroidCamera.PickedPhotoPath = null;
+			Assert.Contains("850", error.bodyLabel.text);
 		}
 	}
 
@@ -321,12 +297,9 @@ public class SavesTests
 	static string WritePicture(int width, int height)
 	{
 		Texture2D texture = new Texture2D(width, height);
-		for (int y = 0; y < height; y++)
+		for (int i = 0; i < width * height; i++)
 		{
-			for (int x = 0; x < width; x++)
-			{
-				texture.SetPixel(x, y, new Color(x / (width - 1f), y / (height - 1f), 0f));
-			}
+			texture.SetPixel(i % width, i / width, new Color(i % width / (width - 1f), i / width / (height - 1f), 0f));
 		}
 		string path = Path.Combine(GameHost.DataPath, "picked.png");
 		File.WriteAllBytes(path, texture.EncodeToPNG());

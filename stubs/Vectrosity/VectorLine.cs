@@ -116,7 +116,9 @@ namespace Vectrosity
 				Vector3 h0 = p[i] + third + Offset(deviation, i, true);
 				Vector3 h1 = p[i + 1] - third + Offset(deviation, i + 1, false);
 				float v = 1f - u;
-				return v * v * v * p[i] + 3f * v * v * u * h0 + 3f * v * u * u * h1 + u * u * u * p[i + 1];
+				// Written as offsets from the start so a straight edge keeps its exact x (or y): the game reads
+				// the knob's side from the sign of that tiny difference.
+				return p[i] + 3f * v * v * u * (h0 - p[i]) + 3f * v * u * u * (h1 - p[i]) + u * u * u * (p[i + 1] - p[i]);
 			});
 		}
 
