@@ -19,14 +19,17 @@ public class PuzzleTests
 		return scene;
 	}
 
-	/// <summary>Opens the configure window on a picture as the picture list does (with the remembered piece count),
-	/// turns rotation on if asked and presses Play; returns once the pieces lie in the storage.</summary>
-	static void Play(Scene scene, string pack, string picture, int side, bool rotation = false)
+	/// <summary>Opens the configure window on a picture as the picture list does (with the remembered piece count and
+	/// distortion, the knob shape), turns rotation on if asked and presses Play; returns once the pieces lie in the
+	/// storage.</summary>
+	static void Play(Scene scene, string pack, string picture, int side, bool rotation = false, float distortion = 0f, int knob = 0)
 	{
 		UIBaseWindow window = scene.Windows[WindowType.ConfigurePuzzleWindow];
 		GameHost.Do(() =>
 		{
 			UserData.Instance.LastTilesCountValue = side;
+			UserData.Instance.LastDistortionValue = distortion;
+			scene.Puzzle.SelectedPinPrefabIndex = knob;
 			UIChoosePackWindow.CurrentPackId = pack;
 			UIChoosePuzzleWindow.CurrentPuzzleId = picture;
 			UIManager.Instance.ShowWindow(WindowType.ConfigurePuzzleWindow, new Dictionary<string, object>
@@ -79,10 +82,10 @@ public class PuzzleTests
 	/// null when the piece can't be reached.</summary>
 	static Vector3? Grip(GridTile tile)
 	{
-		Vector2 q = PuzzleCreator.Instance.grid.quadSize / 4f;
-		for (int i = 0; i < 9; i++)
+		Vector2 q = PuzzleCreator.Instance.grid.quadSize / 6f;
+		for (int i = 0; i < 25; i++)
 		{
-			Vector3 offset = new Vector3((i % 3 - 1) * q.x, (i / 3 - 1) * q.y);
+			Vector3 offset = new Vector3((i % 5 - 2) * q.x, (i / 5 - 2) * q.y);
 			if (Under(tile.transform.position + offset) == tile)
 			{
 				return offset;
@@ -271,6 +274,8 @@ public class PuzzleTests
 	}
 
 	#region Rules
+	/// <summary>The picture after the current one in catalog order (packs as the catalog lists them), the first after
+	/// the last; a photo puzzle is followed by the catalog's first picture.</summary>
 	[Theory]
 	[InlineData("nature", "nature_01", false, "nature_02")]
 	[InlineData("nature", "nature_03", false, "cities_01")]
@@ -279,6 +284,13 @@ public class PuzzleTests
 	public void NextPuzzleFollowsTheCatalogAndWrapsAround(string pack, string picture, bool photo, string next)
 	{
 		Scene scene = Started();
+		// The packs are loaded one by one first, as browsing them does, so their answers come in catalog order.
+		foreach (string id in new[] { "nature", "cities", "animals" })
+		{
+			bool loaded = false;
+			GameHost.Do(() => Catalog.Instance.GetImagesPacksCatalog(c => c.GetPackById(id, p => loaded = p != null)));
+			GameHost.Until(() => loaded, id);
+		}
 		string found = null;
 		GameHost.Do(() =>
 		{
@@ -290,6 +302,37 @@ public class PuzzleTests
 		});
 		GameHost.Until(() => found != null, "next puzzle");
 		Assert.Equal(next, found);
+	}
+
+	/// <summary>The pieces cover the picture exactly, each outline a simple loop, for every picture shape, distortion
+	/// and knob shape.</summary>
+	[Theory]
+	[InlineData("nature", "nature_03", 7, 0f, 1)]
+	[InlineData("nature", "nature_01", 5, 1f, 0)]
+	[InlineData("cities", "cities_02", 12, 0.5f, 1)]
+	public void ThePiecesCoverThePictureExactly(string pack, string picture, int side, float distortion, int knob)
+	{
+		Scene scene = Started();
+		Play(scene, pack, picture, side, distortion: distortion, knob: knob);
+		double total = 0;
+		foreach (GridTile tile in Tiles(scene))
+		{
+			Vector3[] v = tile.mesh.vertices;
+			int[] tr = tile.mesh.triangles;
+			double area = 0, outline = 0;
+			for (int k = 0; k < tr.Length; k += 3)
+			{
+				area += Math.Abs((v[tr[k + 1]].x - v[tr[k]].x) * (v[tr[k + 2]].y - v[tr[k]].y) - (v[tr[k + 2]].x - v[tr[k]].x) * (v[tr[k + 1]].y - v[tr[k]].y)) / 2;
+			}
+			List<Vector3> c = tile.info.GetVertices();
+			for (int k = 0; k < c.Count; k++)
+			{
+				outline += (c[k].x * c[(k + 1) % c.Count].y - c[(k + 1) % c.Count].x * c[k].y) / 2;
+			}
+			Assert.Equal(Math.Abs(outline), area, 1.0);
+			total += area;
+		}
+		Assert.Equal(scene.Puzzle.texture.width * scene.Puzzle.texture.height, total, 10.0);
 	}
 
 	/// <summary>Each piece gets its own storage slot beside the picture, inside the view, for pictures of every shape.</summary>
