@@ -268,6 +268,7 @@ public class PuzzleTests
 		Click(scene, "NextPuzzleButtonClicked");
 		GameHost.Until(() => scene.Puzzle.CurrentPuzzleId == "nature_02" && scene.Puzzle.solvingPuzzle, "next puzzle");
 		Scattered(scene);
+		GameHost.Until(() => !scene.Windows[WindowType.LoadingWindow].IsShown, "loading window hidden");
 		Assert.False(scene.Windows[WindowType.PuzzleCompletedPanel].IsShown);
 		Assert.Equal(1024, scene.Puzzle.texture.height);
 		Assert.Equal(4, Tiles(scene).Count());
