@@ -8,7 +8,7 @@ using UnityEngine.UI;
 
 public static class Program
 {
-	const string Help = "commands: windows | buttons | click <button> | tap | down <x> <y> | drag <x> <y> | up | wait <seconds> | quit";
+	const string Help = "commands: windows | buttons | pieces | click <button> | tap | down <x> <y> | drag <x> <y> | up | wait <seconds> | quit";
 
 	public static void Main(string[] args)
 	{
@@ -61,6 +61,14 @@ public static class Program
 					break;
 				case "buttons":
 					Console.WriteLine(string.Join(", ", SceneBuilder.All<Button>(scene.Root, false).Select(b => b.name).Distinct()));
+					break;
+				case "pieces":
+					// What the screen would show of the puzzle: each piece's place in screen pixels.
+					foreach (GridTile tile in SceneBuilder.All<GridTile>(scene.Root, false))
+					{
+						Vector3 at = scene.Camera.WorldToScreenPoint(tile.GetComponent<Renderer>().bounds.center);
+						Console.WriteLine(tile.name + " at " + (int)at.x + " " + (int)at.y + (tile.FreeToMove ? "" : " (fixed)"));
+					}
 					break;
 				case "click":
 					Button button = parts.Length > 1 ? scene.FindButton(parts[1]) : null;
