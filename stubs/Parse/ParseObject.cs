@@ -11,6 +11,8 @@ namespace Parse
     {
         internal readonly Dictionary<string, object> data = new Dictionary<string, object>();
         private readonly HashSet<string> changed = new HashSet<string>();
+        // Saves of one object go out one after another, in the order they were asked for.
+        private Task saving = Task.CompletedTask;
 
         public ParseObject(string className)
         {
@@ -60,8 +62,30 @@ namespace Parse
             return SaveAsync(null);
         }
 
+        internal Task SaveAsync(Dictionary<string, object> extra)
+        {
+            lock (data)
+            {
+                Task previous = saving;
+                saving = SaveAfter(previous, extra);
+                return saving;
+            }
+        }
+
+        private async Task SaveAfter(Task previous, Dictionary<string, object> extra)
+        {
+            try
+            {
+                await previous.ConfigureAwait(false);
+            }
+            catch
+            {
+            }
+            await SendSave(extra).ConfigureAwait(false);
+        }
+
         /// <summary>Sends the changed keys (plus extra ones), then takes the server's answer in.</summary>
-        internal async Task SaveAsync(Dictionary<string, object> extra)
+        private async Task SendSave(Dictionary<string, object> extra)
         {
             Dictionary<string, object> body;
             lock (data)
