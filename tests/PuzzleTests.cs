@@ -123,6 +123,16 @@ public class PuzzleTests
 		GameHost.Until(() => !GridTile.rotatedNow, "the turn");
 	}
 
+	/// <summary>Double clicks until the piece stands upright: four quarter turns at most.</summary>
+	static void TurnUpright(GridTile tile)
+	{
+		for (int turns = 0; Mathf.Abs(Angle(tile)) > 1f; turns++)
+		{
+			Assert.True(turns < 4, tile.name + " turns on a double click");
+			DoubleClick(tile);
+		}
+	}
+
 	static float Angle(GridTile tile)
 	{
 		return Mathf.DeltaAngle(0f, tile.transform.eulerAngles.z);
@@ -134,10 +144,7 @@ public class PuzzleTests
 		while (Tiles(scene).Any(t => t.FreeToMove))
 		{
 			GridTile tile = Tiles(scene).First(t => t.FreeToMove && Grip(t) != null);
-			while (Mathf.Abs(Angle(tile)) > 1f)
-			{
-				DoubleClick(tile);
-			}
+			TurnUpright(tile);
 			Drag(tile, tile.StartPosition);
 			Assert.False(tile.FreeToMove, tile.name + " fixed at home");
 		}
@@ -206,10 +213,7 @@ public class PuzzleTests
 		GridTile a = Tile(scene, 1, 1), b = Tile(scene, 1, 2);
 		foreach (GridTile tile in new[] { a, b })
 		{
-			while (Mathf.Abs(Angle(tile)) > 1f)
-			{
-				DoubleClick(tile);
-			}
+			TurnUpright(tile);
 		}
 		Vector3 spot = a.StartPosition + new Vector3(-80f, -150f);
 		Drag(a, spot);

@@ -205,7 +205,7 @@ namespace UnityEngine
 			var tri = m_Mesh.RawTriangles;
 			for (int i = 0; i + 2 < tri.Length; i += 3)
 				if (RayTriangle(ray, v[tri[i]], v[tri[i + 1]], v[tri[i + 2]], out float t) && t < distance) distance = t;
-			return distance <= maxDistance;
+			return !float.IsPositiveInfinity(distance) && distance <= maxDistance;
 		}
 
 		static bool RayTriangle(Ray r, Vector3 a, Vector3 b, Vector3 c, out float t)
