@@ -4,11 +4,13 @@ using System;
 using System.Linq;
 using System.Threading;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public static class Program
 {
-	const string Help = "commands: windows | buttons | pieces | click <button> | tap | down <x> <y> | drag <x> <y> | up | wait <seconds> | quit";
+	const string Help = "commands: windows | buttons | texts | pieces | click <button> [n] | slider <name> <value> [n] | toggle <name> [n] | type <name> <text> "
+		+ "| tap | down <x> <y> | drag <x> <y> | up | wait <seconds> | quit";
 
 	public static void Main(string[] args)
 	{
@@ -70,13 +72,36 @@ public static class Program
 						Console.WriteLine(tile.name + " at " + (int)at.x + " " + (int)at.y + (tile.FreeToMove ? "" : " (fixed)"));
 					}
 					break;
+				case "texts":
+					// What the screen shows: the text of every active label.
+					foreach (Text text in SceneBuilder.All<Text>(scene.UI.gameObject, false).Where(t => t.text.Length > 0))
+					{
+						Console.WriteLine(text.name + ": " + text.text);
+					}
+					break;
 				case "click":
-					Button button = parts.Length > 1 ? scene.FindButton(parts[1]) : null;
+					Button button = parts.Length > 1 ? scene.Find<Button>(parts[1], Nth(parts, 2)) : null;
 					if (button == null) Console.WriteLine("no such button on screen");
-					else button.onClick.Invoke();
+					else Act(() => button.OnPointerClick(new PointerEventData(EventSystem.current)));
+					break;
+				case "slider":
+					// A finger drags the handle: the value moves only on an interactable slider, and its events fire.
+					Slider slider = parts.Length > 2 ? scene.Find<Slider>(parts[1], Nth(parts, 3)) : null;
+					if (slider == null) Console.WriteLine("no such slider on screen");
+					else Act(() => { if (slider.IsInteractable()) slider.value = float.Parse(parts[2]); });
+					break;
+				case "toggle":
+					Toggle toggle = parts.Length > 1 ? scene.Find<Toggle>(parts[1], Nth(parts, 2)) : null;
+					if (toggle == null) Console.WriteLine("no such toggle on screen");
+					else Act(() => toggle.OnPointerClick(new PointerEventData(EventSystem.current)));
+					break;
+				case "type":
+					InputField field = parts.Length > 2 ? scene.Find<InputField>(parts[1]) : null;
+					if (field == null) Console.WriteLine("no such input field on screen");
+					else Act(() => { if (field.IsInteractable()) field.text = string.Join(" ", parts.Skip(2)); });
 					break;
 				case "tap":
-					scene.UI.PressTapClicked();
+					Act(scene.UI.PressTapClicked);
 					break;
 				case "down":
 					Engine.MouseDown(new Vector3(float.Parse(parts[1]), float.Parse(parts[2])));
@@ -95,6 +120,23 @@ public static class Program
 					break;
 			}
 		}
+	}
+
+	/// <summary>A player's action runs in a frame; an exception of a handler is logged and the game goes on, as Unity's
+	/// event system does.</summary>
+	static void Act(Action action)
+	{
+		Engine.Run(() =>
+		{
+			try { action(); }
+			catch (Exception e) { Debug.LogException(e); }
+		});
+	}
+
+	/// <summary>The optional place (from 1) of a control among those of the same name.</summary>
+	static int Nth(string[] parts, int index)
+	{
+		return parts.Length > index ? int.Parse(parts[index]) : 1;
 	}
 
 	static readonly System.Collections.Generic.Queue<string> pending = new System.Collections.Generic.Queue<string>();

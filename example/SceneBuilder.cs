@@ -24,7 +24,13 @@ public class Scene
 	/// <summary>Active buttons whose object has the given name, as a player finds them on screen.</summary>
 	public Button FindButton(string name)
 	{
-		return SceneBuilder.All<Button>(Root, false).FirstOrDefault(b => b.name == name);
+		return Find<Button>(name);
+	}
+
+	/// <summary>The n-th (from 1) active control whose object has the given name, as a player finds it on screen.</summary>
+	public T Find<T>(string name, int n = 1) where T : Component
+	{
+		return SceneBuilder.All<T>(Root, false).Where(c => c.name == name).Skip(n - 1).FirstOrDefault();
 	}
 }
 
@@ -77,7 +83,7 @@ public static class SceneBuilder
 		Camera camera = go.AddComponent<Camera>();
 		camera.orthographic = true;
 		camera.orthographicSize = 552.5f;
-		go.transform.position = new Vector3(0f, 0f, -100f);
+		go.transform.position = Vector3.zero;
 		CameraController controller = go.AddComponent<CameraController>();
 		controller.renderTexture = new RenderTexture(Screen.width, Screen.height, 24);
 		scene.Camera = camera;
@@ -142,7 +148,9 @@ public static class SceneBuilder
 	static void BuildManagers(Scene scene)
 	{
 		GameObject go = Child(scene.Root, "Managers");
-		// The profile loads first, before the trophies listen to its experience.
+		// Parse first, as the profile's setters reach it while it loads; the profile loads before the trophies listen
+		// to its experience.
+		Child(go, "ParseManager").AddComponent<ParseManager>();
 		Child(go, "UserData").AddComponent<UserData>();
 		Child(go, "BonusesManager").AddComponent<BonusesManager>();
 		AchievementsManager achievements = Child(go, "AchievementsManager").AddComponent<AchievementsManager>();
@@ -150,7 +158,6 @@ public static class SceneBuilder
 		GameObject online = Child(go, "OnlineGameManager");
 		OnlineGameManagerPhotonAdapter adapter = online.AddComponent<OnlineGameManagerPhotonAdapter>();
 		SetField(online.AddComponent<OnlineGameManager>(), "onlineGameManagerPhotonAdapter", adapter);
-		Child(go, "ParseManager").AddComponent<ParseManager>();
 		Child(go, "PurchasesManager").AddComponent<PurchasesManager>();
 		SetField(Child(go, "AnalyticsManager").AddComponent<AnalyticsManager>(), "trackingId", "UA-LOCAL-1");
 		Child(go, "AudioManager").AddComponent<AudioManager>();
@@ -215,11 +222,13 @@ public static class SceneBuilder
 		PuzzleUI(scene);
 	}
 
-	/// <summary>The tap area over the screen (first launch: the tutorial puzzle; later: the main menu), the completion
-	/// picture (hidden until a puzzle is done) with its show clip, and the gameplay right button's pulse.</summary>
+	/// <summary>The tap area over the screen (first launch: the tutorial puzzle; later: the main menu), the back panel's
+	/// button, the completion picture (hidden until a puzzle is done) with its show clip, and the gameplay right button's
+	/// pulse.</summary>
 	static void PuzzleUI(Scene scene)
 	{
 		OnClick(Child(scene.UI.gameObject, "PressTap"), scene.UI.PressTapClicked);
+		OnClick(Child(scene.Windows[WindowType.BackPanel].gameObject, "Back"), scene.UI.Back);
 		Animator completed = GetField<Animator>(scene.UI, "puzzleCompletedImg");
 		completed.AddState("PuzzleCompletedImgShow", 1f, null);
 		completed.gameObject.SetActive(false);
@@ -274,6 +283,12 @@ public static class SceneBuilder
 		Listen(create.timeSlider, create.OnSliderTime_ChangedValue);
 		Listen(create.chunksSlider, create.OnSliderChunks_ChangedValue);
 		create.privateToggle.onValueChanged.AddListener(create.OnTogglePrivate_Clicked);
+		// The typed keys: an input field shows what is typed in the label that the window reads.
+		foreach (Text key in new[] { ((UICreatePrivateGamesWindow)scene.Windows[WindowType.CreatePrivateGamesWindow]).inputSecretKey,
+			((UIPrivateGamesWindow)scene.Windows[WindowType.PrivateGamesWindow]).secretKey })
+		{
+			key.gameObject.AddComponent<InputField>().textComponent = key;
+		}
 		UIExitConfirmWindow exit = (UIExitConfirmWindow)scene.Windows[WindowType.ExitConfirmWindow];
 		((Toggle)Make(typeof(Toggle), exit.gameObject, "", "DontShowAgainToggle")).onValueChanged.AddListener(exit.OnDontShowAgainToggle_ChangedValue);
 
@@ -474,9 +489,11 @@ public static class SceneBuilder
 	}
 
 	/// <summary>A trophy row's claim button claims the row's trophy (bound to the row, so a cloned row's button calls
-	/// the clone).</summary>
+	/// the clone); the main menu's unclaimed count shows on its badge.</summary>
 	static void TrophiesWindow(Scene scene)
 	{
+		UIBaseWindow menu = scene.Windows[WindowType.MainMenuPanel];
+		GetField<Text>(menu, "unclaimedAchievementsCountLabel").transform.SetParent(GetField<GameObject>(menu, "unclaimedAchievementsIcon").transform, false);
 		UIItemsScroll scroll = GetField<UIItemsScroll>(scene.Windows[WindowType.AchievementsWindow], "achievementItemsScroll");
 		UIScrollItem row = GetField<List<UIScrollItem>>(scroll, "scrollItems")[0];
 		OnClick(GetField<GameObject>(row, "claimButton"), (UnityEngine.Events.UnityAction)Delegate.CreateDelegate(

@@ -91,6 +91,10 @@ public class CatalogTests
 		Assert.False(scene.Windows[WindowType.ChoosePackWindow].IsShown);
 		Assert.Equal("Cities", Field<Text>(pictures, "header").text);
 		Assert.All(Rows<UIScrollChoosePuzzleItem>(pictures), r => Assert.NotNull(Field<RawImage>(r, "puzzlePreviewImage").texture));
+		// The back panel's button returns to the pack list.
+		GameHost.Do(() => scene.FindButton("Back").OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null)));
+		Assert.False(pictures.IsShown);
+		Assert.True(scene.Windows[WindowType.ChoosePackWindow].IsShown);
 		Assert.Empty(Engine.ErrorLog);
 	}
 

@@ -280,12 +280,27 @@ public class OnlineTests
 		GameHost.Until(() => !Shown(scene, WindowType.LoadingWindow) && PuzzleCreator.Instance.CurrentPuzzleId != firstPuzzle, "next picture");
 		Solve(scene);
 
-		// The four bonuses cost coins, then cool down.
-		GameHost.Until(() => Playing(scene), "third picture");
+		// The 4-piece bonus brings loose neighbours to the screen's centre; they can be dragged home afterwards.
+		// The new picture shows whole before its pieces are scattered.
+		GameHost.Until(() => Playing(scene) && Tiles(scene).All(t => t.transform.position != t.StartPosition), "third picture scattered");
 		Click(scene, "OnRightButton_Clicked", WindowType.MultiplayerGameplayWindow);
 		Engine.RunFor(0.5f);
+		Dictionary<GridTile, Vector3> laidOut = Tiles(scene).ToDictionary(t => t, t => t.transform.position);
+		Click(scene, "On4TilesBonusButton_Clicked");
+		GameHost.Until(() => Playing(scene), "pieces at the centre");
+		GridTile[] moved = Tiles(scene).Where(t => ((Vector2)t.transform.position - (Vector2)laidOut[t]).magnitude > 1f).ToArray();
+		Assert.Equal(4, moved.Length);
+		Vector3 centre = scene.Camera.ViewportToWorldPoint(new Vector3(0.5f, 0.5f, moved[0].StartPosition.z));
+		Assert.All(moved, t => Assert.True(Vector3.Distance(t.transform.position, centre) < scene.Puzzle.grid.quadSize.magnitude * 2f, t.name + " far from the centre"));
+		foreach (GridTile tile in moved.Where(t => t.FreeToMove))
+		{
+			PuzzleTests.Drag(tile, tile.StartPosition);
+		}
+		Assert.All(moved, t => Assert.False(t.FreeToMove, t.name + " not fixed at home"));
+
+		// The four bonuses cost coins, then cool down.
 		BonusType[] online = { BonusType.ShowPicture, BonusType.ShowBorder, BonusType.Tile4, BonusType.Tile8 };
-		Array.ForEach(new[] { "OnImageBonusButton_Clicked", "OnBorderBonusButton_Clicked", "On4TilesBonusButton_Clicked", "On8TilesBonusButton_Clicked" }, b => Click(scene, b));
+		Array.ForEach(new[] { "OnImageBonusButton_Clicked", "OnBorderBonusButton_Clicked", "On8TilesBonusButton_Clicked" }, b => Click(scene, b));
 		Assert.Equal(200 - online.Sum(BonusesManager.Instance.GetPrice), UserData.Instance.CoinsCount);
 		Assert.All(online, b => Assert.True(BonusesManager.Instance.BonusWillBeReadySeconds(b) > 0));
 		Assert.All(SceneBuilder.GetField<IList>(scene.Windows[WindowType.OnlineGameplayRightPanel], "bonuses").Cast<object>(),

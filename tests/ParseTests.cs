@@ -183,13 +183,19 @@ public class ParseTests : IDisposable
 	}
 
 	[Fact]
-	public void StartPushesLastActivityDateOfTheLoggedInUser()
+	public void RestartOfTheLoggedInUserKeepsItsDataAndPushesLastActivityDate()
 	{
 		string account = NewAccount();
 		SignIn();
+		GameHost.Do(() =>
+		{
+			UserData.Instance.CoinsCount -= 30;
+			UserData.Instance.ExperienceAmount += 40;
+		});
 		var login = Rest(HttpMethod.Post, "/login", new { username = account, password = "1" });
 		Rest(HttpMethod.Put, "/users/" + login.GetProperty("objectId").GetString(), new { lastActivityDate = "long ago" }, login.GetProperty("sessionToken").GetString());
 		GameHost.Restart();
+		Assert.Equal(new[] { 70, 40 }, new[] { UserData.Instance.CoinsCount, UserData.Instance.ExperienceAmount });
 		GameHost.Until(() => ServerUser(account).GetProperty("lastActivityDate").GetString() != "long ago", "last activity pushed");
 		DateTime pushed = DateTime.Parse(ServerUser(account).GetProperty("lastActivityDate").GetString());
 		Assert.InRange((DateTime.Now - pushed).TotalMinutes, -1, 1);

@@ -95,7 +95,7 @@ public class PuzzleTests
 	}
 
 	/// <summary>Presses the mouse on the piece, drags it so its centre comes to the point and releases it.</summary>
-	static void Drag(GridTile tile, Vector3 to)
+	internal static void Drag(GridTile tile, Vector3 to)
 	{
 		Vector3 grip = Grip(tile) ?? throw new Xunit.Sdk.XunitException(tile.name + " is covered");
 		Vector3 from = Screen(tile.transform.position + grip), target = Screen(to + grip);

@@ -189,8 +189,10 @@ namespace UnityEngine.UI
 		[SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
 
 		public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
+		/// <summary>The label that shows the text.</summary>
+		public Text textComponent { get; set; }
 
-		/// <summary>Setting a different text raises onValueChanged.</summary>
+		/// <summary>Setting a different text shows it in textComponent and raises onValueChanged.</summary>
 		public string text
 		{
 			get { return m_Text; }
@@ -199,6 +201,7 @@ namespace UnityEngine.UI
 				string v = value ?? string.Empty;
 				if (m_Text == v) return;
 				m_Text = v;
+				if (textComponent != null) textComponent.text = v;
 				m_OnValueChanged.Invoke(v);
 			}
 		}
