@@ -214,10 +214,10 @@ public class MenusTests
 	public void ScoreTrophiesFollowExperience()
 	{
 		GameHost.Start();
-		GameHost.Do(() => UserData.Instance.ExperienceAmount = 1200);
+		GameHost.Do(() => GameEventsManager.Instance.CallEvent(GameEventType.ExpierenceChanged, new Dictionary<string, object> { { "exp", 1200 } }));
 		Assert.Equal((true, 1200), (Trophy(AchievementType.trophy_score1000).IsCompleted, Trophy(AchievementType.trophy_score5000).CurrentPoints));
 		// The value replaces the progress; a completed trophy keeps its completion.
-		GameHost.Do(() => UserData.Instance.ExperienceAmount = 300);
+		GameHost.Do(() => GameEventsManager.Instance.CallEvent(GameEventType.ExpierenceChanged, new Dictionary<string, object> { { "exp", 300 } }));
 		Assert.Equal((true, 300), (Trophy(AchievementType.trophy_score1000).IsCompleted, Trophy(AchievementType.trophy_score5000).CurrentPoints));
 		// Claimed but not completed adds nothing; completed and claimed adds its reward.
 		GameHost.Do(() => AchievementsManager.Instance.ClaimAchievement(Trophy(AchievementType.trophy_score5000)));
@@ -270,6 +270,14 @@ public class MenusTests
 			GameHost.Until(() => Shown(scene, WindowType.ErrorWindow), "error");
 			Assert.False(Shown(scene, WindowType.LoadingWindow) || UserData.Instance.ConnectedToGooglePlay);
 			Assert.Equal(Localized("lbl_no_internet_body"), ((UIErrorWindow)scene.Windows[WindowType.ErrorWindow]).bodyLabel.text);
+			// The online window's sign-in fails alike and leaves no loading window over the menu.
+			Click(scene, "OnOkButton_Clicked");
+			GameHost.Do(() => UIManager.Instance.ShowWindow(WindowType.MainMenuPanel));
+			Engine.RunFor(0.5f);
+			Click(scene, "OnlineButton");
+			Click(scene, "LoginViaGooglePlay");
+			GameHost.Until(() => Shown(scene, WindowType.ErrorWindow), "online sign-in error");
+			Assert.False(Shown(scene, WindowType.LoadingWindow));
 		});
 	}
 
@@ -352,11 +360,12 @@ public class MenusTests
 	}
 
 	[Fact]
-	public void ResetClearsPrefsAndFilesAndSignsOut()
+	public void ResetClearsPrefsFilesAndTrophiesAndSignsOut()
 	{
 		Scene scene = Menu();
 		GameHost.Do(() =>
 		{
+			GameEventsManager.Instance.CallEvent(GameEventType.PuzzleCompleted, new Dictionary<string, object> { { "tilesCount", 9 }, { "rotationEnabled", false }, { "userPhoto", false } });
 			GooglePlayConnection.instance.connect();
 			UserData.Instance.NickName = "Nick";
 			PlayerPrefs.SetString("locale", "ru");
@@ -368,6 +377,8 @@ public class MenusTests
 		Assert.Empty(Directory.GetFileSystemEntries(GameHost.DataPath));
 		Assert.True(!PlayerPrefs.HasKey("locale") && UserData.Instance.NickName == null && Parse.ParseUser.CurrentUser == null);
 		Assert.Equal(GPConnectionState.STATE_DISCONNECTED, GooglePlayConnection.state);
+		GameHost.Restart();
+		Assert.All(AchievementsManager.Instance.Achievements, a => Assert.Equal(0, a.CurrentPoints));
 	}
 
 	[Fact]
@@ -402,7 +413,7 @@ public class MenusTests
 		Assert.True(menu.IsShown && !F<GameObject>(menu, "hint").activeSelf);
 
 		// The badge counts the completed trophies not claimed yet.
-		GameHost.Do(() => UserData.Instance.ExperienceAmount = 5000);
+		GameHost.Do(() => GameEventsManager.Instance.CallEvent(GameEventType.ExpierenceChanged, new Dictionary<string, object> { { "exp", 5000 } }));
 		Assert.Equal((true, "2"), (F<GameObject>(menu, "unclaimedAchievementsIcon").activeSelf, F<Text>(menu, "unclaimedAchievementsCountLabel").text));
 	}
 

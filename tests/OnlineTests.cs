@@ -287,9 +287,10 @@ public class OnlineTests
 		Engine.RunFor(0.5f);
 		Dictionary<GridTile, Vector3> laidOut = Tiles(scene).ToDictionary(t => t, t => t.transform.position);
 		Click(scene, "On4TilesBonusButton_Clicked");
-		GameHost.Until(() => Playing(scene), "pieces at the centre");
-		GridTile[] moved = Tiles(scene).Where(t => ((Vector2)t.transform.position - (Vector2)laidOut[t]).magnitude > 1f).ToArray();
-		Assert.Equal(4, moved.Length);
+		// Arrived pieces take clicks again; a group whose first piece is the middle one lands at home and is fixed.
+		Func<GridTile[]> movedTiles = () => Tiles(scene).Where(t => ((Vector2)t.transform.position - (Vector2)laidOut[t]).magnitude > 1f).ToArray();
+		GameHost.Until(() => movedTiles().Length == 4 && movedTiles().All(t => !t.FreeToMove || t.GetComponent<Collider>().enabled), "pieces at the centre");
+		GridTile[] moved = movedTiles();
 		Vector3 centre = scene.Camera.ViewportToWorldPoint(new Vector3(0.5f, 0.5f, moved[0].StartPosition.z));
 		Assert.All(moved, t => Assert.True(Vector3.Distance(t.transform.position, centre) < scene.Puzzle.grid.quadSize.magnitude * 2f, t.name + " far from the centre"));
 		foreach (GridTile tile in moved.Where(t => t.FreeToMove))
@@ -320,7 +321,8 @@ public class OnlineTests
 		Assert.Equal(1100, UserData.Instance.ChipsCount);
 		Assert.Equal(1, UserData.Instance.ExperienceAmount);
 		Assert.Equal(1, UserData.Instance.WinsAmount);
-		Assert.Equal(1, AchievementsManager.Instance.Achievements.Single(a => a.Type == AchievementType.trophy_online_win3).CurrentPoints);
+		Assert.Equal(new[] { 1, 1 }, new[] { AchievementType.trophy_online_win3, AchievementType.trophy_score1000 }
+			.Select(t => AchievementsManager.Instance.Achievements.Single(a => a.Type == t).CurrentPoints));
 		Assert.EndsWith("(5)", SceneBuilder.GetField<Text>(scene.Windows[WindowType.ResultsWindow], "continueLabel").text);
 		GameHost.Until(() => room.IsShown, "back in the room");
 

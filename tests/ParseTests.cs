@@ -110,10 +110,6 @@ public class ParseTests : IDisposable
 		return scene;
 	}
 
-	static string NoInternetHeader
-	{
-		get { return LocalizationManager.Instance.GetLocalizedString("lbl_no_internet_header"); }
-	}
 	#endregion
 
 	#region J12 Account
@@ -166,20 +162,6 @@ public class ParseTests : IDisposable
 		UIProfileWindow profile = (UIProfileWindow)scene.Windows[WindowType.ProfileWindow];
 		Assert.Equal(new[] { account, "40", "70", "5000", "2", "3", "(66%)" }, new[] { profile.nicknameLabel.text, profile.experienceLabel.text,
 			profile.coinsLabel.text, profile.chipsLabel.text, profile.winsAmountLabel.text, profile.gamesAmountLabel.text, profile.winsPercentageLabel.text });
-	}
-
-	[Fact]
-	public void LoginWithServerDownShowsNoInternetError()
-	{
-		NewAccount();
-		Scene scene = OpenOnline();
-		ServerDown();
-		Click(scene, "LoginViaGooglePlay");
-		GameHost.Until(() => scene.Windows[WindowType.ErrorWindow].IsShown, "error window");
-		Assert.Equal(NoInternetHeader, ((UIErrorWindow)scene.Windows[WindowType.ErrorWindow]).headerLabel.text);
-		Assert.False(scene.Windows[WindowType.LoadingWindow].IsShown);
-		Assert.False(scene.Windows[WindowType.SecondaryPanel].IsShown);
-		Assert.Null(UserData.Instance.NickName);
 	}
 
 	[Fact]

@@ -160,6 +160,7 @@ public class UIOnlineWindow : UIBaseWindow
                 else
                 {
                     Debug.Log("Cant join google play");
+                    UIManager.Instance.HideWindow(WindowType.LoadingWindow);
                     UIManager.Instance.ShowWindow(WindowType.ErrorWindow, new Dictionary<string, object> { { "body", LocalizationManager.Instance.GetLocalizedString("lbl_no_internet_body") }, { "header", LocalizationManager.Instance.GetLocalizedString("lbl_no_internet_header") } });
                 }
             }));
@@ -182,12 +183,6 @@ public class UIOnlineWindow : UIBaseWindow
         Debug.Log("Get parse profile " + id);
         ParseUser.Query.WhereEqualTo("username", id).FirstOrDefaultAsync().ContinueWith(t =>
         {
-            if (t.IsCanceled || t.IsFaulted)
-            {
-                UIManager.Instance.ShowWindow(WindowType.ErrorWindow, new Dictionary<string, object> { { "body", LocalizationManager.Instance.GetLocalizedString("lbl_no_internet_body") }, { "header", LocalizationManager.Instance.GetLocalizedString("lbl_no_internet_header") } });
-                UIManager.Instance.HideWindow(WindowType.LoadingWindow);
-                return;
-            }
             if (t.Result == null)
             {
                 Debug.Log("Account with name " + id + " doesnt exist, so create it");

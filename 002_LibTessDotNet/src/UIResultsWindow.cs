@@ -88,6 +88,7 @@ public class UIResultsWindow : UIBaseWindow {
                 // other result resets it to zero.
                 if (expOfResult != 0) {
                     IWSingletonMonoBehaviourAuto<UserData>.Instance.ExperienceAmount += expOfResult;
+                    IWSingletonMonoBehaviourAuto<GameEventsManager>.Instance.CallEvent(GameEventType.ExpierenceChanged, new Dictionary<string, object> { { "exp", IWSingletonMonoBehaviourAuto<UserData>.Instance.ExperienceAmount } });
                     IWSingletonMonoBehaviourAuto<UserData>.Instance.WinsAmount ++;
 					IWSingletonMonoBehaviourAuto<UserData>.Instance.OnlineWinsInRow ++;
                     IWSingletonMonoBehaviourAuto<GameEventsManager>.Instance.CallEvent(GameEventType.OnlineGameCompleted, null);

@@ -306,7 +306,6 @@ public class UserData : IWSingletonMonoBehaviourAuto<UserData>
                 ParseManager.Instance.UpdateParameter("experience", value);
             if (expChangedEvent != null)
                 expChangedEvent();
-            GameEventsManager.Instance.CallEvent(GameEventType.ExpierenceChanged, new Dictionary<string, object> { { "exp", expAmount } });
         }
     }
 
