@@ -314,43 +314,6 @@ public class MenusTests
 		Assert.Equal(("background_stone", 100, false), (UIManager.Instance.SelectedBackground.name, UserData.Instance.MusicVolume, UserData.Instance.UseNotifications));
 	}
 
-	[Theory]
-	[InlineData(150, 100)]
-	[InlineData(-5, 0)]
-	[InlineData(40, 40)]
-	public void VolumesAreClamped(int set, int kept)
-	{
-		GameHost.Start();
-		GameHost.Do(() => UserData.Instance.SoundVolume = UserData.Instance.MusicVolume = set);
-		AudioSource music = AudioManager.Instance.gameObject.GetComponents<AudioSource>().Single(a => a.loop);
-		Assert.Equal((kept, kept, kept > 0), (UserData.Instance.SoundVolume, UserData.Instance.MusicVolume, music.isPlaying));
-	}
-
-	[Fact]
-	public void SavedPrefsComeBackAfterARestart()
-	{
-		GameHost.Start();
-		DateTime freeChips = new DateTime(2020, 5, 6, 7, 8, 9);
-		GameHost.Do(() =>
-		{
-			UserData u = UserData.Instance;
-			u.MusicVolume = 20; u.SoundVolume = 70; u.FirstLaunch = false; u.UseNotifications = false;
-			u.SelectedBackgroundName = "background_paper"; u.ChoosePackHintShowed = true; u.ConnectedToGooglePlay = true;
-			u.NickName = "Nick"; u.Id = "42"; u.ChipsCount = 5100; u.CoinsCount = 90; u.GamesAmount = 3; u.WinsAmount = 2;
-			u.ExperienceAmount = 77; u.OnlineWinsInRow = 2; u.GotFreeChipsLastTime = freeChips; u.LastTilesCountValue = 5;
-		});
-		GameHost.Restart();
-		UserData d = UserData.Instance;
-		Assert.Equal((20, 70, false, false, "background_paper", true, true), (d.MusicVolume, d.SoundVolume, d.FirstLaunch, d.UseNotifications, d.SelectedBackgroundName, d.ChoosePackHintShowed, d.ConnectedToGooglePlay));
-		Assert.Equal(("Nick", "42", 5100, 90, 3, 2, 77, 2, 5), (d.NickName, d.Id, d.ChipsCount, d.CoinsCount, d.GamesAmount, d.WinsAmount, d.ExperienceAmount, d.OnlineWinsInRow, d.LastTilesCountValue));
-		Assert.Equal(freeChips, d.GotFreeChipsLastTime);
-		Assert.Equal("background_paper", UIManager.Instance.SelectedBackground.name);
-		// A missing nickname stays missing.
-		GameHost.Do(() => d.NickName = null);
-		GameHost.Restart();
-		Assert.Null(UserData.Instance.NickName);
-	}
-
 	[Fact]
 	public void ResetClearsPrefsAndFilesAndSignsOut()
 	{

@@ -290,6 +290,9 @@ public class OnlineTests
 		Assert.All(online, b => Assert.True(BonusesManager.Instance.BonusWillBeReadySeconds(b) > 0));
 		Assert.All(SceneBuilder.GetField<IList>(scene.Windows[WindowType.OnlineGameplayRightPanel], "bonuses").Cast<object>(),
 			b => Assert.True(int.Parse(SceneBuilder.GetField<Text>(b, "spinnerLabel").text) > 0));
+		// The tile bonuses, lasting no time, end on the next frame; the picture and the border stay on.
+		Engine.Step();
+		Assert.Equal(new[] { true, true, false, false }, online.Select(BonusesManager.Instance.BonusIsActivated));
 
 		// Time out: the results rank the players, pay chips and experience to the top score, then back to the room.
 		Stopwatch watch = Stopwatch.StartNew();

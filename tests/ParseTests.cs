@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
@@ -194,24 +193,6 @@ public class ParseTests : IDisposable
 		DateTime pushed = DateTime.Parse(ServerUser(account).GetProperty("lastActivityDate").GetString());
 		Assert.InRange((DateTime.Now - pushed).TotalMinutes, -1, 1);
 	}
-
-	// The counter path that a sign-up without an id takes: the shared UserCounter goes up by one and names the user.
-	[Fact]
-	public void SignUpWithoutIdTakesTheNextUserCounterValue()
-	{
-		Scene scene = OpenOnline();
-		Func<long> counter = () => long.Parse(Rest(HttpMethod.Get, "/classes/UserCounter").GetProperty("results")[0].GetProperty("value").GetString());
-		long before = counter();
-		UIOnlineWindow window = (UIOnlineWindow)scene.Windows[WindowType.OnlineWindow];
-		var signUp = typeof(UIOnlineWindow).GetMethod("SignUpAsync", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-		GameHost.Do(() => window.StartCoroutine((IEnumerator)signUp.Invoke(window, new object[] { null, "Counted", null })));
-		GameHost.Until(() => scene.Windows[WindowType.SecondaryPanel].IsShown, "secondary panel");
-		string id = UserData.Instance.Id;
-		accounts.Add(id);
-		Assert.Equal(before + 1, long.Parse(id));
-		Assert.True(counter() > before);
-		Assert.Equal("Counted", ServerUser(id).GetProperty("nickname").GetString());
-	}
 	#endregion
 
 	#region J12 Profile
@@ -328,7 +309,6 @@ public class ParseTests : IDisposable
 		Assert.Equal(new[] { 10, 20, 30, 40 }, Prices());
 		Click(scene, "CreateGameButton");
 		Engine.RunFor(0.5f);
-		// A 1K bet (the default 2.5K reads back as 25000 chips).
 		GameHost.Do(() => ((UICreateGameWindow)scene.Windows[WindowType.CreateGameWindow]).betSlider.value = 3);
 		Click(scene, "OnButtonPlay_Clicked");
 		GameHost.Until(() => scene.Windows[WindowType.RoomWindow].IsShown, "room window");

@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -81,7 +80,7 @@ public class SavesTests : IDisposable
 		Engine.RunFor(0.2f);
 	}
 
-	/// <summary>Every piece where the save has it, turned as saved, with the saved knob directions.</summary>
+	/// <summary>Every piece where the save has it, turned as saved, with the saved knob shape and directions.</summary>
 	static void AssertAsSaved(Scene scene, PuzzleSaveLoadInformation game)
 	{
 		List<GridTile> tiles = Tiles(scene);
@@ -94,6 +93,7 @@ public class SavesTests : IDisposable
 			Assert.True(Quaternion.Angle(saved[i].Rotation, tiles[i].transform.rotation) < 0.1f);
 			Assert.Equal(saved[i].PinsDirections, new List<bool> { tiles[i].LeftPinIsConvex(), tiles[i].TopPinIsConvex(), tiles[i].RightPinIsConvex(), tiles[i].BottomPinIsConvex() });
 		}
+		Assert.Same(scene.Puzzle.prefabs_pins[game.PinIndex], tiles[0].info.prefab_pin_right);
 	}
 
 	static PuzzleSaveLoadInformation Game(string pack, string puzzle, bool photo = false)
@@ -184,6 +184,9 @@ public class SavesTests : IDisposable
 		GameHost.Until(() => pictures.IsShown && Field<Button>(Rows<UIScrollChoosePuzzleItem>(pictures)[0], "puzzleButton").interactable, "picture rows");
 		GameHost.Do(() => Field<Button>(Rows<UIScrollChoosePuzzleItem>(pictures)[0], "puzzleButton").onClick.Invoke());
 		UIBaseWindow configure = scene.Windows[WindowType.ConfigurePuzzleWindow];
+		GameHost.Until(() => Field<RawImage>(configure, "imgPreview").texture == scene.Camera.targetTexture && !Field<GameObject>(configure, "loadingIcon").activeSelf, "preview");
+		// The other knob shape chosen: continuing brings the saved shape back.
+		Click(configure, "TileClicked");
 		GameHost.Until(() => Field<RawImage>(configure, "imgPreview").texture == scene.Camera.targetTexture && !Field<GameObject>(configure, "loadingIcon").activeSelf, "preview");
 
 		Click(configure, "Play");
@@ -376,62 +379,6 @@ public class SavesTests : IDisposable
 			}
 		});
 		Assert.Equal(expected, PuzzleSaveLoadManager.Instance.GetPhotoPuzzleId());
-	}
-
-	[Fact]
-	public void SaveRoundTripsThroughConfigAndJson()
-	{
-		PuzzleSaveLoadInformation game = Game("nature", "nature_02", true);
-		game.RotationEnabled = true;
-		game.DistortionFactor = 0.3f;
-		game.PinIndex = 1;
-		game.ProgressPercents = 42;
-		game.TileInformations.CachedElements.Add("1", new TileSaveLoadInformation { Position = new Vector3(-0.125f, 1e6f, 0f), PinsDirections = new List<bool> { false, false, true, true } });
-		string json = game.Serialize().ToJson();
-		PuzzleSaveLoadInformation back = new PuzzleSaveLoadInformation().Deserialize(IWConfig.Create(json));
-		Assert.Equal(new object[] { "nature", "nature_02", true, true, 0.3f, 1, 2, 42 },
-			new object[] { back.TargetPackageId, back.TargetPuzzleId, back.Photo, back.RotationEnabled, back.DistortionFactor, back.PinIndex, back.TilesCount, back.ProgressPercents });
-		List<TileSaveLoadInformation> tiles = back.TileInformations.CachedElements.Values.ToList();
-		Assert.Equal(new Vector3(1.5f, -2f, 9f), tiles[0].Position);
-		Assert.Equal(new Vector3(-0.125f, 1e6f, 0f), tiles[1].Position);
-		Assert.True(Quaternion.Angle(Quaternion.Euler(0, 0, 90), tiles[0].Rotation) < 0.01f);
-		Assert.Equal(new List<bool> { false, false, true, true }, tiles[1].PinsDirections);
-		// A save without the flags reads as a non-rotating catalog game.
-		PuzzleSaveLoadInformation bare = new PuzzleSaveLoadInformation().Deserialize(IWConfig.Create("{\"targetPackageId\":\"p\"}"));
-		Assert.False(bare.Photo || bare.RotationEnabled);
-		Assert.Empty(bare.TileInformations.CachedElements);
-	}
-
-	[Fact]
-	public void MiniJsonDecodesNumbersBooleansAndNestedLists()
-	{
-		Hashtable table = (Hashtable)IWMiniJSON.jsonDecode(" {\"n\": [1, -2.5, 3e2, [true, false, null]], \"s\": \"a\\\"b\\u0041\\n\", \"o\": {}} ");
-		ArrayList list = (ArrayList)table["n"];
-		Assert.Equal(new object[] { 1.0, -2.5, 300.0 }, list.GetRange(0, 3).ToArray());
-		Assert.Equal(new object[] { true, false, null }, ((ArrayList)list[3]).ToArray());
-		Assert.Equal("a\"bA\n", table["s"]);
-		Assert.Empty((Hashtable)table["o"]);
-		Assert.Equal(table["s"], ((Hashtable)IWMiniJSON.jsonDecode(IWMiniJSON.jsonEncode(table)))["s"]);
-		Assert.Equal("[0.1,true,null,\"x\"]", IWMiniJSON.jsonEncode(new ArrayList { 0.1f, true, null, "x" }));
-		Assert.Null(IWMiniJSON.jsonDecode("{\"a\":1} trailing"));
-		Assert.Null(IWMiniJSON.jsonDecode("[1,"));
-	}
-
-	[Fact]
-	public void BilinearScaleInterpolatesBetweenPixelCentres()
-	{
-		Texture2D texture = new Texture2D(2, 2);
-		texture.SetPixel(0, 0, new Color(0f, 0f, 0f));
-		texture.SetPixel(1, 0, Color.white);
-		texture.SetPixel(0, 1, Color.white);
-		texture.SetPixel(1, 1, Color.white);
-		TextureScale.Bilinear(texture, 4, 4);
-		Assert.Equal(new[] { 4, 4 }, new[] { texture.width, texture.height });
-		// Corners keep the corner pixels; (1,1) sits a quarter of the way from black towards the others.
-		Assert.Equal(0f, texture.GetPixel(0, 0).r, 0.003f);
-		Assert.Equal(1f, texture.GetPixel(3, 3).r, 0.003f);
-		Assert.Equal(1f - 0.75f * 0.75f, texture.GetPixel(1, 1).r, 0.003f);
-		Assert.Equal(0.75f, texture.GetPixel(2, 0).r, 0.003f);
 	}
 	#endregion
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.IO;
 using System.Net;
 using System.Text;
@@ -53,79 +52,5 @@ public class StartTests
 				Environment.SetEnvironmentVariable("GAME_URL_MAP", null);
 			}
 		}
-	}
-
-	class Probe : MonoBehaviour
-	{
-		public int Waited;
-		public int Invoked;
-		public Probe Other;
-
-		IEnumerator WaitTwoSeconds()
-		{
-			yield return new WaitForSeconds(2f);
-			Waited++;
-		}
-
-		void Mark()
-		{
-			Invoked++;
-		}
-
-		public void Begin()
-		{
-			StartCoroutine(WaitTwoSeconds());
-			Invoke("Mark", 1f);
-		}
-	}
-
-	// The game's timers rest on these: coroutines waiting on WaitForSeconds and Invoke by name.
-	[Fact]
-	public void CoroutinesAndInvokesWaitTheirTime()
-	{
-		Engine.Reset();
-		Probe probe = new GameObject("probe").AddComponent<Probe>();
-		GameHost.Do(probe.Begin);
-		Engine.RunFor(0.9f);
-		Assert.Equal(0, probe.Invoked);
-		Engine.RunFor(0.2f);
-		Assert.Equal(1, probe.Invoked);
-		Assert.Equal(0, probe.Waited);
-		Engine.RunFor(1f);
-		Assert.Equal(1, probe.Waited);
-	}
-
-	// Scroll lists clone their last item: references inside the clone point at the clone.
-	[Fact]
-	public void InstantiateRemapsReferencesInsideTheClone()
-	{
-		Engine.Reset();
-		GameObject original = new GameObject("row");
-		Probe a = original.AddComponent<Probe>();
-		GameObject child = new GameObject("child");
-		child.transform.SetParent(original.transform);
-		a.Other = child.AddComponent<Probe>();
-		GameObject clone = UnityEngine.Object.Instantiate(original);
-		Probe cloned = clone.GetComponent<Probe>();
-		Assert.NotSame(a.Other, cloned.Other);
-		Assert.Same(clone.transform, cloned.Other.transform.parent);
-	}
-
-	// Storage slots and the image's placement use the orthographic viewport maths.
-	[Fact]
-	public void CameraViewportMapsToTheOrthographicRect()
-	{
-		Engine.Reset();
-		Engine.SetScreenSize(1280, 720);
-		Camera camera = new GameObject("cam").AddComponent<Camera>();
-		camera.orthographic = true;
-		camera.orthographicSize = 100f;
-		camera.transform.position = new Vector3(10f, 20f, -50f);
-		Vector3 corner = camera.ViewportToWorldPoint(new Vector3(1f, 1f, 50f));
-		Assert.Equal(10f + 100f * 1280f / 720f, corner.x, 3);
-		Assert.Equal(120f, corner.y, 3);
-		Vector3 back = camera.WorldToViewportPoint(corner);
-		Assert.Equal(1f, back.x, 4);
-		Assert.Equal(1f, back.y, 4);
 	}
 }

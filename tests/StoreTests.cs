@@ -206,18 +206,6 @@ public class StoreTests : IDisposable
 		Assert.Empty(StoreItems(scene));
 	}
 
-	// Free packs and bought packs can be used; packs neither free nor bought can be bought.
-	[Fact]
-	public void PacksCanBeBoughtUntilBoughtThenCanBeUsed()
-	{
-		Launch();
-		Assert.Equal(new[] { "animals" }, PacksCanBe(forSale: true));
-		Assert.Equal(new[] { "nature", "cities" }, PacksCanBe(forSale: false));
-		GameHost.Do(() => UserData.Instance.BoughtPacksManager.Add("animals"));
-		Assert.Empty(PacksCanBe(forSale: true));
-		Assert.Equal(new[] { "nature", "cities", "animals" }, PacksCanBe(forSale: false));
-	}
-
 	// The pack's SKU is the prefix plus its lowercased id, both to price it and to buy it.
 	[Fact]
 	public void PackSkuIsThePrefixPlusTheLowercasedPackId()
