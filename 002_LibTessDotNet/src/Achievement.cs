@@ -24,38 +24,24 @@ public class Achievement
     #endregion
 
     #region Properties
-    public AchievementType Type { get { return type; } set { type = value; } }
+    public AchievementType Type { get { return type; } }
 
-    public int TargetPoints { get { return targetPoints; } set { targetPoints = value; } }
+    public int TargetPoints { get { return targetPoints; } }
 
     /// <summary>
     /// Points added to the player's score once the trophy is completed and claimed.
     /// </summary>
-    public int RewardPoints { get { return rewardPoints; } set { rewardPoints = value; } }
+    public int RewardPoints { get { return rewardPoints; } }
 
     /// <summary>
     /// Whether the list shows "current/target" while the trophy is not completed.
     /// </summary>
-    public bool ShowProgress { get { return showProgress; } set { showProgress = value; } }
+    public bool ShowProgress { get { return showProgress; } }
 
     public int CurrentPoints { get { return currentPoints; } set { currentPoints = value; } }
 
     public bool Claimed { get { return claimed; } set { claimed = value; } }
 
     public bool IsCompleted { get { return currentPoints >= targetPoints; } }
-    #endregion
-
-    #region Methods
-    public Achievement()
-    {
-    }
-
-    public Achievement(AchievementType type, int targetPoints, int rewardPoints, bool showProgress)
-    {
-        this.type = type;
-        this.targetPoints = targetPoints;
-        this.rewardPoints = rewardPoints;
-        this.showProgress = showProgress;
-    }
     #endregion
 }

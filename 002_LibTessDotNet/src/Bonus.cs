@@ -33,15 +33,12 @@ public abstract class Bonus
     /// When the bonus was last activated online; DateTime.MinValue (never) means no cooldown.
     /// </summary>
     public DateTime UseTime { get; set; }
-
-    public bool OnlineMode { get; private set; }
     #endregion
 
     #region Methods
     public virtual void Activate(bool onlineMode = false)
     {
         Activated = true;
-        OnlineMode = onlineMode;
         activationNumber++;
 
         if (onlineMode)
@@ -58,7 +55,6 @@ public abstract class Bonus
     public virtual void Deacivate()
     {
         Activated = false;
-        OnlineMode = false;
     }
 
     /// <summary>

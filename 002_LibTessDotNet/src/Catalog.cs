@@ -26,8 +26,6 @@ public class Catalog : IWSingletonMonoBehaviourAuto<Catalog>
     private ImagesPacksCatalog imagesPacksCatalog;
     // Callers waiting for the pack list while it loads; null when no load is running.
     private List<Action<ImagesPacksCatalog>> waitingCatalogActions;
-    // Raised on each version change, so a load started before it is not kept.
-    private int catalogGeneration;
     private bool checkingVersion;
     #endregion
 
@@ -65,19 +63,11 @@ public class Catalog : IWSingletonMonoBehaviourAuto<Catalog>
         if (version == UserData.Instance.CatalogVersion)
             yield break;
 
-        try
-        {
-            string folder = Application.persistentDataPath + "/" + CATALOG_FOLDER_NAME;
-            if (Directory.Exists(folder))
-                Directory.Delete(folder, true);
-        }
-        catch (Exception e)
-        {
-            Debug.LogError("Cant clear catalog cache: " + e.Message);
-        }
+        string folder = Application.persistentDataPath + "/" + CATALOG_FOLDER_NAME;
+        if (Directory.Exists(folder))
+            Directory.Delete(folder, true);
         UserData.Instance.CatalogVersion = version;
         imagesPacksCatalog = null;
-        catalogGeneration++;
         if (VersionUpdated != null)
             VersionUpdated();
     }
@@ -104,15 +94,8 @@ public class Catalog : IWSingletonMonoBehaviourAuto<Catalog>
 
     private void LoadCatalog()
     {
-        int generation = catalogGeneration;
         LoadConfig(CATALOG_FILE_NAME, (IWConfig config) =>
         {
-            if (generation != catalogGeneration)
-            {
-                // The version changed while loading: load the new catalog for the same callers.
-                LoadCatalog();
-                return;
-            }
             ImagesPacksCatalog catalog = config != null ? new ImagesPacksCatalog().Deserialize(config) : null;
             imagesPacksCatalog = catalog;
             List<Action<ImagesPacksCatalog>> actions = waitingCatalogActions;

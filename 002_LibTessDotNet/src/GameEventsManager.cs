@@ -40,8 +40,7 @@ public class GameEventsManager : IWSingletonMonoBehaviourAuto<GameEventsManager>
     /// <summary>
     /// Calls the handlers registered when the call starts. A handler removed by an earlier one
     /// during the call is skipped; one added during the call runs from the next call on. A null
-    /// parameters dictionary reaches the handlers as an empty one. A throwing handler is logged
-    /// and the rest still run.
+    /// parameters dictionary reaches the handlers as an empty one.
     /// </summary>
     public void CallEvent(GameEventType eventType, Dictionary<string, object> parameters = null)
     {
@@ -54,14 +53,7 @@ public class GameEventsManager : IWSingletonMonoBehaviourAuto<GameEventsManager>
         {
             if (!list.Contains(action))
                 continue;
-            try
-            {
-                action(parameters);
-            }
-            catch (Exception e)
-            {
-                Debug.LogError("Handler of " + eventType + " failed: " + e);
-            }
+            action(parameters);
         }
     }
     #endregion

@@ -1,7 +1,7 @@
 /// <summary>
 /// One pack's file: its id and its pictures ("images").
 /// </summary>
-public class ImagesPackInfo : IIWConfigSerializable<ImagesPackInfo>
+public class ImagesPackInfo
 {
     #region Fields
     public string id = string.Empty;
@@ -16,13 +16,6 @@ public class ImagesPackInfo : IIWConfigSerializable<ImagesPackInfo>
         id = configSource.GetParameterAsString("id", string.Empty);
         images = new IWConfigCachedContainer<ImageInfo>("images").Deserialize(configSource);
         return this;
-    }
-
-    public IWConfig Serialize(IWConfig configTarget = null)
-    {
-        configTarget = images.Serialize(configTarget);
-        configTarget.SetParameterAsString("id", id);
-        return configTarget;
     }
     #endregion
 }

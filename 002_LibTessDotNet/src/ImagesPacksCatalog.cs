@@ -6,7 +6,7 @@ using System.Linq;
 /// The pack list ("packs_short" in the catalog file). Packs themselves are loaded on demand from
 /// "&lt;packId&gt;/pack" and kept once loaded.
 /// </summary>
-public class ImagesPacksCatalog : IIWConfigSerializable<ImagesPacksCatalog>
+public class ImagesPacksCatalog
 {
     #region Fields
     private const string PACK_FILE_NAME = "pack";
@@ -69,11 +69,6 @@ public class ImagesPacksCatalog : IIWConfigSerializable<ImagesPacksCatalog>
         if (configSource != null)
             packs_short = new IWConfigCachedContainer<ShortImagesPackInfo>("packs_short").Deserialize(configSource);
         return this;
-    }
-
-    public IWConfig Serialize(IWConfig configTarget = null)
-    {
-        return packs_short.Serialize(configTarget);
     }
     #endregion
 }

@@ -38,25 +38,14 @@ namespace LibTessDotNet
             Y = y;
             Z = z;
         }
-
-        public override string ToString()
-        {
-            return string.Format("{0}, {1}, {2}", X, Y, Z);
-        }
     }
 
     /// <summary>
-    /// One input or output vertex. Data is carried through untouched.
+    /// One input or output vertex.
     /// </summary>
     public struct ContourVertex
     {
         public Vec3 Position;
-        public object Data;
-
-        public override string ToString()
-        {
-            return string.Format("{0}, {1}", Position, Data);
-        }
     }
 
     /// <summary>
@@ -89,7 +78,6 @@ namespace LibTessDotNet
         private int _elementCount;
 
         public ContourVertex[] Vertices { get { return _vertices; } }
-        public int VertexCount { get { return _vertices == null ? 0 : _vertices.Length; } }
         public int[] Elements { get { return _elements; } }
         public int ElementCount { get { return _elementCount; } }
 
