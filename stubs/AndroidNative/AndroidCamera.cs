@@ -71,5 +71,4 @@ public class AndroidImagePickResult
 	}
 
 	public bool IsSucceeded { get { return image != null; } }
-	public bool IsFailed { get { return !IsSucceeded; } }
 }

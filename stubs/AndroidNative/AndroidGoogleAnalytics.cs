@@ -10,14 +10,9 @@ public class AndroidGoogleAnalytics : SA_Singleton<AndroidGoogleAnalytics>
 	public readonly List<string> SentHits = new List<string>();
 	#endregion
 
-	#region Properties
-	public bool IsTracking { get; private set; }
-	#endregion
-
 	#region Methods
 	public void StartTracking()
 	{
-		IsTracking = true;
 	}
 
 	public void SendEvent(string category, string action, string label, long value = 0)

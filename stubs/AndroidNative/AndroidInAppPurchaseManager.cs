@@ -24,7 +24,6 @@ public class AndroidInAppPurchaseManager : SA_Singleton<AndroidInAppPurchaseMana
 	// The account's purchases on the (absent) store; only tests add to it, through successful purchases.
 	private static readonly List<GooglePurchaseTemplate> owned = new List<GooglePurchaseTemplate>();
 	private static readonly HashSet<string> succeedingSkus = new HashSet<string>();
-	private static int orderCounter;
 
 	private readonly List<string> addedSkus = new List<string>();
 	private readonly AndroidInventory storeInventory = new AndroidInventory();
@@ -32,8 +31,6 @@ public class AndroidInAppPurchaseManager : SA_Singleton<AndroidInAppPurchaseMana
 
 	#region Properties
 	public AndroidInventory inventory { get { return storeInventory; } }
-
-	public bool IsConnected { get; private set; }
 
 	/// <summary>The product list of products.json (entries ending in "*" price any added SKU with that prefix).</summary>
 	public static List<GoogleProductTemplate> Products
@@ -61,7 +58,6 @@ public class AndroidInAppPurchaseManager : SA_Singleton<AndroidInAppPurchaseMana
 	{
 		StartCoroutine(Answer(() =>
 		{
-			IsConnected = true;
 			Raise(ActionBillingSetupFinished, new BillingResult(BillingResult.OK, "Billing set up"));
 		}));
 	}
@@ -166,9 +162,6 @@ public class AndroidInAppPurchaseManager : SA_Singleton<AndroidInAppPurchaseMana
 	private static GooglePurchaseTemplate NewPurchase(string sku)
 	{
 		GooglePurchaseTemplate bought = new GooglePurchaseTemplate(sku);
-		bought.orderId = "GPA.local-" + (++orderCounter).ToString("D4");
-		bought.purchaseToken = Guid.NewGuid().ToString("N");
-		bought.time = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
 		bought.state = GooglePurchaseState.PURCHASED;
 		owned.Add(bought);
 		return bought;
@@ -248,9 +241,6 @@ public enum GooglePurchaseState
 public class GooglePurchaseTemplate
 {
 	public string SKU;
-	public string orderId;
-	public string purchaseToken;
-	public long time;
 	public GooglePurchaseState state = GooglePurchaseState.CANCELED;
 
 	public GooglePurchaseTemplate(string sku)
@@ -280,7 +270,6 @@ public class BillingResult
 	}
 
 	public bool isSuccess { get { return response == OK; } }
-	public bool isFailure { get { return !isSuccess; } }
 
 	public override string ToString()
 	{

@@ -49,7 +49,7 @@ public class GooglePlayManager : SA_Singleton<GooglePlayManager>
 	internal void SignedIn(string account)
 	{
 		currentAccount = account;
-		player = new GooglePlayerTemplate(account, account);
+		player = new GooglePlayerTemplate(account);
 	}
 
 	internal void SignedOut()
@@ -227,12 +227,10 @@ public class GPAchievement
 /// <summary>The signed-in player.</summary>
 public class GooglePlayerTemplate
 {
-	public readonly string playerId;
 	public readonly string name;
 
-	public GooglePlayerTemplate(string playerId, string name)
+	public GooglePlayerTemplate(string name)
 	{
-		this.playerId = playerId;
 		this.name = name;
 	}
 }
@@ -253,5 +251,4 @@ public class GooglePlayResult
 	}
 
 	public bool isSuccess { get { return response == SUCCESS; } }
-	public bool isFailure { get { return !isSuccess; } }
 }

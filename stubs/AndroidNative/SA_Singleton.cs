@@ -19,8 +19,6 @@ public abstract class SA_Singleton<T> : MonoBehaviour where T : MonoBehaviour
 		}
 	}
 
-	public static T Instance { get { return instance; } }
-
 	/// <summary>True while a live instance exists (does not create one).</summary>
 	public static bool HasInstance { get { return _instance != null; } }
 }

@@ -136,18 +136,6 @@ public static class PhotonNetwork
         return true;
     }
 
-    public static void Disconnect()
-    {
-        if (peer.State == PeerState.PeerCreated || peer.State == PeerState.Disconnected) return;
-        ExitRoom();
-        peer.State = PeerState.Disconnecting;
-        InProcessLobby.Later(() =>
-        {
-            if (peer.State == PeerState.Disconnecting) peer.State = PeerState.Disconnected;
-            InProcessLobby.Send("OnDisconnectedFromPhoton");
-        });
-    }
-
     private static bool BeginJoining(string operation)
     {
         if (!CanEnterRoom)

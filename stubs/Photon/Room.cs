@@ -10,8 +10,6 @@ public class TypedLobby
 
 public class RoomOptions
 {
-    public bool isVisible = true;
-    public bool isOpen = true;
     public int maxPlayers;
     public Hashtable customRoomProperties;
     public string[] customRoomPropertiesForLobby;
@@ -46,8 +44,6 @@ public class Room : RoomInfo
     {
         options = options ?? new RoomOptions();
         name = roomName;
-        open = options.isOpen;
-        visible = options.isVisible;
         maxPlayers = options.maxPlayers;
         propertiesListedInLobby = options.customRoomPropertiesForLobby ?? new string[0];
         customProperties.MergeFrom(options.customRoomProperties);

@@ -1,5 +1,5 @@
-// Stand-in for Unity's engine: Camera (orthographic or perspective projection between world, viewport and screen
-// points; rendering itself is not done).
+// Stand-in for Unity's engine: Camera (orthographic projection between world, viewport and screen points;
+// rendering itself is not done).
 using System;
 
 namespace UnityEngine
@@ -7,7 +7,7 @@ namespace UnityEngine
 	public sealed partial class Camera : Behaviour
 	{
 		bool m_Orthographic;
-		float m_OrthographicSize = 5f, m_FieldOfView = 60f, m_NearClipPlane = 0.3f, m_FarClipPlane = 1000f, m_Aspect = -1f;
+		float m_OrthographicSize = 5f, m_NearClipPlane = 0.3f, m_FarClipPlane = 1000f, m_Aspect = -1f;
 		int m_CullingMask = -1;
 		RenderTexture m_TargetTexture;
 		[NonSerialized] int m_RenderCount;
@@ -30,8 +30,6 @@ namespace UnityEngine
 		public bool orthographic { get => m_Orthographic; set => m_Orthographic = value; }
 		/// <summary>Half the view height in world units (orthographic).</summary>
 		public float orthographicSize { get => m_OrthographicSize; set => m_OrthographicSize = value; }
-		/// <summary>Vertical field of view in degrees (perspective).</summary>
-		public float fieldOfView { get => m_FieldOfView; set => m_FieldOfView = value; }
 		public float nearClipPlane { get => m_NearClipPlane; set => m_NearClipPlane = value; }
 		public float farClipPlane { get => m_FarClipPlane; set => m_FarClipPlane = value; }
 		public int cullingMask { get => m_CullingMask; set => m_CullingMask = value; }
@@ -41,10 +39,10 @@ namespace UnityEngine
 		public int pixelWidth => m_TargetTexture != null ? m_TargetTexture.width : Screen.width;
 		public int pixelHeight => m_TargetTexture != null ? m_TargetTexture.height : Screen.height;
 
-		/// <summary>Half extents of the view at distance z along the view direction.</summary>
-		Vector2 HalfExtents(float z)
+		/// <summary>Half extents of the view, the same at any distance along the view direction.</summary>
+		Vector2 HalfExtents()
 		{
-			float h = m_Orthographic ? m_OrthographicSize : z * (float)Math.Tan(m_FieldOfView * Mathf.Deg2Rad / 2f);
+			float h = m_OrthographicSize;
 			return new Vector2(h * aspect, h);
 		}
 
@@ -53,14 +51,14 @@ namespace UnityEngine
 		{
 			Transform t = transform;
 			Quaternion r = t.rotation;
-			Vector2 he = HalfExtents(v.z);
+			Vector2 he = HalfExtents();
 			return t.position + r * new Vector3((v.x - 0.5f) * 2f * he.x, (v.y - 0.5f) * 2f * he.y, v.z);
 		}
 		public Vector3 WorldToViewportPoint(Vector3 p)
 		{
 			Transform t = transform;
 			Vector3 l = Quaternion.Inverse(t.rotation) * (p - t.position);
-			Vector2 he = HalfExtents(l.z);
+			Vector2 he = HalfExtents();
 			return new Vector3(l.x / (2f * he.x) + 0.5f, l.y / (2f * he.y) + 0.5f, l.z);
 		}
 		Vector3 ScreenToViewportPoint(Vector3 s) => new Vector3(s.x / pixelWidth, s.y / pixelHeight, s.z);
@@ -73,13 +71,13 @@ namespace UnityEngine
 		{
 			Vector3 v = ScreenToViewportPoint(s);
 			Vector3 origin = ViewportToWorldPoint(new Vector3(v.x, v.y, m_NearClipPlane));
-			return new Ray(origin, m_Orthographic ? transform.forward : origin - transform.position);
+			return new Ray(origin, transform.forward);
 		}
 
 		/// <summary>Takes the other camera's settings, its transform's position and rotation, and its layer.</summary>
 		public void CopyFrom(Camera other)
 		{
-			m_Orthographic = other.m_Orthographic; m_OrthographicSize = other.m_OrthographicSize; m_FieldOfView = other.m_FieldOfView;
+			m_Orthographic = other.m_Orthographic; m_OrthographicSize = other.m_OrthographicSize;
 			m_NearClipPlane = other.m_NearClipPlane; m_FarClipPlane = other.m_FarClipPlane; m_Aspect = other.m_Aspect;
 			m_CullingMask = other.m_CullingMask;
 			m_TargetTexture = other.m_TargetTexture;

@@ -122,10 +122,6 @@ namespace UnityEngine
 		public static void MouseMove(Vector3 screenPos) { lock (Input.s_Events) { if (Input.s_Events.Count == 0) Input.s_MousePos = screenPos; else Input.s_Events.Enqueue((0, screenPos)); } }
 		public static void MouseDown(Vector3 screenPos) { lock (Input.s_Events) Input.s_Events.Enqueue((1, screenPos)); }
 		public static void MouseUp() { lock (Input.s_Events) Input.s_Events.Enqueue((2, Input.s_Events.Count > 0 ? Input.s_Events.Last().pos : Input.s_MousePos)); }
-		/// <summary>The key is down during the next frame and released in the one after.</summary>
-		public static void KeyPress(KeyCode key) { lock (Input.s_Events) Input.s_Keys.Add(key); }
-		/// <summary>Sends OnApplicationPause(paused) to the scripts, as when the app goes to/comes from the background.</summary>
-		public static void ApplicationPause(bool paused) => RunOnLoop(() => SendMessageToAll("OnApplicationPause", paused));
 		public static void SetScreenSize(int width, int height) { Screen.s_Width = width; Screen.s_Height = height; }
 		#endregion
 
@@ -456,11 +452,6 @@ namespace UnityEngine
 		static readonly Dictionary<KeyCode, int> s_KeyDownFrame = new Dictionary<KeyCode, int>();
 
 		public static Vector3 mousePosition => s_MousePos;
-		public static bool GetMouseButton(int button) => button == 0 && s_Held;
-		public static bool GetMouseButtonDown(int button) => button == 0 && s_DownFrame == Time.frameCount;
-		public static bool GetMouseButtonUp(int button) => button == 0 && s_UpFrame == Time.frameCount;
-		public static bool GetKeyDown(KeyCode key) => s_KeyDownFrame.TryGetValue(key, out int f) && f == Time.frameCount;
-		public static bool GetKey(KeyCode key) => GetKeyDown(key);
 		public static bool GetKeyUp(KeyCode key) => s_KeyDownFrame.TryGetValue(key, out int f) && f + 1 == Time.frameCount;
 
 		internal static void Reset()

@@ -26,7 +26,6 @@ namespace Vectrosity
 		public List<Vector3> points3;
 		public Material material;
 		public float lineWidth;
-		public LineType lineType;
 		public Joins joins;
 
 		GameObject _vectorObject;
@@ -37,7 +36,6 @@ namespace Vectrosity
 			points3 = new List<Vector3>(points ?? new Vector3[0]);
 			this.material = material;
 			lineWidth = width;
-			this.lineType = lineType;
 			this.joins = joins;
 			CreateObject();
 		}
