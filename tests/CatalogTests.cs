@@ -23,11 +23,6 @@ public class CatalogTests
 		return SceneBuilder.All<T>(window.gameObject, false).ToList();
 	}
 
-	static void Click(Scene scene, string button)
-	{
-		GameHost.Do(() => scene.FindButton(button).onClick.Invoke());
-	}
-
 	/// <summary>A returning player's start: the main window, then the tap opens the main menu.</summary>
 	static Scene StartReturning(string dataPath = null)
 	{
@@ -51,7 +46,7 @@ public class CatalogTests
 	/// <summary>The main menu's button opens the pack list; waits for its loaded rows' names.</summary>
 	static List<UIScrollChoosePackItem> OpenPacks(Scene scene, params string[] names)
 	{
-		Click(scene, "ChoosePackButton");
+		GameHost.Click(scene, "ChoosePackButton");
 		UIBaseWindow packs = scene.Windows[WindowType.ChoosePackWindow];
 		GameHost.Until(() => Rows<UIScrollChoosePackItem>(packs).Select(r => Field<Text>(r, "packageNameLabel").text).SequenceEqual(names)
 			&& !Rows<UIScrollChoosePackItem>(packs).Any(r => Field<GameObject>(r, "downloadingObject").activeSelf), "pack rows " + string.Join(",", names));
@@ -125,11 +120,11 @@ public class CatalogTests
 		Assert.Equal("0", distortion.text);
 		for (int side = 7; side >= 3; side--)
 		{
-			Click(scene, "OnDecreaseChunksCountButton_Clicked");
+			GameHost.Click(scene, "OnDecreaseChunksCountButton_Clicked");
 			Assert.Equal((side * side).ToString(), chunks.text);
 		}
 		Rebuilt(scene, window, 3);
-		Click(scene, "OnIncreaseDistortionButton_Clicked");
+		GameHost.Click(scene, "OnIncreaseDistortionButton_Clicked");
 		Assert.Equal("0.1", distortion.text);
 		Rebuilt(scene, window, 3);
 		Assert.Equal(0.1f, scene.Puzzle.grid.deviationInfo.distortion_splines, 4);
@@ -137,19 +132,19 @@ public class CatalogTests
 		Image knob = Field<Image>(window, "selectedTileImage");
 		List<Sprite> knobs = Field<List<Sprite>>(window, "possibleTileImages");
 		Assert.Same(knobs[0], knob.sprite);
-		Click(scene, "TileClicked");
+		GameHost.Click(scene, "TileClicked");
 		Rebuilt(scene, window, 3);
 		Assert.Same(knobs[1], knob.sprite);
 		Assert.Same(scene.Puzzle.prefabs_pins[1], Field<TilePinPrefab>(scene.Puzzle.grid, "pinPrefab"));
-		Click(scene, "TileClicked");
+		GameHost.Click(scene, "TileClicked");
 		Rebuilt(scene, window, 3);
 		Assert.Same(knobs[0], knob.sprite);
 
 		Image rotation = Field<Image>(window, "rotationImage");
-		Click(scene, "RotationClicked");
+		GameHost.Click(scene, "RotationClicked");
 		Assert.True(scene.Puzzle.RotationEnabled);
 		Assert.Same(Field<Sprite>(window, "rotationEnabledSprite"), rotation.sprite);
-		Click(scene, "RotationClicked");
+		GameHost.Click(scene, "RotationClicked");
 		Assert.Same(Field<Sprite>(window, "rotationDisabledSprite"), rotation.sprite);
 
 		scene = StartReturning(GameHost.DataPath);
@@ -232,7 +227,7 @@ public class CatalogTests
 	public void NoUsablePackShowsNoInternetRow()
 	{
 		Scene scene = StartReturning(CachedCatalog("{\"id\":\"animals\",\"name_eng\":\"Animals\",\"isFree\":false}"));
-		Click(scene, "ChoosePackButton");
+		GameHost.Click(scene, "ChoosePackButton");
 		UIBaseWindow packs = scene.Windows[WindowType.ChoosePackWindow];
 		GameHost.Until(() => Field<GameObject>(Rows<UIScrollChoosePackItem>(packs)[0], "noInternetObject").activeSelf, "no-internet row");
 		UIScrollChoosePackItem row = Assert.Single(Rows<UIScrollChoosePackItem>(packs));

@@ -38,6 +38,14 @@ public static class GameHost
 		Assert.True(Engine.RunUntil(condition, seconds), "timed out waiting for: " + what);
 	}
 
+	/// <summary>A player's tap on the active button of that name.</summary>
+	public static void Click(Scene scene, string name)
+	{
+		UnityEngine.UI.Button button = scene.FindButton(name);
+		Assert.True(button != null, "no active button " + name);
+		Do(() => button.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null)));
+	}
+
 	/// <summary>Runs a player's action on the loop's thread, as a button's click would.</summary>
 	public static void Do(Action action)
 	{

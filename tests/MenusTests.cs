@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -19,9 +18,7 @@ public class MenusTests
 	/// <summary>Clicks an active button as a player's tap on it does.</summary>
 	static void Click(Scene scene, string name)
 	{
-		Button button = scene.FindButton(name);
-		Assert.True(button != null, "no button on screen: " + name);
-		GameHost.Do(() => button.OnPointerClick(new PointerEventData(EventSystem.current)));
+		GameHost.Click(scene, name);
 		Engine.RunFor(0.1f);
 	}
 

@@ -289,8 +289,8 @@ public class OnlineTests
 		Click(scene, "On4TilesBonusButton_Clicked");
 		// Arrived pieces take clicks again; a group whose first piece is the middle one lands at home and is fixed.
 		Func<GridTile[]> movedTiles = () => Tiles(scene).Where(t => ((Vector2)t.transform.position - (Vector2)laidOut[t]).magnitude > 1f).ToArray();
-		GameHost.Until(() => movedTiles().Length == 4 && movedTiles().All(t => !t.FreeToMove || t.GetComponent<Collider>().enabled), "pieces at the centre");
-		GridTile[] moved = movedTiles();
+		GridTile[] moved = null;
+		GameHost.Until(() => (moved = movedTiles()).Length == 4 && moved.All(t => !t.FreeToMove || t.GetComponent<Collider>().enabled), "pieces at the centre");
 		Vector3 centre = scene.Camera.ViewportToWorldPoint(new Vector3(0.5f, 0.5f, moved[0].StartPosition.z));
 		Assert.All(moved, t => Assert.True(Vector3.Distance(t.transform.position, centre) < scene.Puzzle.grid.quadSize.magnitude * 2f, t.name + " far from the centre"));
 		foreach (GridTile tile in moved.Where(t => t.FreeToMove))

@@ -82,13 +82,6 @@ public class ParseTests : IDisposable
 		return account;
 	}
 
-	static void Click(Scene scene, string name)
-	{
-		Button button = scene.FindButton(name);
-		Assert.True(button != null, "no active button " + name);
-		GameHost.Do(() => button.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null)));
-	}
-
 	/// <summary>Start, the main menu, its online button: the online window with its login buttons.</summary>
 	static Scene OpenOnline()
 	{
@@ -96,7 +89,7 @@ public class ParseTests : IDisposable
 		GameHost.Until(() => scene.Windows[WindowType.MainWindow].IsShown, "main window");
 		GameHost.Do(() => scene.UI.ShowWindow(WindowType.MainMenuPanel));
 		Engine.RunFor(0.5f);
-		Click(scene, "OnlineButton");
+		GameHost.Click(scene, "OnlineButton");
 		Engine.RunFor(0.5f);
 		return scene;
 	}
@@ -104,7 +97,7 @@ public class ParseTests : IDisposable
 	static Scene SignIn()
 	{
 		Scene scene = OpenOnline();
-		Click(scene, "LoginViaGooglePlay");
+		GameHost.Click(scene, "LoginViaGooglePlay");
 		GameHost.Until(() => scene.Windows[WindowType.SecondaryPanel].IsShown && !scene.Windows[WindowType.LoadingWindow].IsShown, "secondary panel");
 		return scene;
 	}
@@ -148,7 +141,7 @@ public class ParseTests : IDisposable
 		Scene scene = OpenOnline();
 		int chipsEvents = 0;
 		GameHost.Do(() => UserData.Instance.chipsCountChangedEvent += () => chipsEvents++);
-		Click(scene, "LoginViaGooglePlay");
+		GameHost.Click(scene, "LoginViaGooglePlay");
 		GameHost.Until(() => scene.Windows[WindowType.SecondaryPanel].IsShown, "secondary panel");
 		Assert.Equal(new[] { 5000, 70, 3, 2, 40 }, new[] { UserData.Instance.ChipsCount, UserData.Instance.CoinsCount,
 			UserData.Instance.GamesAmount, UserData.Instance.WinsAmount, UserData.Instance.ExperienceAmount });
@@ -156,7 +149,7 @@ public class ParseTests : IDisposable
 		// InitDataFromParse sets the fields directly: no change event.
 		Assert.Equal(0, chipsEvents);
 
-		Click(scene, "ProfileButton");
+		GameHost.Click(scene, "ProfileButton");
 		Engine.Step();
 		UIProfileWindow profile = (UIProfileWindow)scene.Windows[WindowType.ProfileWindow];
 		Assert.Equal(new[] { account, "40", "70", "5000", "2", "3", "(66%)" }, new[] { profile.nicknameLabel.text, profile.experienceLabel.text,
@@ -193,14 +186,14 @@ public class ParseTests : IDisposable
 		Scene scene = SignIn();
 		if (boughtPack)
 			GameHost.Do(() => UserData.Instance.BoughtPacksManager.Add("pack_bought"));
-		Click(scene, "ProfileButton");
+		GameHost.Click(scene, "ProfileButton");
 		Engine.Step();
 		UIProfileWindow profile = (UIProfileWindow)scene.Windows[WindowType.ProfileWindow];
 		GameObject icon = ((UISecondaryPanel)scene.Windows[WindowType.SecondaryPanel]).getFreeChipsIcon;
 		Assert.Equal(amount.ToString(), profile.freeChipsAmountLabel.text);
 		Assert.True(icon.activeSelf);
 
-		Click(scene, "OnButtonGetFreeChips_Clicked");
+		GameHost.Click(scene, "OnButtonGetFreeChips_Clicked");
 		Engine.Step();
 		Assert.Equal((5000 + amount).ToString(), profile.chipsLabel.text);
 		Assert.Null(scene.FindButton("OnButtonGetFreeChips_Clicked"));
@@ -243,7 +236,7 @@ public class ParseTests : IDisposable
 			Rest(HttpMethod.Post, "/users", new { username = name, password = "1", nickname = name, score });
 		}
 
-		Click(scene, "LeaderboardButton");
+		GameHost.Click(scene, "LeaderboardButton");
 		UILeaderboardWindow window = (UILeaderboardWindow)scene.Windows[WindowType.LeaderboardWindow];
 		GameObject spinner = SceneBuilder.GetField<GameObject>(window, "spinner");
 		UIItemsScroll leaders = SceneBuilder.GetField<UIItemsScroll>(window, "leaders");
@@ -257,7 +250,7 @@ public class ParseTests : IDisposable
 			Assert.Equal(new[] { (i + 1).ToString(), accounts[11 - i], scores[i].ToString() }, top[i]);
 		}
 
-		Click(scene, "OnTop100Button_Clicked");
+		GameHost.Click(scene, "OnTop100Button_Clicked");
 		GameHost.Until(() => !spinner.activeSelf && rows().Count > 10, "top 100");
 		Assert.Equal(new[] { "11", accounts[1], scores[10].ToString() }, rows()[10]);
 		List<long> shown = rows().Select(r => long.Parse(r[2])).ToList();
@@ -270,7 +263,7 @@ public class ParseTests : IDisposable
 		NewAccount();
 		Scene scene = SignIn();
 		ServerDown();
-		Click(scene, "LeaderboardButton");
+		GameHost.Click(scene, "LeaderboardButton");
 		UILeaderboardWindow window = (UILeaderboardWindow)scene.Windows[WindowType.LeaderboardWindow];
 		GameObject icon = SceneBuilder.GetField<GameObject>(window, "noInternetIcon");
 		GameHost.Until(() => icon.activeSelf, "no internet icon");
@@ -292,13 +285,13 @@ public class ParseTests : IDisposable
 		Scene scene = OpenOnline();
 		Assert.Equal(new[] { 10, 20, 30, 40 }, Prices());
 		Environment.SetEnvironmentVariable("PARSE_SERVER_URL", ServerUrl);
-		Click(scene, "LoginViaGooglePlay");
+		GameHost.Click(scene, "LoginViaGooglePlay");
 		GameHost.Until(() => scene.Windows[WindowType.SecondaryPanel].IsShown, "secondary panel");
 		Assert.Equal(new[] { 10, 20, 30, 40 }, Prices());
-		Click(scene, "CreateGameButton");
+		GameHost.Click(scene, "CreateGameButton");
 		Engine.RunFor(0.5f);
 		GameHost.Do(() => ((UICreateGameWindow)scene.Windows[WindowType.CreateGameWindow]).betSlider.value = 3);
-		Click(scene, "OnButtonPlay_Clicked");
+		GameHost.Click(scene, "OnButtonPlay_Clicked");
 		GameHost.Until(() => scene.Windows[WindowType.RoomWindow].IsShown, "room window");
 		GameHost.Until(() => Prices()[3] != 40, "prices");
 		Assert.Equal(new[] { 15, 25, 35, 45 }, Prices());

@@ -40,9 +40,9 @@ public class PuzzleTests
 		GameHost.Until(() => SceneBuilder.GetField<bool>(window, "imageDefined") && !SceneBuilder.GetField<bool>(window, "updatingPuzzleNow"), "preview");
 		if (scene.Puzzle.RotationEnabled != rotation)
 		{
-			Click(scene, "RotationClicked");
+			GameHost.Click(scene, "RotationClicked");
 		}
-		Click(scene, "Play");
+		GameHost.Click(scene, "Play");
 		Scattered(scene);
 	}
 
@@ -50,11 +50,6 @@ public class PuzzleTests
 	{
 		GameHost.Until(() => scene.Puzzle.solvingPuzzle && !GridTile.rotatedNow
 			&& Tiles(scene).All(t => t.FreeToMove && t.GetComponent<Collider>().enabled), "pieces in the storage");
-	}
-
-	static void Click(Scene scene, string button)
-	{
-		GameHost.Do(() => scene.FindButton(button).onClick.Invoke());
 	}
 
 	static IEnumerable<GridTile> Tiles(Scene scene)
@@ -237,7 +232,7 @@ public class PuzzleTests
 	{
 		Scene scene = Started();
 		Assert.True(UserData.Instance.FirstLaunch);
-		Click(scene, "PressTap");
+		GameHost.Click(scene, "PressTap");
 		GameHost.Until(() => scene.Windows[WindowType.TipPanel].IsShown, "tip panel");
 		Assert.Equal(3, scene.Puzzle.tilesCount);
 		Assert.Equal("nature", UIChoosePackWindow.CurrentPackId);
@@ -256,7 +251,7 @@ public class PuzzleTests
 		scene = GameHost.Restart();
 		GameHost.Until(() => !scene.Windows[WindowType.LoadingWindow].IsShown, "start");
 		Assert.False(UserData.Instance.FirstLaunch);
-		Click(scene, "PressTap");
+		GameHost.Click(scene, "PressTap");
 		Assert.True(scene.Windows[WindowType.MainMenuPanel].IsShown);
 		Assert.False(scene.Windows[WindowType.TipPanel].IsShown);
 	}
@@ -269,7 +264,7 @@ public class PuzzleTests
 		Solve(scene);
 		GameHost.Until(() => scene.Windows[WindowType.PuzzleCompletedPanel].IsShown, "completed panel");
 
-		Click(scene, "NextPuzzleButtonClicked");
+		GameHost.Click(scene, "NextPuzzleButtonClicked");
 		GameHost.Until(() => scene.Puzzle.CurrentPuzzleId == "nature_02" && scene.Puzzle.solvingPuzzle, "next puzzle");
 		Scattered(scene);
 		GameHost.Until(() => !scene.Windows[WindowType.LoadingWindow].IsShown, "loading window hidden");

@@ -52,19 +52,12 @@ public class StoreTests : IDisposable
 	{
 		GameHost.Do(() => scene.UI.ShowWindow(panel));
 		Engine.RunFor(0.5f);
-		Click(scene, button);
+		GameHost.Click(scene, button);
 	}
 
 	static void Click(Button button)
 	{
 		GameHost.Do(() => button.OnPointerClick(new PointerEventData(EventSystem.current)));
-	}
-
-	static void Click(Scene scene, string name)
-	{
-		Button button = scene.FindButton(name);
-		Assert.True(button != null, "no active button " + name);
-		Click(button);
 	}
 
 	static T Field<T>(object target, string name)
@@ -139,7 +132,7 @@ public class StoreTests : IDisposable
 		Assert.Equal(new[] { "animals_01", "animals_02", "animals_03", "animals_04" },
 			Shown<UIScrollChoosePackageItem>(scene, WindowType.StoreChoosePackageWindow).Select(i => i.targetImgInfo.id));
 
-		Click(scene, "BuyButtonClicked");
+		GameHost.Click(scene, "BuyButtonClicked");
 		Engine.RunFor(0.5f);
 		Assert.True(pack.IsShown);
 		Assert.False(UserData.Instance.BoughtPacksManager.Contains("animals"));
@@ -153,7 +146,7 @@ public class StoreTests : IDisposable
 		Scene scene = Launch();
 		OpenPack(scene, "Animals");
 		AndroidInAppPurchaseManager.TestSetNextPurchaseSucceeds(Prefix + "animals");
-		Click(scene, "BuyButtonClicked");
+		GameHost.Click(scene, "BuyButtonClicked");
 		GameHost.Until(() => scene.Windows[WindowType.ChoosePuzzleWindow].IsShown, "the bought pack's pictures");
 		Assert.False(scene.Windows[WindowType.StoreChoosePackageWindow].IsShown);
 		// The menu switched from the store to the packs, where the bought pack is now listed.
@@ -165,7 +158,7 @@ public class StoreTests : IDisposable
 		Assert.Contains("event|Purchases|Packs|animals|0", AndroidGoogleAnalytics.instance.SentHits);
 
 		GameHost.Until(() => Shown<UIScrollChoosePackItem>(scene, WindowType.ChoosePackWindow).Any(i => Text(i, "packageNameLabel") == "Animals"), "animals usable");
-		Click(scene, "StoreButton");
+		GameHost.Click(scene, "StoreButton");
 		GameHost.Until(() => Active(scene.Windows[WindowType.StoreWindow], "packsBoughtLabel"), "all bought label");
 		Assert.Empty(StoreItems(scene));
 	}
@@ -266,7 +259,7 @@ public class StoreTests : IDisposable
 		Assert.Equal(Loc("lbl_currency_store_coins_pack1"), window.CoinsCurrencyStoreElements[1].nameLabel.text);
 
 		int coins = UserData.Instance.CoinsCount;
-		Click(scene, "CoinsPack0");
+		GameHost.Click(scene, "CoinsPack0");
 		Engine.RunFor(0.5f);
 		Assert.Equal(coins, UserData.Instance.CoinsCount);
 		Assert.Empty(AndroidInAppPurchaseManager.instance.inventory.purchases);
@@ -282,7 +275,7 @@ public class StoreTests : IDisposable
 		for (int time = 1; time <= 2; time++)
 		{
 			AndroidInAppPurchaseManager.TestSetNextPurchaseSucceeds(PurchasesManager.COINS_SKU_PREFIX + "3");
-			Click(scene, "CoinsPack2");
+			GameHost.Click(scene, "CoinsPack2");
 			GameHost.Until(() => UserData.Instance.CoinsCount == coins + 800 * time, "coins reward " + time);
 			Assert.Empty(AndroidInAppPurchaseManager.instance.inventory.purchases);
 		}
@@ -297,7 +290,7 @@ public class StoreTests : IDisposable
 		WaitLoaded(OpenCurrencyStore(scene).CoinsCurrencyStoreElements);
 		int coins = UserData.Instance.CoinsCount;
 		AndroidInAppPurchaseManager.TestSetNextPurchaseSucceeds(PurchasesManager.COINS_SKU_PREFIX + "1");
-		Click(scene, "CoinsPack0");
+		GameHost.Click(scene, "CoinsPack0");
 		GameHost.Until(() => AndroidInAppPurchaseManager.instance.inventory.purchases.Count == 1, "purchase answer");
 		Assert.Equal(coins, UserData.Instance.CoinsCount);
 		// The store loses the purchase before the game's consume request is answered.
@@ -313,7 +306,7 @@ public class StoreTests : IDisposable
 	{
 		Scene scene = Launch();
 		UICurrencyStoreWindow window = OpenCurrencyStore(scene);
-		Click(scene, "ShowChips");
+		GameHost.Click(scene, "ShowChips");
 		Assert.All(window.CoinsCurrencyStoreElements, e => Assert.False(e.gameObject.activeSelf));
 		WaitLoaded(window.ChipsCurrencyStoreElements);
 		Assert.Equal(new[] { "1500", "5000", "12000", "30000" }, window.ChipsCurrencyStoreElements.Select(e => e.rewardLabel.text));
@@ -321,7 +314,7 @@ public class StoreTests : IDisposable
 
 		GameHost.Do(() => UserData.Instance.CoinsCount = enoughCoins ? 35 : 29);
 		int chips = UserData.Instance.ChipsCount;
-		Click(scene, "ChipsPack1");
+		GameHost.Click(scene, "ChipsPack1");
 		if (!enoughCoins)
 		{
 			Assert.True(scene.Windows[WindowType.ErrorWindow].IsShown);
@@ -333,7 +326,7 @@ public class StoreTests : IDisposable
 		}
 		Assert.True(scene.Windows[WindowType.ConfirmWindow].IsShown);
 		Assert.Equal(35, UserData.Instance.CoinsCount);
-		Click(scene, "OnOkButton_Clicked");
+		GameHost.Click(scene, "OnOkButton_Clicked");
 		Assert.False(scene.Windows[WindowType.ConfirmWindow].IsShown);
 		Assert.Equal(5, UserData.Instance.CoinsCount);
 		Assert.Equal(chips + 5000, UserData.Instance.ChipsCount);
@@ -350,7 +343,7 @@ public class StoreTests : IDisposable
 		AndroidInAppPurchaseManager.TestAddPurchase(Prefix + "animals");
 		GameHost.Do(() => UserData.Instance.BoughtPacksManager.Add("cities"));
 		Menu(scene, WindowType.MainMenuPanel, "OptionsButton");
-		Click(scene, "OnRestorePurchasesButton_Clicked");
+		GameHost.Click(scene, "OnRestorePurchasesButton_Clicked");
 		Assert.True(scene.Windows[WindowType.LoadingWindow].IsShown);
 		UIBaseWindow error = scene.Windows[WindowType.ErrorWindow];
 		GameHost.Until(() => error.IsShown, "restored message");
