@@ -596,7 +596,8 @@ public static class SceneBuilder
 			foreach (MethodInfo method in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly))
 			{
 				if (method.GetParameters().Length != 0 || method.IsSpecialName || method.ReturnType != typeof(void)
-					|| method.Name == "UpdateData" || method.Name == "Show" || method.Name == "Hide")
+					|| method.Name == "UpdateData" || method.Name == "Show" || method.Name == "Hide"
+					|| method.Name == "OnAddMoneyButton_Clicked")
 				{
 					continue;
 				}

@@ -285,6 +285,8 @@ public class OnlineTests
 		GameHost.Until(() => Playing(scene) && Tiles(scene).All(t => t.transform.position != t.StartPosition), "third picture scattered");
 		Click(scene, "OnRightButton_Clicked", WindowType.MultiplayerGameplayWindow);
 		Engine.RunFor(0.5f);
+		// The panel sells nothing: coins come from the currency store only.
+		Assert.Null(scene.FindButton("OnAddMoneyButton_Clicked"));
 		Dictionary<GridTile, Vector3> laidOut = Tiles(scene).ToDictionary(t => t, t => t.transform.position);
 		Click(scene, "On4TilesBonusButton_Clicked");
 		// Arrived pieces take clicks again; a group whose first piece is the middle one lands at home and is fixed.
