@@ -87,7 +87,7 @@ public class CatalogTests
 		Assert.Equal("Cities", Field<Text>(pictures, "header").text);
 		Assert.All(Rows<UIScrollChoosePuzzleItem>(pictures), r => Assert.NotNull(Field<RawImage>(r, "puzzlePreviewImage").texture));
 		// The back panel's button returns to the pack list.
-		GameHost.Do(() => scene.FindButton("Back").OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null)));
+		GameHost.Click(scene, "Back");
 		Assert.False(pictures.IsShown);
 		Assert.True(scene.Windows[WindowType.ChoosePackWindow].IsShown);
 		Assert.Empty(Engine.ErrorLog);

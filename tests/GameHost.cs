@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -38,10 +39,11 @@ public static class GameHost
 		Assert.True(Engine.RunUntil(condition, seconds), "timed out waiting for: " + what);
 	}
 
-	/// <summary>A player's tap on the active button of that name.</summary>
-	public static void Click(Scene scene, string name)
+	/// <summary>A player's tap on the active button of that name, of the given window when several windows have one.</summary>
+	public static void Click(Scene scene, string name, WindowType? window = null)
 	{
-		UnityEngine.UI.Button button = scene.FindButton(name);
+		UnityEngine.UI.Button button = window == null ? scene.FindButton(name)
+			: SceneBuilder.All<UnityEngine.UI.Button>(scene.Windows[window.Value].gameObject, false).FirstOrDefault(b => b.name == name);
 		Assert.True(button != null, "no active button " + name);
 		Do(() => button.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null)));
 	}

@@ -17,15 +17,6 @@ public class OnlineTests
 	const string MyId = "42";
 	const string NoServer = "http://127.0.0.1:1/health";
 
-	/// <summary>Clicks an active button, of the given window when several windows have one of that name.</summary>
-	static void Click(Scene scene, string name, WindowType? window = null)
-	{
-		Button button = window == null ? scene.FindButton(name)
-			: SceneBuilder.All<Button>(scene.Windows[window.Value].gameObject, false).FirstOrDefault(b => b.name == name);
-		Assert.True(button != null, "no active button " + name);
-		GameHost.Do(() => button.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null)));
-	}
-
 	static bool Shown(Scene scene, WindowType window) => scene.Windows[window].IsShown;
 
 	static T Window<T>(Scene scene, WindowType window) where T : UIBaseWindow => (T)scene.Windows[window];
@@ -53,7 +44,7 @@ public class OnlineTests
 			scene.UI.ShowWindow(WindowType.MainMenuPanel);
 		});
 		Engine.RunFor(0.5f);
-		Click(scene, "OnlineButton");
+		GameHost.Click(scene, "OnlineButton");
 		GameHost.Until(() => Shown(scene, WindowType.FreeGamesWindow) && !Window<UIFreeGamesWindow>(scene, WindowType.FreeGamesWindow).spinner.activeSelf, "room list");
 		return scene;
 	}
@@ -130,14 +121,14 @@ public class OnlineTests
 	static (Scene, Room, PhotonPlayer) OwnRoomGameStarting()
 	{
 		Scene scene = OpenOnline();
-		Click(scene, "CreateGameButton");
+		GameHost.Click(scene, "CreateGameButton");
 		GameHost.Do(() => Window<UICreateGameWindow>(scene, WindowType.CreateGameWindow).chunksSlider.value = 5);
-		Click(scene, "OnButtonBonusesDisabled_Clicked");
-		Click(scene, "OnButtonPlay_Clicked", WindowType.CreateGameWindow);
+		GameHost.Click(scene, "OnButtonBonusesDisabled_Clicked");
+		GameHost.Click(scene, "OnButtonPlay_Clicked", WindowType.CreateGameWindow);
 		GameHost.Until(() => Shown(scene, WindowType.RoomWindow), "room window");
 		Room room = PhotonNetwork.room;
 		PhotonPlayer other = InProcessLobby.AddPlayer(room, "Remote", PlayerProps("7"));
-		Click(scene, "OnReadyButton_Clicked");
+		GameHost.Click(scene, "OnReadyButton_Clicked");
 		Engine.RunFor(10.5f);
 		GameHost.Until(() => Sent("HandleOtherPlayerDownloadedPuzzleRPC"), "own picture loaded");
 		return (scene, room, other);
@@ -164,13 +155,13 @@ public class OnlineTests
 		Assert.True(spinning.rotationEnabledIcon.activeSelf);
 
 		// Filters: no rotated rooms, bets up to 250; turning off the other rotation choice too is refused.
-		Click(scene, "OnFiltersButton_Clicked");
+		GameHost.Click(scene, "OnFiltersButton_Clicked");
 		UIFiltersWindow filters = Window<UIFiltersWindow>(scene, WindowType.FiltersWindow);
-		Click(scene, "OnWithRotationButton_Clicked");
-		Click(scene, "OnNoRotationButton_Clicked");
+		GameHost.Click(scene, "OnWithRotationButton_Clicked");
+		GameHost.Click(scene, "OnNoRotationButton_Clicked");
 		GameHost.Do(() => filters.maxBetSlider.value = 1);
 		Assert.Equal("250", filters.maxBetLabel.text);
-		Click(scene, "OnOkButton_Clicked", WindowType.FiltersWindow);
+		GameHost.Click(scene, "OnOkButton_Clicked", WindowType.FiltersWindow);
 		Assert.False(filters.IsShown);
 		Assert.True(RoomFiltersController.Instance.showNoRotation);
 		Assert.False(RoomFiltersController.Instance.showWithRotation);
@@ -193,7 +184,7 @@ public class OnlineTests
 			Scene scene = GameHost.Start();
 			GameHost.Until(() => Shown(scene, WindowType.MainWindow), "main window");
 			GameHost.Do(() => { UserData.Instance.NickName = "Tester"; scene.UI.ShowWindow(WindowType.MainMenuPanel); });
-			Click(scene, "OnlineButton");
+			GameHost.Click(scene, "OnlineButton");
 			GameObject icon = Window<UIFreeGamesWindow>(scene, WindowType.FreeGamesWindow).noInternetIcon;
 			GameHost.Until(() => icon.activeSelf, "no-internet icon");
 			Assert.False(PhotonNetwork.connected);
@@ -218,9 +209,9 @@ public class OnlineTests
 	public void FilterMinimumStaysBelowMaximum(string slider, int value, string filter, int expected)
 	{
 		Scene scene = OpenOnline();
-		Click(scene, "OnFiltersButton_Clicked");
+		GameHost.Click(scene, "OnFiltersButton_Clicked");
 		GameHost.Do(() => SceneBuilder.GetField<Slider>(scene.Windows[WindowType.FiltersWindow], slider).value = value);
-		Click(scene, "OnOkButton_Clicked", WindowType.FiltersWindow);
+		GameHost.Click(scene, "OnOkButton_Clicked", WindowType.FiltersWindow);
 		Assert.Equal(expected, typeof(RoomFiltersController).GetField(filter).GetValue(RoomFiltersController.Instance));
 	}
 
@@ -252,7 +243,7 @@ public class OnlineTests
 		UIScrollFreeGamesItem row = Rows(scene).Single(r => r.targetRoomInfo == ai);
 		Join(row);
 		Assert.Equal(Text("lbl_error_not_enough_chips_header"), ErrorHeader(scene));
-		Click(scene, "OnOkButton_Clicked", WindowType.ErrorWindow);
+		GameHost.Click(scene, "OnOkButton_Clicked", WindowType.ErrorWindow);
 
 		GameHost.Do(() => UserData.Instance.ChipsCount = 1000);
 		Join(row);
@@ -262,7 +253,7 @@ public class OnlineTests
 		Assert.Equal(bots.Select(b => b.name).Concat(new[] { "Tester" }), room.roomPlayers.Where(p => p.active).Select(p => p.nicknameLabel.text));
 		Assert.Equal(bots[0].customProperties["games"].ToString(), room.roomPlayers[0].gamesCountLabel.text);
 		Assert.EndsWith("%", room.roomPlayers[0].winsPercentageLabel.text);
-		Click(scene, "OnReadyButton_Clicked");
+		GameHost.Click(scene, "OnReadyButton_Clicked");
 		Engine.RunFor(0.5f);
 		Assert.Equal("10", room.gameWillBeStartedInLabel.text);
 		Engine.RunFor(10f);
@@ -283,12 +274,12 @@ public class OnlineTests
 		// The 4-piece bonus brings loose neighbours to the screen's centre; they can be dragged home afterwards.
 		// The new picture shows whole before its pieces are scattered.
 		GameHost.Until(() => Playing(scene) && Tiles(scene).All(t => t.transform.position != t.StartPosition), "third picture scattered");
-		Click(scene, "OnRightButton_Clicked", WindowType.MultiplayerGameplayWindow);
+		GameHost.Click(scene, "OnRightButton_Clicked", WindowType.MultiplayerGameplayWindow);
 		Engine.RunFor(0.5f);
 		// The panel sells nothing: coins come from the currency store only.
 		Assert.Null(scene.FindButton("OnAddMoneyButton_Clicked"));
 		Dictionary<GridTile, Vector3> laidOut = Tiles(scene).ToDictionary(t => t, t => t.transform.position);
-		Click(scene, "On4TilesBonusButton_Clicked");
+		GameHost.Click(scene, "On4TilesBonusButton_Clicked");
 		// Arrived pieces take clicks again; a group whose first piece is the middle one lands at home and is fixed.
 		Func<GridTile[]> movedTiles = () => Tiles(scene).Where(t => ((Vector2)t.transform.position - (Vector2)laidOut[t]).magnitude > 1f).ToArray();
 		GridTile[] moved = null;
@@ -303,7 +294,7 @@ public class OnlineTests
 
 		// The four bonuses cost coins, then cool down.
 		BonusType[] online = { BonusType.ShowPicture, BonusType.ShowBorder, BonusType.Tile4, BonusType.Tile8 };
-		Array.ForEach(new[] { "OnImageBonusButton_Clicked", "OnBorderBonusButton_Clicked", "On8TilesBonusButton_Clicked" }, b => Click(scene, b));
+		Array.ForEach(new[] { "OnImageBonusButton_Clicked", "OnBorderBonusButton_Clicked", "On8TilesBonusButton_Clicked" }, b => GameHost.Click(scene, b));
 		Assert.Equal(200 - online.Sum(BonusesManager.Instance.GetPrice), UserData.Instance.CoinsCount);
 		Assert.All(online, b => Assert.True(BonusesManager.Instance.BonusWillBeReadySeconds(b) > 0));
 		Assert.All(SceneBuilder.GetField<IList>(scene.Windows[WindowType.OnlineGameplayRightPanel], "bonuses").Cast<object>(),
@@ -332,17 +323,17 @@ public class OnlineTests
 		GameHost.Until(() => room.IsShown, "back in the room");
 
 		// The next game starts without cooldowns; its exit, with the confirm window and "don't show again", leaves for the menu.
-		Click(scene, "OnReadyButton_Clicked");
+		GameHost.Click(scene, "OnReadyButton_Clicked");
 		Engine.RunFor(10.5f);
 		GameHost.Until(() => OnlineGameManager.Instance.GameStarted, "second game");
 		Assert.All(online, b => Assert.Equal(0, BonusesManager.Instance.BonusWillBeReadySeconds(b)));
-		Click(scene, "LeftPanelButton");
-		Click(scene, "OnExitButton_Clicked", WindowType.OnlineGameplayLeftPanel);
+		GameHost.Click(scene, "LeftPanelButton");
+		GameHost.Click(scene, "OnExitButton_Clicked", WindowType.OnlineGameplayLeftPanel);
 		Engine.RunFor(0.5f);
 		Assert.True(Shown(scene, WindowType.ExitConfirmWindow));
 		Toggle dontShow = SceneBuilder.All<Toggle>(scene.Windows[WindowType.ExitConfirmWindow].gameObject, false).Single();
 		GameHost.Do(() => dontShow.isOn = true);
-		Click(scene, "OnExitButton_Clicked", WindowType.ExitConfirmWindow);
+		GameHost.Click(scene, "OnExitButton_Clicked", WindowType.ExitConfirmWindow);
 		Engine.RunFor(0.5f);
 		Assert.False(UserData.Instance.ShowExitConfirm);
 		Assert.False(OnlineGameManager.Instance.GameStarted || AIManager.Instance.Activated);
@@ -448,20 +439,20 @@ public class OnlineTests
 	public void OwnRoomIsCreatedWithTheChosenSettings()
 	{
 		Scene scene = OpenOnline(100);
-		Click(scene, "CreateGameButton");
+		GameHost.Click(scene, "CreateGameButton");
 		UICreateGameWindow create = Window<UICreateGameWindow>(scene, WindowType.CreateGameWindow);
 		GameHost.Do(() => { create.betSlider.value = 1; create.timeSlider.value = 1; create.chunksSlider.value = 6; });
-		Click(scene, "OnButtonRotationEnabled_Clicked");
-		Click(scene, "OnButtonBonusesDisabled_Clicked");
+		GameHost.Click(scene, "OnButtonRotationEnabled_Clicked");
+		GameHost.Click(scene, "OnButtonBonusesDisabled_Clicked");
 		Assert.Equal(new[] { "250", "1", "36" }, new[] { create.betValueLabel.text, create.timeValueLabel.text, create.chunksValueLabel.text });
 		Assert.Equal(create.optionEnabledSprite, create.withRotationButton.image.sprite);
 		Assert.Equal(create.optionEnabledSprite, create.noBonusesButton.image.sprite);
-		Click(scene, "OnButtonPlay_Clicked", WindowType.CreateGameWindow);
+		GameHost.Click(scene, "OnButtonPlay_Clicked", WindowType.CreateGameWindow);
 		Assert.Equal(Text("lbl_error_not_enough_chips_header"), ErrorHeader(scene));
 		Assert.Empty(InProcessLobby.Rooms);
 
 		GameHost.Do(() => UserData.Instance.ChipsCount = 5000);
-		Click(scene, "OnButtonPlay_Clicked", WindowType.CreateGameWindow);
+		GameHost.Click(scene, "OnButtonPlay_Clicked", WindowType.CreateGameWindow);
 		GameHost.Until(() => Shown(scene, WindowType.RoomWindow), "room window");
 		RoomInfo listed = PhotonNetwork.GetRoomList().Single();
 		Assert.Equal(PhotonNetwork.room.name, listed.name);
@@ -479,30 +470,30 @@ public class OnlineTests
 		Scene scene = OpenOnline();
 		OtherRoom("open", 250, 6, false, null, false, "Ann");
 		Room theirs = OtherRoom("theirs", 250, 6, false, "abc", false, "Bob");
-		Click(scene, "CreateGameButton");
+		GameHost.Click(scene, "CreateGameButton");
 		GameHost.Do(() => Window<UICreateGameWindow>(scene, WindowType.CreateGameWindow).privateToggle.isOn = true);
-		Click(scene, "OnButtonPlay_Clicked", WindowType.CreateGameWindow);
+		GameHost.Click(scene, "OnButtonPlay_Clicked", WindowType.CreateGameWindow);
 		UICreatePrivateGamesWindow keyWindow = Window<UICreatePrivateGamesWindow>(scene, WindowType.CreatePrivateGamesWindow);
 		Assert.True(keyWindow.IsShown);
 		GameHost.Do(() => keyWindow.inputSecretKey.text = "abc");
-		Click(scene, "OnButtonPlay_Clicked", WindowType.CreatePrivateGamesWindow);
+		GameHost.Click(scene, "OnButtonPlay_Clicked", WindowType.CreatePrivateGamesWindow);
 		Assert.Equal(Text("lbl_error_existing_key_header"), ErrorHeader(scene));
-		Click(scene, "OnOkButton_Clicked", WindowType.ErrorWindow);
+		GameHost.Click(scene, "OnOkButton_Clicked", WindowType.ErrorWindow);
 		GameHost.Do(() => keyWindow.inputSecretKey.text = "xyz");
-		Click(scene, "OnButtonPlay_Clicked", WindowType.CreatePrivateGamesWindow);
+		GameHost.Click(scene, "OnButtonPlay_Clicked", WindowType.CreatePrivateGamesWindow);
 		GameHost.Until(() => Shown(scene, WindowType.RoomWindow), "room window");
 		Assert.Equal("xyz", PhotonNetwork.room.customProperties["secret_key"]);
-		Click(scene, "OnCloseButton_Clicked", WindowType.RoomWindow);
+		GameHost.Click(scene, "OnCloseButton_Clicked", WindowType.RoomWindow);
 		GameHost.Until(() => !PhotonNetwork.inRoom && Shown(scene, WindowType.SecondaryPanel), "back in the online menu");
 
-		Click(scene, "PrivateGamesButton");
+		GameHost.Click(scene, "PrivateGamesButton");
 		UIPrivateGamesWindow join = Window<UIPrivateGamesWindow>(scene, WindowType.PrivateGamesWindow);
 		GameHost.Do(() => join.secretKey.text = "nope");
-		Click(scene, "OnJoinToGameButton_Clicked");
+		GameHost.Click(scene, "OnJoinToGameButton_Clicked");
 		GameHost.Until(() => ErrorHeader(scene) == Text("lbl_error_wrong_key_header"), "wrong-key error");
-		Click(scene, "OnOkButton_Clicked", WindowType.ErrorWindow);
+		GameHost.Click(scene, "OnOkButton_Clicked", WindowType.ErrorWindow);
 		GameHost.Do(() => join.secretKey.text = "abc");
-		Click(scene, "OnJoinToGameButton_Clicked");
+		GameHost.Click(scene, "OnJoinToGameButton_Clicked");
 		GameHost.Until(() => Shown(scene, WindowType.RoomWindow), "room window");
 		Assert.Same(theirs, PhotonNetwork.room);
 		Assert.Equal(new[] { "Bob", "Tester" }, Window<UIRoomWindow>(scene, WindowType.RoomWindow).roomPlayers.Where(p => p.active).Select(p => p.nicknameLabel.text));
@@ -529,8 +520,8 @@ public class OnlineTests
 		GameHost.Do(() => other.SetCustomProperties(new Props { { "score", 4 } }));
 		Engine.RunFor(0.2f);
 		Assert.Equal(4, OnlineGameManager.Instance.Players.Single(p => p.Id == "7").Score);
-		Click(scene, "OnRightButton_Clicked", WindowType.MultiplayerGameplayWindow);
-		Click(scene, "OnImageBonusButton_Clicked");
+		GameHost.Click(scene, "OnRightButton_Clicked", WindowType.MultiplayerGameplayWindow);
+		GameHost.Click(scene, "OnImageBonusButton_Clicked");
 		Assert.Equal(200, UserData.Instance.CoinsCount);
 
 		// The first to complete a picture sends the next one to all; one already received is used as it is.
@@ -550,8 +541,8 @@ public class OnlineTests
 		Engine.RunFor(0.2f);
 		Assert.False(OnlineGameManager.Instance.Players.Single(p => p.Id == "7").Connected);
 		GameHost.Do(() => UserData.Instance.ShowExitConfirm = false);
-		Click(scene, "LeftPanelButton");
-		Click(scene, "OnExitButton_Clicked", WindowType.OnlineGameplayLeftPanel);
+		GameHost.Click(scene, "LeftPanelButton");
+		GameHost.Click(scene, "OnExitButton_Clicked", WindowType.OnlineGameplayLeftPanel);
 		Engine.RunFor(0.5f);
 		Assert.Equal(new object[] { MyId }, InProcessLobby.SentRpcs.Single(r => r.MethodName == "LeaveGameRPC").Parameters);
 		Assert.False(PhotonNetwork.inRoom);
