@@ -23,17 +23,6 @@ public class CatalogTests
 		return SceneBuilder.All<T>(window.gameObject, false).ToList();
 	}
 
-	/// <summary>A returning player's start: the main window, then the tap opens the main menu.</summary>
-	static Scene StartReturning(string dataPath = null)
-	{
-		Scene scene = GameHost.Start(dataPath);
-		GameHost.Until(() => scene.Windows[WindowType.MainWindow].IsShown, "main window");
-		GameHost.Do(() => UserData.Instance.FirstLaunch = false);
-		GameHost.Do(scene.UI.PressTapClicked);
-		Engine.Step();
-		return scene;
-	}
-
 	/// <summary>A data folder whose cached catalog file holds these packs.</summary>
 	static string CachedCatalog(string packs)
 	{
@@ -76,7 +65,7 @@ public class CatalogTests
 	[Fact]
 	public void BrowsePacksThenPictures()
 	{
-		Scene scene = StartReturning();
+		Scene scene = GameHost.StartReturning();
 		List<UIScrollChoosePackItem> rows = OpenPacks(scene, "Nature", "Cities");
 		Assert.All(rows, r => Assert.True(Field<Button>(r, "packButton").interactable));
 		Assert.All(rows, r => Assert.True(Field<RawImage>(r, "packPreviewImage").texture.width > 4));
@@ -97,7 +86,7 @@ public class CatalogTests
 	[Fact]
 	public void MissingPackShowsNoInternetRow()
 	{
-		Scene scene = StartReturning();
+		Scene scene = GameHost.StartReturning();
 		UIBaseWindow pictures = scene.Windows[WindowType.ChoosePuzzleWindow];
 		GameHost.Do(() => scene.UI.ShowWindow(WindowType.ChoosePuzzleWindow, new Dictionary<string, object> { { UIChoosePuzzleWindow.TargetPackIdParameterName, "missing" } }));
 		GameHost.Until(() => Rows<UIScrollChoosePuzzleItem>(pictures).Any(r => Field<GameObject>(r, "noInternetObject").activeSelf), "no-internet row");
@@ -111,7 +100,7 @@ public class CatalogTests
 	[Fact]
 	public void ConfigureStepsRebuildAndRemember()
 	{
-		Scene scene = StartReturning();
+		Scene scene = GameHost.StartReturning();
 		UIConfigurePuzzleWindow window = OpenConfigure(scene);
 		Rebuilt(scene, window, 8);
 		Text chunks = Field<Text>(window, "chunksValueLabel");
@@ -147,7 +136,7 @@ public class CatalogTests
 		GameHost.Click(scene, "RotationClicked");
 		Assert.Same(Field<Sprite>(window, "rotationDisabledSprite"), rotation.sprite);
 
-		scene = StartReturning(GameHost.DataPath);
+		scene = GameHost.StartReturning(GameHost.DataPath);
 		window = OpenConfigure(scene);
 		Rebuilt(scene, window, 3);
 		Assert.Equal("9", Field<Text>(window, "chunksValueLabel").text);
@@ -206,11 +195,11 @@ public class CatalogTests
 		File.WriteAllText(Path.Combine(served, "catalog"), "{\"packs_short\":[{\"id\":\"cities\",\"name_eng\":\"New cities\",\"isFree\":true}]}");
 		try
 		{
-			Scene scene = StartReturning(CachedCatalog("{\"id\":\"nature\",\"name_eng\":\"Old nature\",\"isFree\":true}"));
+			Scene scene = GameHost.StartReturning(CachedCatalog("{\"id\":\"nature\",\"name_eng\":\"Old nature\",\"isFree\":true}"));
 			OpenPacks(scene, "Old nature");
 
 			Environment.SetEnvironmentVariable("GAME_URL_MAP", CatalogUrl + "=" + new Uri(served + "/").AbsoluteUri);
-			scene = StartReturning(GameHost.DataPath);
+			scene = GameHost.StartReturning(GameHost.DataPath);
 			OpenPacks(scene, "New cities");
 			Assert.Equal(3, UserData.Instance.CatalogVersion);
 			Assert.Contains("New cities", File.ReadAllText(Path.Combine(GameHost.DataPath, "Catalog", "catalog")));
@@ -226,7 +215,7 @@ public class CatalogTests
 	[Fact]
 	public void NoUsablePackShowsNoInternetRow()
 	{
-		Scene scene = StartReturning(CachedCatalog("{\"id\":\"animals\",\"name_eng\":\"Animals\",\"isFree\":false}"));
+		Scene scene = GameHost.StartReturning(CachedCatalog("{\"id\":\"animals\",\"name_eng\":\"Animals\",\"isFree\":false}"));
 		GameHost.Click(scene, "ChoosePackButton");
 		UIBaseWindow packs = scene.Windows[WindowType.ChoosePackWindow];
 		GameHost.Until(() => Field<GameObject>(Rows<UIScrollChoosePackItem>(packs)[0], "noInternetObject").activeSelf, "no-internet row");

@@ -33,6 +33,18 @@ public static class GameHost
 		return Start(DataPath);
 	}
 
+	/// <summary>A returning player's start: the tap opens the main menu, which slides in before the next tap.</summary>
+	public static Scene StartReturning(string dataPath = null)
+	{
+		Scene scene = Start(dataPath);
+		Until(() => scene.Windows[WindowType.MainWindow].IsShown, "main window");
+		Do(() => UserData.Instance.FirstLaunch = false);
+		Click(scene, "PressTap");
+		Engine.RunFor(0.5f);
+		Assert.True(scene.Windows[WindowType.MainMenuPanel].IsShown);
+		return scene;
+	}
+
 	/// <summary>Steps frames until the condition holds; fails the test when it never does.</summary>
 	public static void Until(Func<bool> condition, string what, float seconds = 20f)
 	{

@@ -22,18 +22,6 @@ public class MenusTests
 		Engine.RunFor(0.1f);
 	}
 
-	/// <summary>A returning player's start: the tap opens the main menu, which slides in.</summary>
-	static Scene Menu()
-	{
-		Scene scene = GameHost.Start();
-		GameHost.Until(() => scene.Windows[WindowType.MainWindow].IsShown, "main window");
-		GameHost.Do(() => UserData.Instance.FirstLaunch = false);
-		Click(scene, "PressTap");
-		Engine.RunFor(0.5f);
-		Assert.True(Shown(scene, WindowType.MainMenuPanel));
-		return scene;
-	}
-
 	/// <summary>A side x side puzzle of the first picture, being solved.</summary>
 	static Scene Solving(int side)
 	{
@@ -281,7 +269,7 @@ public class MenusTests
 	[Fact]
 	public void OptionsSetLanguageVolumesNotificationsBackgroundAndRestore()
 	{
-		Scene scene = Menu();
+		Scene scene = GameHost.StartReturning();
 		var options = (UIOptionsWindow)scene.Windows[WindowType.OptionsWindow];
 		Click(scene, "OptionsButton");
 		Assert.True(options.IsShown);
@@ -322,7 +310,7 @@ public class MenusTests
 	[Fact]
 	public void ResetClearsPrefsFilesAndTrophiesAndSignsOut()
 	{
-		Scene scene = Menu();
+		Scene scene = GameHost.StartReturning();
 		GameHost.Do(() =>
 		{
 			GameEventsManager.Instance.CallEvent(GameEventType.PuzzleCompleted, new Dictionary<string, object> { { "tilesCount", 9 }, { "rotationEnabled", false }, { "userPhoto", false } });
@@ -344,7 +332,7 @@ public class MenusTests
 	[Fact]
 	public void MenusShowTheirWindowsAndKeepOneButtonHighlighted()
 	{
-		Scene scene = Menu();
+		Scene scene = GameHost.StartReturning();
 		UIMainMenuPanel menu = (UIMainMenuPanel)scene.Windows[WindowType.MainMenuPanel];
 		Sprite highlight = F<Sprite>(menu, "selectedButtonBackground");
 		// The pack hint shows once, after the slide in; any menu button hides it.
@@ -380,7 +368,7 @@ public class MenusTests
 	[Fact]
 	public void OnlineMenuOpensOnFreeGamesAndShowsFreeChipsOnceTheCooldownEnds()
 	{
-		Scene scene = Menu();
+		Scene scene = GameHost.StartReturning();
 		GameHost.Do(() =>
 		{
 			UserData.Instance.NickName = "Nick";
