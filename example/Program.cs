@@ -80,25 +80,17 @@ public static class Program
 					}
 					break;
 				case "click":
-					Button button = parts.Length > 1 ? scene.Find<Button>(parts[1], Nth(parts, 2)) : null;
-					if (button == null) Console.WriteLine("no such button on screen");
-					else Act(() => button.OnPointerClick(new PointerEventData(EventSystem.current)));
+					Use(parts.Length > 1 ? scene.Find<Button>(parts[1], Nth(parts, 2)) : null, "button", b => b.OnPointerClick(new PointerEventData(EventSystem.current)));
 					break;
 				case "slider":
 					// A finger drags the handle: the value moves only on an interactable slider, and its events fire.
-					Slider slider = parts.Length > 2 ? scene.Find<Slider>(parts[1], Nth(parts, 3)) : null;
-					if (slider == null) Console.WriteLine("no such slider on screen");
-					else Act(() => { if (slider.IsInteractable()) slider.value = float.Parse(parts[2]); });
+					Use(parts.Length > 2 ? scene.Find<Slider>(parts[1], Nth(parts, 3)) : null, "slider", s => { if (s.IsInteractable()) s.value = float.Parse(parts[2]); });
 					break;
 				case "toggle":
-					Toggle toggle = parts.Length > 1 ? scene.Find<Toggle>(parts[1], Nth(parts, 2)) : null;
-					if (toggle == null) Console.WriteLine("no such toggle on screen");
-					else Act(() => toggle.OnPointerClick(new PointerEventData(EventSystem.current)));
+					Use(parts.Length > 1 ? scene.Find<Toggle>(parts[1], Nth(parts, 2)) : null, "toggle", t => t.OnPointerClick(new PointerEventData(EventSystem.current)));
 					break;
 				case "type":
-					InputField field = parts.Length > 2 ? scene.Find<InputField>(parts[1]) : null;
-					if (field == null) Console.WriteLine("no such input field on screen");
-					else Act(() => { if (field.IsInteractable()) field.text = string.Join(" ", parts.Skip(2)); });
+					Use(parts.Length > 2 ? scene.Find<InputField>(parts[1]) : null, "input field", f => { if (f.IsInteractable()) f.text = string.Join(" ", parts.Skip(2)); });
 					break;
 				case "tap":
 					Act(scene.UI.PressTapClicked);
@@ -131,6 +123,13 @@ public static class Program
 			try { action(); }
 			catch (Exception e) { Debug.LogException(e); }
 		});
+	}
+
+	/// <summary>The player's action on the control found on screen, or a word that there is none of that kind.</summary>
+	static void Use<T>(T control, string kind, Action<T> action) where T : Component
+	{
+		if (control == null) Console.WriteLine("no such " + kind + " on screen");
+		else Act(() => action(control));
 	}
 
 	/// <summary>The optional place (from 1) of a control among those of the same name.</summary>
