@@ -31,12 +31,6 @@ public class SavesTests : IDisposable
 
 	static List<T> Rows<T>(UIBaseWindow window) { return SceneBuilder.All<T>(window.gameObject, false).ToList(); }
 
-	/// <summary>Presses the named button of a window, as the player taps it.</summary>
-	static void Click(UIBaseWindow window, string name)
-	{
-		GameHost.Do(() => SceneBuilder.All<Button>(window.gameObject, false).First(b => b.name == name).onClick.Invoke());
-	}
-
 	/// <summary>A returning player opens the main menu and presses one of its buttons.</summary>
 	static void Menu(Scene scene, string button)
 	{
@@ -186,15 +180,15 @@ public class SavesTests : IDisposable
 		UIBaseWindow configure = scene.Windows[WindowType.ConfigurePuzzleWindow];
 		GameHost.Until(() => Field<RawImage>(configure, "imgPreview").texture == scene.Camera.targetTexture && !Field<GameObject>(configure, "loadingIcon").activeSelf, "preview");
 		// The other knob shape chosen: continuing brings the saved shape back.
-		Click(configure, "TileClicked");
+		GameHost.Click(scene, "TileClicked", configure.WindowType);
 		GameHost.Until(() => Field<RawImage>(configure, "imgPreview").texture == scene.Camera.targetTexture && !Field<GameObject>(configure, "loadingIcon").activeSelf, "preview");
 
-		Click(configure, "Play");
+		GameHost.Click(scene, "Play", configure.WindowType);
 		UIBaseWindow dialog = scene.Windows[WindowType.ConfirmDialog];
 		Assert.True(dialog.IsShown);
 		Assert.Contains("Continue it or start a new one", Field<Text>(dialog, "bodyText").text);
 		object oldTiles = scene.Puzzle.grid.tiles;
-		Click(dialog, continueSaved ? "OnOkButton_Clicked" : "OnCancelButton_Clicked");
+		GameHost.Click(scene, continueSaved ? "OnOkButton_Clicked" : "OnCancelButton_Clicked", dialog.WindowType);
 		Rebuilt(scene, oldTiles);
 		if (continueSaved)
 		{
@@ -217,7 +211,7 @@ public class SavesTests : IDisposable
 		AndroidCamera.PickedPhotoPath = WritePicture(1200, 1000);
 		Menu(scene, "PhotoPuzzleButton");
 		UIBaseWindow window = scene.Windows[WindowType.ConfigurePhotoPuzzleWindow];
-		Click(window, "OnGetImageFromGalleryButton_Clicked");
+		GameHost.Click(scene, "OnGetImageFromGalleryButton_Clicked", window.WindowType);
 		UIChoosePhotoAreaWindow area = (UIChoosePhotoAreaWindow)scene.Windows[WindowType.ChoosePhotoAreaWindow];
 		GameHost.Until(() => area.IsShown, "area window");
 		RectTransform topLeft = Field<RectTransform>(area, "topLeftBorderPointer"), bottomRight = Field<RectTransform>(area, "bottomRightBorderPointer");
@@ -244,7 +238,7 @@ public class SavesTests : IDisposable
 		int size = (int)((topLeft.localPosition.y - bottomRight.localPosition.y) * scale);
 		int startX = (int)((topLeft.localPosition.x + 510f) * scale), startY = (int)((bottomRight.localPosition.y + 425f) * scale);
 
-		Click(area, "OnOkButton_Clicked");
+		GameHost.Click(scene, "OnOkButton_Clicked", area.WindowType);
 		GameHost.Until(() => !scene.Windows[WindowType.LoadingWindow].IsShown && Field<RawImage>(window, "imgPreview").texture == scene.Camera.targetTexture, "photo preview");
 		Texture2D cropped = scene.Puzzle.texture;
 		Assert.Equal(new[] { 850, 850 }, new[] { cropped.width, cropped.height });
@@ -252,7 +246,7 @@ public class SavesTests : IDisposable
 		Assert.Equal((startX + size - 1) / 1199f, cropped.GetPixel(849, 849).r, 0.01f);
 		Assert.Equal((startY + size - 1) / 999f, cropped.GetPixel(849, 849).g, 0.01f);
 
-		Click(window, "Play");
+		GameHost.Click(scene, "Play", window.WindowType);
 		GameHost.Until(() => Saved().Count == 1, "photo save");
 		PuzzleSaveLoadInformation game = Saved()[0];
 		Assert.Equal(new object[] { "photoPuzzlePackage", "photoPuzzle0", true }, new object[] { game.TargetPackageId, game.TargetPuzzleId, game.Photo });
@@ -284,7 +278,7 @@ public class SavesTests : IDisposable
 		AndroidCamera.PickedPhotoPath = width == 0 ? Path.Combine(GameHost.DataPath, "none.png") : WritePicture(width, height);
 		Menu(scene, "PhotoPuzzleButton");
 		UIBaseWindow window = scene.Windows[WindowType.ConfigurePhotoPuzzleWindow];
-		Click(window, "OnGetImageFromCameraButton_Clicked");
+		GameHost.Click(scene, "OnGetImageFromCameraButton_Clicked", window.WindowType);
 		Assert.True(scene.Windows[WindowType.LoadingWindow].IsShown);
 		GameHost.Until(() => !scene.Windows[WindowType.LoadingWindow].IsShown, "pick answered");
 		Assert.False(scene.Windows[WindowType.ChoosePhotoAreaWindow].IsShown);
