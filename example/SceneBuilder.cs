@@ -570,8 +570,8 @@ public static class SceneBuilder
 		OnClick(GetField<GameObject>(options, "soundOffButton"), () => options.ChangeSoundValue(100));
 		OnClick(GetField<GameObject>(options, "musicOnButton"), () => options.ChangeMusicValue(0));
 		OnClick(GetField<GameObject>(options, "musicOffButton"), () => options.ChangeMusicValue(100));
-		OnClick(GetField<GameObject>(options, "notificationsOnButton"), () => options.ChangeNotificationsState(true));
-		OnClick(GetField<GameObject>(options, "notificationsOffButton"), () => options.ChangeNotificationsState(false));
+		OnClick(GetField<GameObject>(options, "notificationsOnButton"), () => options.ChangeNotificationsState(false));
+		OnClick(GetField<GameObject>(options, "notificationsOffButton"), () => options.ChangeNotificationsState(true));
 		List<Image> pictures = GetField<List<Image>>(options, "backgroundImgs");
 		for (int i = 0; i < scene.UI.possibleBackgrounds.Count; i++)
 		{

@@ -211,6 +211,19 @@ public class CatalogTests
 		}
 	}
 
+	// A text file missing on disk and at its URL comes from the bundled copy, also when its path names the extension.
+	[Fact]
+	public void TextFileNamedWithItsExtensionFallsBackToTheBundledCopy()
+	{
+		GameHost.Start();
+		string text = null;
+		bool found = false;
+		GameHost.Do(() => CachesManager.Instance.GetTextFile(Application.persistentDataPath + "/Catalog/catalog.txt", "http://127.0.0.1:9/catalog.txt", (t, r) => { text = t; found = r; }));
+		GameHost.Until(() => text != null, "text");
+		Assert.True(found);
+		Assert.Equal(File.ReadAllText(Path.Combine(Resources.RootPath, "Cache", "Catalog", "catalog.txt")), text);
+	}
+
 	// No usable pack (only a paid one in the catalog) shows the pack list's no-internet row.
 	[Fact]
 	public void NoUsablePackShowsNoInternetRow()

@@ -244,6 +244,22 @@ public class MenusTests
 		});
 	}
 
+	/// <summary>A game event's own sync while the player's sync is pending leaves the player's answer to come.</summary>
+	[Fact]
+	public void AnAutomaticSyncKeepsThePendingSyncOfThePlayer()
+	{
+		WithAccount("acc-" + Guid.NewGuid().ToString("N"), () =>
+		{
+			Scene scene = GameHost.Start();
+			GameHost.Until(() => Shown(scene, WindowType.MainWindow), "main window");
+			GameHost.Do(() => UIManager.Instance.ShowWindow(WindowType.AchievementsWindow));
+			GameHost.Click(scene, "GooglePlayButtonClicked");
+			GameHost.Do(() => GameEventsManager.Instance.CallEvent(GameEventType.ExpierenceChanged, new Dictionary<string, object> { { "exp", 10 } }));
+			GameHost.Until(() => !Shown(scene, WindowType.LoadingWindow), "the player's sync answered");
+			Assert.False(Shown(scene, WindowType.ErrorWindow));
+		});
+	}
+
 	[Fact]
 	public void FailedGooglePlaySignInShowsNoInternet()
 	{
@@ -292,8 +308,10 @@ public class MenusTests
 		Assert.True(music.isPlaying);
 		Click(scene, "soundOnButton");
 		Assert.True(UserData.Instance.IsMuteSound);
-		Click(scene, "notificationsOffButton");
-		Assert.True(!UserData.Instance.UseNotifications && F<GameObject>(options, "notificationsOnButton").activeSelf);
+		// As sound and music: the on button shows while notifications are on, and turns them off.
+		Assert.True(UserData.Instance.UseNotifications && !F<GameObject>(options, "notificationsOffButton").activeSelf);
+		Click(scene, "notificationsOnButton");
+		Assert.True(!UserData.Instance.UseNotifications && F<GameObject>(options, "notificationsOffButton").activeSelf);
 
 		Click(scene, "Background1");
 		Assert.Same(scene.UI.possibleBackgrounds[1], F<Image>(scene.UI, "gameplayBackgroundImage").sprite);
@@ -381,6 +399,29 @@ public class MenusTests
 		Click(scene, "LeaderboardButton");
 		Assert.True(Shown(scene, WindowType.LeaderboardWindow) && !Shown(scene, WindowType.FreeGamesWindow));
 		GameHost.Until(() => panel.getFreeChipsIcon.activeSelf, "free chips icon", 10);
+	}
+
+	/// <summary>A date saved while the phone is set to one language is read after it is set to another.</summary>
+	[Fact]
+	public void SavedDatesSurviveAChangeOfThePhonesLanguage()
+	{
+		System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+		DateTime taken = new DateTime(2026, 12, 13, 21, 33, 25);
+		try
+		{
+			System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+			GameHost.Start();
+			GameHost.Do(() => UserData.Instance.GotFreeChipsLastTime = taken);
+			// The game closes, saving, before the language changes.
+			Engine.Reset();
+			System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("en-US");
+			GameHost.Restart();
+			Assert.Equal(taken, UserData.Instance.GotFreeChipsLastTime);
+		}
+		finally
+		{
+			System.Globalization.CultureInfo.CurrentCulture = culture;
+		}
 	}
 
 	[Fact]

@@ -357,6 +357,7 @@ public class OnlineTests
 	[InlineData("3,5,1,1", "1.25,1.75,0.5,0.5")]
 	[InlineData("1,5,1,1", "0.825,1.5,0.825,0.825")]
 	[InlineData("8,10,3,0", "1.5,2,0.5,0")]
+	[InlineData("9,10,8,0", "1.5,2,0.5,0")]
 	[InlineData("5,10,5,0", "0.5,2,0.5,0")]
 	public void PayoutCoefficientsByRankAndTies(string scoresList, string coefficientsList)
 	{
@@ -547,6 +548,16 @@ public class OnlineTests
 		Assert.Equal(new object[] { MyId }, InProcessLobby.SentRpcs.Single(r => r.MethodName == "LeaveGameRPC").Parameters);
 		Assert.False(PhotonNetwork.inRoom);
 		Assert.Empty(InProcessLobby.Rooms);
+		NoErrors();
+	}
+
+	// A picture from a pack this client lacks is asked for again behind the disconnected window.
+	[Fact]
+	public void APictureThisClientCantLoadIsAskedForAgain()
+	{
+		(Scene scene, Room room, PhotonPlayer other) = OwnRoomGameStarting();
+		GameHost.Do(() => InProcessLobby.ReceiveRpc("DownloadPuzzleRPC", "gone", "gone_01"));
+		Assert.True(Shown(scene, WindowType.PlayerDisconnectedWindow));
 		NoErrors();
 	}
 

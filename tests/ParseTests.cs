@@ -121,6 +121,41 @@ public class ParseTests : IDisposable
 		Assert.Equal(0, user.GetProperty("experience").GetInt64());
 	}
 
+	// The sign-in stops at a failure of the server and says so: the server is down (the profile query fails), the
+	// account has another password (the login fails), or its name is taken in other letters (the sign-up fails).
+	[Theory]
+	[InlineData("down")]
+	[InlineData("password")]
+	[InlineData("taken")]
+	public void FailedSignInShowsNoInternetAndNoLoading(string failure)
+	{
+		string account = NewAccount();
+		JsonElement other = default;
+		if (failure != "down")
+		{
+			other = Rest(HttpMethod.Post, "/users", failure == "taken" ? new { username = account.ToUpperInvariant(), password = "1" } : new { username = account, password = "2" });
+		}
+		try
+		{
+			Scene scene = OpenOnline();
+			if (failure == "down")
+			{
+				ServerDown();
+			}
+			GameHost.Click(scene, "LoginViaGooglePlay");
+			GameHost.Until(() => scene.Windows[WindowType.ErrorWindow].IsShown, "error");
+			Assert.False(scene.Windows[WindowType.LoadingWindow].IsShown || scene.Windows[WindowType.SecondaryPanel].IsShown);
+			Assert.Null(UserData.Instance.NickName);
+		}
+		finally
+		{
+			if (failure != "down")
+			{
+				Rest(HttpMethod.Delete, "/users/" + other.GetProperty("objectId").GetString(), null, other.GetProperty("sessionToken").GetString());
+			}
+		}
+	}
+
 	[Fact]
 	public void ExistingAccountLogsInAndLoadsItsData()
 	{

@@ -227,6 +227,49 @@ public class PuzzleTests
 		GameHost.Until(() => scene.Windows[WindowType.PuzzleCompletedPanel].IsShown, "completed panel");
 	}
 
+	/// <summary>A piece turned just short of upright fixes at home; a fixed piece stays home when a turned neighbour is
+	/// released beside it, which comes to it instead.</summary>
+	[Fact]
+	public void WithRotationAPieceUprightToLessThanADegreeFixesAndAFixedPieceStaysHome()
+	{
+		Scene scene = Started();
+		Play(scene, "cities", "cities_01", 2, rotation: true);
+		GridTile a = Tile(scene, 0, 0), b = Tile(scene, 0, 1);
+		GameHost.Do(() => a.transform.rotation = Quaternion.Euler(0f, 0f, 359.5f));
+		Drag(a, a.StartPosition);
+		Assert.False(a.FreeToMove);
+
+		if (Mathf.Abs(Angle(b)) < 1f)
+		{
+			DoubleClick(b);
+		}
+		Drag(b, b.StartPosition + new Vector3(20f, -15f));
+		Assert.Equal(a.StartPosition.x, a.transform.position.x, 3);
+		Assert.Equal(a.StartPosition.y, a.transform.position.y, 3);
+		AssertJoined(a, b);
+	}
+
+	/// <summary>Another picture chosen while the pieces still fly to the storage starts as a first one does: its pieces
+	/// turn and it is saved.</summary>
+	[Fact]
+	public void AnotherPictureChosenWhilePiecesFlyStartsAndSaves()
+	{
+		Scene scene = Started();
+		GameHost.Do(() => scene.Puzzle.RotationEnabled = true);
+		UIBaseWindow window = scene.Windows[WindowType.ConfigurePuzzleWindow];
+		GameHost.Do(() => UIManager.Instance.ShowWindow(WindowType.ConfigurePuzzleWindow, new Dictionary<string, object>
+		{
+			{ UIConfigurePuzzleWindow.TargetPackIdParameterName, "nature" }, { UIConfigurePuzzleWindow.TargetPuzzleIdParameterName, "nature_01" }
+		}));
+		GameHost.Until(() => SceneBuilder.GetField<bool>(window, "imageDefined") && !SceneBuilder.GetField<bool>(window, "updatingPuzzleNow"), "preview");
+		GameHost.Click(scene, "Play");
+		GameHost.Until(() => SceneBuilder.GetField<int>(scene.Puzzle, "movingTiles") > 0, "pieces flying");
+
+		Play(scene, "cities", "cities_01", 2, rotation: true);
+		GameHost.Until(() => PuzzleSaveLoadManager.Instance.GetSaveLoadInformation("cities", "cities_01") != null, "first save");
+		Assert.Contains(Tiles(scene), t => Mathf.Abs(Angle(t)) > 1f);
+	}
+
 	[Fact]
 	public void TheFirstLaunchTapBuildsATutorialPuzzleAndTheFirstJoinEndsIt()
 	{

@@ -160,6 +160,12 @@ public class SavesTests : IDisposable
 		GameHost.Until(() => scene.Windows[WindowType.PuzzleCompletedPanel].IsShown, "completed panel");
 		Assert.True(scene.Puzzle.PuzzleIsCompleted());
 		Assert.True(scene.Windows[WindowType.MainMenuPanel].IsShown);
+
+		// A last save whose picture is no longer in the catalog opens on the main window, as no save does.
+		GameHost.Do(() => PuzzleSaveLoadManager.Instance.SaveGame(Game("gone", "gone_01")));
+		scene = GameHost.Restart();
+		GameHost.Until(() => scene.Windows[WindowType.MainWindow].IsShown, "main window");
+		Assert.False(scene.Windows[WindowType.LoadingWindow].IsShown);
 	}
 
 	// J7: a picture with a save asks "continue or new" on Play: continue loads it, new starts afresh and replaces it.
@@ -227,14 +233,14 @@ public class SavesTests : IDisposable
 		Assert.Equal(new Vector3(-half - 30f, half + 30f, 0f), topLeft.localPosition);
 		Assert.Equal(-half - 30f, Field<RectTransform>(area, "bottomLeftBorderPointer").localPosition.x, 3);
 		Assert.Equal(half, bottomRight.localPosition.x, 3);
-		// The area dragged right and down.
+		// The area dragged right and down follows the pointer, on a picture taller than the display.
 		Engine.MouseMove(new Vector3(640f, 360f));
 		GameHost.Do(area.OnDraggableArea_BeginDrag);
 		Engine.MouseMove(new Vector3(650f, 355f));
 		GameHost.Do(area.OnDraggableArea_Drag);
 		float scale = 1000f / 850f;
-		Assert.Equal(-half - 30f + 10f * scale, topLeft.localPosition.x, 3);
-		Assert.Equal(-half - 5f * scale, bottomRight.localPosition.y, 3);
+		Assert.Equal(-half - 30f + 10f, topLeft.localPosition.x, 3);
+		Assert.Equal(-half - 5f, bottomRight.localPosition.y, 3);
 		int size = (int)((topLeft.localPosition.y - bottomRight.localPosition.y) * scale);
 		int startX = (int)((topLeft.localPosition.x + 510f) * scale), startY = (int)((bottomRight.localPosition.y + 425f) * scale);
 
@@ -342,6 +348,22 @@ public class SavesTests : IDisposable
 		Assert.Equal(new[] { "nature/b", "nature/c", "cities/b", "nature/a" }, Saved().Select(g => g.TargetPackageId + "/" + g.TargetPuzzleId));
 		Assert.Same(again, PuzzleSaveLoadManager.Instance.GetGameForLoading());
 		Assert.Same(again, PuzzleSaveLoadManager.Instance.GetSaveLoadInformation("nature", "a"));
+	}
+
+	[Fact]
+	public void RemovingASaveLeavesTheNextSaveItsOwnPlace()
+	{
+		Fresh();
+		GameHost.Do(() =>
+		{
+			foreach (string id in new[] { "a", "b", "c" })
+			{
+				PuzzleSaveLoadManager.Instance.SaveGame(Game("nature", id));
+			}
+			PuzzleSaveLoadManager.Instance.RemoveGame("nature", "b");
+			PuzzleSaveLoadManager.Instance.SaveGame(Game("nature", "d"));
+		});
+		Assert.Equal(new[] { "a", "c", "d" }, Saved().Select(g => g.TargetPuzzleId));
 	}
 
 	[Fact]

@@ -276,9 +276,12 @@ public class AchievementsManager : IWSingletonMonoBehaviour<AchievementsManager>
     /// </summary>
     public void SyncAchievementsWithGooglePlus(bool showLoginPrompt, Action<bool> afterSyncAction = null)
     {
-        // The callback is kept in a field, so a sync started while another is pending replaces the
-        // earlier callback.
-        this.afterSyncAction = afterSyncAction;
+        // The callback is kept in a field; a sync started without one while another is pending
+        // keeps the earlier callback.
+        if (afterSyncAction != null)
+        {
+            this.afterSyncAction = afterSyncAction;
+        }
 
         if (IWSingletonMonoBehaviourAuto<UserData>.Instance.ConnectedToGooglePlay || showLoginPrompt)
         {
@@ -316,9 +319,12 @@ public class AchievementsManager : IWSingletonMonoBehaviour<AchievementsManager>
                 }
                 else
                 {
-                    if (afterSyncAction != null)
+                    // The callback is taken from the field, so a later sync never calls it again.
+                    Action<bool> action = afterSyncAction;
+                    afterSyncAction = null;
+                    if (action != null)
                     {
-                        afterSyncAction(false);
+                        action(false);
                     }
                     Debug.Log("Cant sync achievements because connection failed");
                 }
@@ -340,8 +346,9 @@ public class AchievementsManager : IWSingletonMonoBehaviour<AchievementsManager>
 
     private void CallLoadAchievements()
     {
-        // The handler is removed again in OnAchievementsLoaded, so each load subscribes it exactly
-        // once.
+        // The handler is removed again in OnAchievementsLoaded, and first here, so two loads
+        // pending at once subscribe it only once.
+        GooglePlayManager.ActionAchievementsLoaded -= OnAchievementsLoaded;
         GooglePlayManager.ActionAchievementsLoaded += OnAchievementsLoaded;
         Debug.Log("Going to call loadAchivements");
         GooglePlayManager.instance.loadAchievements();
@@ -402,10 +409,13 @@ public class AchievementsManager : IWSingletonMonoBehaviour<AchievementsManager>
             Debug.Log("Cant get achievements, error :" + result.message);
         }
 
-        // Reports the load result even if some trophies were only partly reconciled.
-        if (afterSyncAction != null)
+        // Reports the load result even if some trophies were only partly reconciled, taking the
+        // callback from the field so that a later sync never calls it again.
+        Action<bool> action = afterSyncAction;
+        afterSyncAction = null;
+        if (action != null)
         {
-            afterSyncAction(result.isSuccess);
+            action(result.isSuccess);
         }
     }
 }

@@ -204,6 +204,9 @@ public class BonusesManager : IWSingletonMonoBehaviour<BonusesManager>
         ParseObject.GetQuery("OnlineBonusesCosts")
                 .FindAsync().ContinueWith(task =>
                 {
+                    // The query is answered, so a later show may ask again even when this answer
+                    // can't be read.
+                    gettingPricesFromParseNow = false;
                     if (!(task.IsCanceled || task.IsFaulted))
                     {
                         IEnumerable<ParseObject> data = task.Result;

@@ -34,9 +34,10 @@ public class CachesManager : IWSingletonMonoBehaviourAuto<CachesManager>
             }
             else
             {
-                // Maps the persistent-data path onto the bundled "Cache" folder in Resources.
+                // Maps the persistent-data path onto the bundled "Cache" folder in Resources, whose
+                // paths take no extension.
                 path = path.Replace(Application.persistentDataPath, "Cache");
-                TextAsset textAsset = Resources.Load<TextAsset>(path);
+                TextAsset textAsset = Resources.Load<TextAsset>(Path.ChangeExtension(path, null));
                 if (textAsset != null)
                 {
                     textAction(textAsset.text, true);

@@ -219,7 +219,7 @@ public class Grid : MonoBehaviour
             for (int j = 0; j < columns_count; j++)
             {
                 GridTileInfo curTile = tilesInfos[i][j];
-                curTile.BuildSplines(quadSize, splinesMaterial, splinesWidth, game != null ? game.TileInformations.CachedElements.Values.ToList()[i * rows_count + j].PinsDirections : null);
+                curTile.BuildSplines(quadSize, splinesMaterial, splinesWidth, game != null ? game.TileInformations.CachedElements.Values.ToList()[i * columns_count + j].PinsDirections : null);
             }
 
             yield return null;
@@ -364,6 +364,7 @@ public class Grid : MonoBehaviour
 
         RenderTexture.active = null;
         cam.targetTexture = null;
+        Destroy(rt);
 
         Material tempMat = Instantiate(material);
         tempMat.mainTexture = texture2d;
@@ -389,7 +390,7 @@ public class Grid : MonoBehaviour
         maxPos2.z = splinesParent.position.z;
 
         List<int> possibleSortingOrders = new List<int>();
-        for (int i = 1; i < tilesInfos.Count * tilesInfos.Count + 1; i++)
+        for (int i = 1; i < tilesInfos.Count * columns_count + 1; i++)
         {
             possibleSortingOrders.Add(i);
         }
@@ -451,7 +452,7 @@ public class Grid : MonoBehaviour
         GameEventsManager.Instance.CallEvent(GameEventType.PuzzleCompleted,
             new Dictionary<string, object>()
             {
-                { "tilesCount", tiles.Count * tiles.Count },
+                { "tilesCount", tiles.Count * tiles[0].Count },
                 { "userPhoto", PuzzleCreator.Instance.PhotoPuzzle },
                 { "rotationEnabled", PuzzleCreator.Instance.RotationEnabled }
             }

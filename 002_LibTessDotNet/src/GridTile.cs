@@ -116,6 +116,9 @@ public class GridTile : MonoBehaviour {
 		GetComponent<Collider>().enabled = true;
 		List<Vector3> contour = info.GetVertices();
 		
+		if (mesh != null) {
+			Destroy(mesh);
+		}
 		mesh = new Mesh();
 		Triangulator.TriangulateAndSetToMesh(contour, mesh);
 
@@ -219,7 +222,7 @@ public class GridTile : MonoBehaviour {
 		tempVector3.z = startPosition.z;
 		// Fixes only when the tile is near unrotated and within radiusToConnect of its start,
 		// ignoring depth.
-		if (Vector3.Distance(transform.eulerAngles, Vector3.zero) < 1 && Vector3.Distance(tempVector3, StartPosition) <= radiusToConnect) {
+		if (Quaternion.Angle(transform.rotation, Quaternion.identity) < 1 && Vector3.Distance(tempVector3, StartPosition) <= radiusToConnect) {
 			foreach (GridTile tile in GetChunkWithThisTile()) {
 				tile.fixAtStartPlace(callClickableChangedAction);
 			}
@@ -371,8 +374,9 @@ public class GridTile : MonoBehaviour {
 			temp2Vector3 = pin.brother.Position + pin.brother.tile.transform.position;
 			temp2Vector3.z = 0;
 			Vector3 delta = temp2Vector3 - tempVector3;
-			if (pin.brother.tile.FreeToMove) {
-				// Shifts this tile's group so the two pin points meet.
+			if (FreeToMove) {
+				// Shifts this tile's group so the two pin points meet; a fixed tile stays and its
+				// free neighbour's group comes to it instead.
 				Move(delta);
 			}
 			else {

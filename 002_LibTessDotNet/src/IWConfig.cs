@@ -242,7 +242,7 @@ public class IWConfig
             }
         }
 
-        return false;
+        return this.parametersHashTable != null;
     }
 
     public bool SetParameterAsInt(string parameterkey, int parametervalue)
@@ -259,7 +259,7 @@ public class IWConfig
             }
         }
 
-        return false;
+        return this.parametersHashTable != null;
     }
 
     public bool SetParameterAsFloat(string parameterkey, float parametervalue)
@@ -276,7 +276,7 @@ public class IWConfig
             }
         }
 
-        return false;
+        return this.parametersHashTable != null;
     }
 
     public bool SetParameterAsBool(string parameterkey, bool parametervalue)
@@ -293,7 +293,7 @@ public class IWConfig
             }
         }
 
-        return false;
+        return this.parametersHashTable != null;
     }
 
 
@@ -316,7 +316,7 @@ public class IWConfig
             }
         }
 
-        return false;
+        return this.parametersHashTable != null;
     }
 
 
@@ -340,7 +340,7 @@ public class IWConfig
             }
         }
 
-        return false;
+        return this.parametersHashTable != null;
     }
 
     public bool SetParameterAsList(string parameterkey, List<IWConfig> configsList)
@@ -380,7 +380,7 @@ public class IWConfig
             }
         }
 
-        return false;
+        return this.parametersHashTable != null;
     }
 
     public bool SetParameterAsConfig(string parameterkey, IWConfig configSource)

@@ -111,6 +111,13 @@ public class MultiplayerController : IWSingletonMonoBehaviourAuto<MultiplayerCon
 		}
 
 		bool success = PhotonNetwork.ConnectUsingSettings("0.9");
+		// No connection is under way, so there is nothing to wait for.
+		if (!success) {
+			if (timeOutedAction != null) {
+				timeOutedAction();
+			}
+			yield break;
+		}
 
 		if (success && needToResetProperties) {
 			IWSingletonMonoBehaviourAuto<Player>.Instance.ResetProperties();
@@ -193,6 +200,11 @@ public class MultiplayerController : IWSingletonMonoBehaviourAuto<MultiplayerCon
 		var joinResult = PhotonNetwork.JoinRoom(roomName);
 		if (!joinResult) {
 			Debug.Log("Cant join " + roomName);
+			// No join is under way, so there is nothing to wait for.
+			if (timeOutedAction != null) {
+				timeOutedAction();
+			}
+			return;
 		}
 		
 		StartCoroutine(WaitToConnectRoom(afterConnectAction, timeOut, timeOutedAction));
@@ -288,7 +300,9 @@ public class MultiplayerController : IWSingletonMonoBehaviourAuto<MultiplayerCon
 			afterConnectAction();
 		}
 
-        CachedRoomName = CurrentRoom.name;
+        if (InRoom) {
+            CachedRoomName = CurrentRoom.name;
+        }
 	}
 	
 	public void LeaveRoom () {

@@ -123,7 +123,12 @@ public class OnlineGameManager : IWSingletonMonoBehaviour<OnlineGameManager>{
 	public void DownloadPuzzleRPC(string packId, string puzzleId){
 		IWSingletonMonoBehaviourAuto<Catalog>.Instance.GetImagesPacksCatalog(delegate(ImagesPacksCatalog imgsPacksCatalog) {
 			imgsPacksCatalog.GetPackById(packId, delegate(ImagesPackInfo pack) {
-				pack.images.CachedElements.Values.FirstOrDefault(x=> x.id.Equals(puzzleId)).GetFullImage(delegate(Texture2D fullImg) {
+				ImageInfo puzzleImageInfo = pack == null ? null : pack.images.CachedElements.Values.FirstOrDefault(x=> x.id.Equals(puzzleId));
+				if(puzzleImageInfo == null){
+					HandlePlayerDisconnected(() => DownloadPuzzleRPC(packId, puzzleId));
+					return;
+				}
+				puzzleImageInfo.GetFullImage(delegate(Texture2D fullImg) {
 					curPackId = packId;
 					curPuzzleId = puzzleId;
 					onlineGameManagerPhotonAdapter.RPC("HandleOtherPlayerDownloadedPuzzleRPC", PhotonTargets.MasterClient);
@@ -135,30 +140,34 @@ public class OnlineGameManager : IWSingletonMonoBehaviour<OnlineGameManager>{
 
 	/// <summary>
 	/// Builds the pack-to-puzzle index once from the catalog and reuses it afterwards. If any pack
-	/// fails to load, the index is dropped and the whole load is retried after the reconnect delay.
+	/// fails to load, the index is dropped and the whole load is retried once after the reconnect
+	/// delay.
 	/// </summary>
 	private void GenerateRandomPack(Action<string, string> actionAfterGenerate){
 		if (allPuzzles == null) {
-			allPuzzles = new Dictionary<string, List<string>> ();
+			var puzzles = allPuzzles = new Dictionary<string, List<string>> ();
 			IWSingletonMonoBehaviourAuto<Catalog>.Instance.GetImagesPacksCatalog (delegate(ImagesPacksCatalog imgPacks) {
 				var packsShouldBeLoaded = imgPacks.packs_short.CachedElements.Count;
 				var packsLoaded = 0;
 				foreach (var item in imgPacks.packs_short.CachedElements.Values) {
-					allPuzzles.Add(item.id, new List<string>());
+					puzzles.Add(item.id, new List<string>());
 					var packShortInfo = item;
 					imgPacks.GetPackById(item.id, delegate(ImagesPackInfo pack) {
 						if(pack == null){
 							// Setting this to null forces a full rebuild on the retry, so a partly
-							// filled index is never used.
-							allPuzzles = null;
-							HandlePlayerDisconnected(delegate {
-								GenerateRandomPack (actionAfterGenerate);
-							});
+							// filled index is never used. Only the attempt's first failure retries;
+							// its other callbacks fill only the attempt's own index.
+							if (allPuzzles == puzzles) {
+								allPuzzles = null;
+								HandlePlayerDisconnected(delegate {
+									GenerateRandomPack (actionAfterGenerate);
+								});
+							}
 							return;
 						}
 						packsLoaded++;
 						foreach (var item2 in pack.images.CachedElements.Values) {
-							allPuzzles[packShortInfo.id].Add(item2.id);
+							puzzles[packShortInfo.id].Add(item2.id);
 						}
 
 						// The pick happens only after every pack's callback has arrived, whatever
@@ -184,6 +193,10 @@ public class OnlineGameManager : IWSingletonMonoBehaviour<OnlineGameManager>{
 		// Works on a deep copy so the cached index keeps every puzzle.
 		var allPuzzlesClone = new Dictionary<string, List<string>> ();
 		foreach(var item in allPuzzles){
+			// A pack without pictures has nothing to give out.
+			if (item.Value.Count == 0) {
+				continue;
+			}
 			allPuzzlesClone.Add(item.Key, new List<string>());
 			foreach(var item2 in item.Value){
 				allPuzzlesClone[item.Key].Add(item2);

@@ -76,6 +76,7 @@ public class PuzzleCreator : IWSingletonMonoBehaviour<PuzzleCreator>
 
     Vector3 border = new Vector3(85f, 85f);
     int movingTiles = 0;
+    Action<Dictionary<string, object>> tutorialCompletedAction;
     PuzzleSaveLoadInformation curPuzzleSaveLoadInformation;
     private bool onlineGame;
 
@@ -220,8 +221,9 @@ public class PuzzleCreator : IWSingletonMonoBehaviour<PuzzleCreator>
         PhotoPuzzle = photoPuzzle;
         solvingPuzzle = false;
         // Stopping all coroutines cancels any init, move or earlier start still running before the
-        // new puzzle begins.
+        // new puzzle begins; the stopped moves are no longer in flight.
         StopAllCoroutines();
+        movingTiles = 0;
         StartCoroutine(StartSolvePuzzleCoroutine(game, afterStartAction, needToInit, isTutorial, inBackground));
     }
 
@@ -240,13 +242,15 @@ public class PuzzleCreator : IWSingletonMonoBehaviour<PuzzleCreator>
         {
             if (isTutorial)
             {
-                // This handler is added each time a tutorial starts, and its OnlineGame check is
-                // evaluated when the puzzle completes.
-                GameEventsManager.Instance.AddActionToEvent(GameEventType.PuzzleCompleted, (parameters) =>
+                // The handler of an earlier tutorial start is replaced, so it runs once per
+                // completion; its OnlineGame check is evaluated when the puzzle completes.
+                GameEventsManager.Instance.RemoveActionFromEvent(GameEventType.PuzzleCompleted, tutorialCompletedAction);
+                tutorialCompletedAction = (parameters) =>
                 {
                     if (!OnlineGame)
                         UIManager.Instance.ShowWindow(WindowType.SingleplayGameplayWindow, new Dictionary<string, object> { { "showRightButton", true } });
-                });
+                };
+                GameEventsManager.Instance.AddActionToEvent(GameEventType.PuzzleCompleted, tutorialCompletedAction);
             }
             else
             {
@@ -651,6 +655,7 @@ public class PuzzleCreator : IWSingletonMonoBehaviour<PuzzleCreator>
         UIManager.Instance.PuzzleBackgroundSetActive(false);
         OnlineGame = onlGame;
         StopAllCoroutines();
+        movingTiles = 0;
 
         LocalLoadingWindowGameObjectSetActive(true);
         // This maps 2..MAX_TILES_COUNT onto 0..1: 2 tiles gives 0, 20 gives 1, and 11 gives 0.5.
@@ -711,7 +716,14 @@ public class PuzzleCreator : IWSingletonMonoBehaviour<PuzzleCreator>
             {
                 imagesPacksCatalog.GetPackById(game.TargetPackageId, (pack) =>
                 {
-                    ImageInfo imgInfo = pack.images.CachedElements.Values.FirstOrDefault(x => x.id.Equals(game.TargetPuzzleId));
+                    ImageInfo imgInfo = pack == null ? null : pack.images.CachedElements.Values.FirstOrDefault(x => x.id.Equals(game.TargetPuzzleId));
+                    // A picture no longer in the catalog can't be loaded: as with no saved game.
+                    if (imgInfo == null)
+                    {
+                        UIManager.Instance.HideWindow(WindowType.LoadingWindow);
+                        LoadSavedPuzzle(null, inBackground);
+                        return;
+                    }
                     imgInfo.GetFullImage((fullImg) =>
                     {
                         StartSolvingLoadedPuzzle(fullImg, game, inBackground);

@@ -74,7 +74,13 @@ public class PuzzleSaveLoadManager : IWSingletonScriptable<PuzzleSaveLoadManager
 				{
 					IWSingletonMonoBehaviourAuto<Catalog>.Instance.DeletePhotoPuzzleTexture(targetPackageId, targetPuzzleId);
 				}
-				puzzleSaveLoadInformations.CachedElements.Remove(puzzleSaveLoadInformations.CachedElements.Keys.ToList()[i]);
+				// Later entries shift down one key, so the keys stay 0..Count-1 and the next save's
+				// key (the count) is free.
+				for (int j = i; j < puzzleSaveLoadInformations.CachedElements.Count - 1; j++)
+				{
+					puzzleSaveLoadInformations.CachedElements[j.ToString()] = puzzleSaveLoadInformations.CachedElements[(j + 1).ToString()];
+				}
+				puzzleSaveLoadInformations.CachedElements.Remove((puzzleSaveLoadInformations.CachedElements.Count - 1).ToString());
 				break;
 			}
 		}

@@ -137,8 +137,8 @@ public class TilesBonus : Bonus
 
     
     /// <summary>
-    /// movingTilesCount counts this instance's tiles in flight. The last tile to arrive clears the
-    /// static list and finishes the move.
+    /// movingTilesCount counts this instance's tiles in flight. The last tile to arrive takes this
+    /// instance's tiles off the static list and finishes the move.
     /// </summary>
     IEnumerator MoveTileTo(GridTile tile, Vector3 targetPosition) {
                 tile.DisableColliders();
@@ -155,7 +155,7 @@ public class TilesBonus : Bonus
                 tile.EnableColliders();
                 if (movingTilesCount == 0)
                 {
-                    movingTiles.Clear();
+                    movingTiles.RemoveAll(targetTiles.Contains);
                     TilesMovedHandler();
                 }
     }

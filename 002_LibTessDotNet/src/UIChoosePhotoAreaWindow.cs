@@ -235,7 +235,7 @@ public class UIChoosePhotoAreaWindow : UIBaseWindow
         if (offset.x.Equals(0) && offset.y.Equals(0))
             return;
 
-        offset *= scaleFactor;
+        // The pointers are in display units, as the mouse delta: the area follows the pointer.
         foreach (RectTransform borderPointer in borderPointers)
         {
             if (!TargetPositionIsValid(borderPointer.localPosition + offset))

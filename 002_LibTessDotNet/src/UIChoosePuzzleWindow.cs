@@ -14,6 +14,9 @@ public class UIChoosePuzzleWindow : UIBaseWindow
     [SerializeField]
     private Text header;
 
+    // Counts the shows, so the callbacks of an earlier show leave the list to the latest one.
+    private int showsCount;
+
     private static string currentPuzzleId;
     public static string CurrentPuzzleId
     {
@@ -61,11 +64,14 @@ public class UIChoosePuzzleWindow : UIBaseWindow
         }
 
         string id = parameters[TargetPackIdParameterName] as string;
+        int show = ++showsCount;
 
         Catalog.Instance.GetImagesPacksCatalog((ImagesPacksCatalog imagesPacks) => 
             {
                 imagesPacks.GetPackById(id, (ImagesPackInfo packInfo) =>
                 {
+                    if (show != showsCount)
+                        return;
                     if (packInfo == null || packInfo.images.CachedElements.Values.Count == 0)
                     {
                         Debug.Log("cant find pack with id:" + id);
@@ -95,7 +101,7 @@ public class UIChoosePuzzleWindow : UIBaseWindow
                                 inited += 1;
                                 infosForPuzzle[curIndex][UIScrollChoosePuzzleItem.ID_PARAMETER_NAME] = currentImageInfo.id;
                                 infosForPuzzle[curIndex][UIScrollChoosePuzzleItem.TEXTURE_PARAMETER_NAME] = previewImage;
-                                if (inited == imagesCount)
+                                if (inited == imagesCount && show == showsCount)
                                     packImages.Init(infosForPuzzle);
                             });
                     }

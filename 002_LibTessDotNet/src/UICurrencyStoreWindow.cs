@@ -68,6 +68,9 @@ public class UICurrencyStoreWindow : UIBaseWindow
 
 	void HideCoins()
 	{
+        // A pending price update is for the coins tab only; showing it again asks anew.
+        PurchasesManager.Instance.StoreUpdatedCallback -= RetriveProducts;
+        AndroidInAppPurchaseManager.ActionRetrieveProducsFinished -= OnRetriveProductsFinised;
         CoinsButtonBackground.sprite = ButtonNormSprite;
         foreach (var item in CoinsCurrencyStoreElements)
 		{

@@ -226,9 +226,10 @@ public class UIFreeGamesWindow : UIBaseWindow
 
                 int betValue = MultiplayerController.BET_VALUES[betIndex];
                 // Random.Range with int arguments excludes the upper bound, so each value gets 0
-                // or 1 added to the midpoint, e.g. time 60 to 120 gives 90 or 91.
-                int timeValue = (RoomFiltersController.Instance.minTime + RoomFiltersController.Instance.maxTime) / 2 + UnityEngine.Random.Range(0, 2);
-                int tilesValue = ((int)Mathf.Sqrt(RoomFiltersController.Instance.minChunksCount) + (int)Mathf.Sqrt(RoomFiltersController.Instance.maxChunksCount)) / 2 + UnityEngine.Random.Range(0, 2);
+                // or 1 added to the midpoint, e.g. time 60 to 120 gives 90 or 91, never above the
+                // maximum.
+                int timeValue = Mathf.Min((RoomFiltersController.Instance.minTime + RoomFiltersController.Instance.maxTime) / 2 + UnityEngine.Random.Range(0, 2), RoomFiltersController.Instance.maxTime);
+                int tilesValue = Mathf.Min(((int)Mathf.Sqrt(RoomFiltersController.Instance.minChunksCount) + (int)Mathf.Sqrt(RoomFiltersController.Instance.maxChunksCount)) / 2 + UnityEngine.Random.Range(0, 2), (int)Mathf.Sqrt(RoomFiltersController.Instance.maxChunksCount));
 
                 // The existing computer-run room is kept only while it still passes every filter;
                 // otherwise one is requested with the freshly computed values.

@@ -145,12 +145,8 @@ public class UIManager : IWSingletonMonoBehaviour<UIManager>
             {
                 IWSingletonScriptable<PuzzleSaveLoadManager>.Instance.ClearSavedGames();
                 windows[WindowType.MainWindow].Show();
-                // Registered as a new anonymous delegate, which the removal in
-                // MakeFirstLaunchFalseAfterTilesConnected does not refer to.
-                IWSingletonMonoBehaviourAuto<GameEventsManager>.Instance.AddActionToEvent(GameEventType.TilesConnected, delegate (Dictionary<string, object> parameters)
-                {
-                    MakeFirstLaunchFalseAfterTilesConnected();
-                });
+                // Registered as the method itself, which its removal refers to.
+                IWSingletonMonoBehaviourAuto<GameEventsManager>.Instance.AddActionToEvent(GameEventType.TilesConnected, MakeFirstLaunchFalseAfterTilesConnected);
             }
             #endregion
         });
@@ -274,14 +270,10 @@ public class UIManager : IWSingletonMonoBehaviour<UIManager>
     }
 
 
-    private void MakeFirstLaunchFalseAfterTilesConnected()
+    private void MakeFirstLaunchFalseAfterTilesConnected(Dictionary<string, object> parameters)
     {
         IWSingletonMonoBehaviourAuto<UserData>.Instance.FirstLaunch = false;
-        // A new delegate instance is passed here, not the one that was added.
-        IWSingletonMonoBehaviourAuto<GameEventsManager>.Instance.RemoveActionFromEvent(GameEventType.TilesConnected, delegate (Dictionary<string, object> parameters)
-        {
-            MakeFirstLaunchFalseAfterTilesConnected();
-        });
+        IWSingletonMonoBehaviourAuto<GameEventsManager>.Instance.RemoveActionFromEvent(GameEventType.TilesConnected, MakeFirstLaunchFalseAfterTilesConnected);
     }
 
     /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Parse;
 using UnityEngine;
 using UnityEngine.UI;
@@ -64,7 +65,7 @@ public class UIOnlineWindow : UIBaseWindow
             }
             if (savingTask.IsCanceled || savingTask.IsFaulted)
             {
-                Debug.Log(savingTask.Exception.Message);
+                Debug.Log(savingTask.Exception?.Message);
                 UIManager.Instance.ShowWindow(WindowType.ErrorWindow, new Dictionary<string, object> { { "body", LocalizationManager.Instance.GetLocalizedString("lbl_no_internet_body") }, { "header", LocalizationManager.Instance.GetLocalizedString("lbl_no_internet_header") } });
                 FinishCreatingUser();
                 yield break;
@@ -76,6 +77,11 @@ public class UIOnlineWindow : UIBaseWindow
             targetId = id;
         }
         yield return StartCoroutine(CreateParseUser(username, targetId, password));
+        // A failed sign-up has already said so and finished.
+        if (!creatingUserNow)
+        {
+            yield break;
+        }
         FinishCreatingUser();
         ShowSecondaryPanelAndHide();
     }
@@ -96,6 +102,12 @@ public class UIOnlineWindow : UIBaseWindow
         while (!task.IsCompleted)
         {
             yield return null;
+        }
+        if (task.IsCanceled || task.IsFaulted)
+        {
+            UIManager.Instance.ShowWindow(WindowType.ErrorWindow, new Dictionary<string, object> { { "body", LocalizationManager.Instance.GetLocalizedString("lbl_no_internet_body") }, { "header", LocalizationManager.Instance.GetLocalizedString("lbl_no_internet_header") } });
+            FinishCreatingUser();
+            yield break;
         }
         UserData.Instance.Id = id;
         UserData.Instance.NickName = nickname;
@@ -183,7 +195,12 @@ public class UIOnlineWindow : UIBaseWindow
         Debug.Log("Get parse profile " + id);
         ParseUser.Query.WhereEqualTo("username", id).FirstOrDefaultAsync().ContinueWith(t =>
         {
-            if (t.Result == null)
+            if (t.IsCanceled || t.IsFaulted)
+            {
+                UIManager.Instance.HideWindow(WindowType.LoadingWindow);
+                UIManager.Instance.ShowWindow(WindowType.ErrorWindow, new Dictionary<string, object> { { "body", LocalizationManager.Instance.GetLocalizedString("lbl_no_internet_body") }, { "header", LocalizationManager.Instance.GetLocalizedString("lbl_no_internet_header") } });
+            }
+            else if (t.Result == null)
             {
                 Debug.Log("Account with name " + id + " doesnt exist, so create it");
                 StartCoroutine(SignUpAsync(id, nickname));
@@ -198,6 +215,12 @@ public class UIOnlineWindow : UIBaseWindow
                 }
                 ParseUser.LogInAsync(id, "1").ContinueWith(x =>
                 {
+                    if (x.IsCanceled || x.IsFaulted)
+                    {
+                        UIManager.Instance.HideWindow(WindowType.LoadingWindow);
+                        UIManager.Instance.ShowWindow(WindowType.ErrorWindow, new Dictionary<string, object> { { "body", LocalizationManager.Instance.GetLocalizedString("lbl_no_internet_body") }, { "header", LocalizationManager.Instance.GetLocalizedString("lbl_no_internet_header") } });
+                        return;
+                    }
                     Debug.Log("Logged in");
                     UserData.Instance.InitDataFromParse(result =>
                     {
@@ -208,10 +231,15 @@ public class UIOnlineWindow : UIBaseWindow
                             Debug.Log("Loading window hiden");
                             Invoke("ShowSecondaryPanelAndHide", 1f);
                         }
+                        else
+                        {
+                            UIManager.Instance.HideWindow(WindowType.LoadingWindow);
+                            UIManager.Instance.ShowWindow(WindowType.ErrorWindow, new Dictionary<string, object> { { "body", LocalizationManager.Instance.GetLocalizedString("lbl_no_internet_body") }, { "header", LocalizationManager.Instance.GetLocalizedString("lbl_no_internet_header") } });
+                        }
                     });
-                });
+                }, TaskScheduler.FromCurrentSynchronizationContext());
             }
-        });
+        }, TaskScheduler.FromCurrentSynchronizationContext());
     }
 
     public void OnButtonLoginClicked()

@@ -77,8 +77,8 @@ public class UIOptionsWindow : UIBaseWindow
 		soundOffButton.SetActive(UserData.Instance.IsMuteSound);
 		musicOnButton.SetActive(!UserData.Instance.IsMuteMusic);
 		musicOffButton.SetActive(UserData.Instance.IsMuteMusic);
-		notificationsOnButton.SetActive(!UserData.Instance.UseNotifications);
-		notificationsOffButton.SetActive(UserData.Instance.UseNotifications);
+		notificationsOnButton.SetActive(UserData.Instance.UseNotifications);
+		notificationsOffButton.SetActive(!UserData.Instance.UseNotifications);
 		soundSlider.value = UserData.Instance.SoundVolume;
 		musicSlider.value = UserData.Instance.MusicVolume;
     }

@@ -323,8 +323,8 @@ public class UIResultsWindow : UIBaseWindow {
             }
             else
             {
-                // With four distinct scores, first gets 2 and last gets 0. The two middle players
-                // each get 1.5 or 0.5 depending on their distance from the top.
+                // With one first and one last, first gets 2 and last gets 0. The two middle players
+                // each get 1.5 or 0.5.
                 foreach (var player in IWSingletonMonoBehaviour<OnlineGameManager>.Instance.Players)
                 {
                     if (scores[player.Id].Equals(maxScore))
@@ -337,10 +337,13 @@ public class UIResultsWindow : UIBaseWindow {
                     }
                     else
                     {
-                        // Only a middle score strictly closer to the maximum than to the minimum
-                        // earns 1.5, and an equal distance earns 0.5. For example, with scores 10,
-                        // 8, 3 and 0, the 8 gets 1.5 and the 3 gets 0.5.
-                        bool morePlusCloser = (maxScore - scores[player.Id]) < (scores[player.Id] - minScore);
+                        // Of two different middle scores the higher earns 1.5 and the lower 0.5,
+                        // so the four sum to 4: with scores 10, 9, 8 and 0, the 9 gets 1.5 and the
+                        // 8 gets 0.5. Two equal middle scores earn 1.5 each only when strictly
+                        // closer to the maximum than to the minimum, else 0.5.
+                        bool morePlusCloser = scores.Count(x => x.Value.Equals(scores[player.Id])) == 1
+                            ? scores.Count(x => x.Value > scores[player.Id]) == 1
+                            : (maxScore - scores[player.Id]) < (scores[player.Id] - minScore);
                         rewardCoeffs.Add(player.Id, morePlusCloser ? ((float)3/(float)2) : ((float)1/(float)2));
                     }
                 }

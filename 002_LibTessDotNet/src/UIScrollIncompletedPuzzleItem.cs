@@ -43,21 +43,26 @@ public class UIScrollIncompletedPuzzleItem : UIScrollItem
             }
             else
             {
+                // The callbacks keep this game: the cell may show another one by the time they run.
+                PuzzleSaveLoadInformation game = targetGame;
                 Catalog.Instance.GetImagesPacksCatalog((ImagesPacksCatalog catalog) =>
                 {
-                    catalog.GetPackById(targetGame.TargetPackageId, (ImagesPackInfo info) =>
+                    catalog.GetPackById(game.TargetPackageId, (ImagesPackInfo info) =>
                     {
-                        ImageInfo localImageInfo = info.images.CachedElements.Values.FirstOrDefault(x => x.id.Equals(targetGame.TargetPuzzleId));
-                        // When the pack has no image with this id, the slot keeps its current
-                        // texture.
+                        ImageInfo localImageInfo = info == null ? null : info.images.CachedElements.Values.FirstOrDefault(x => x.id.Equals(game.TargetPuzzleId));
+                        // When the pack or its image with this id is gone, the slot keeps its
+                        // current texture.
                         if (localImageInfo == null)
                         {
-                            Debug.Log(targetGame.TargetPackageId + " has no puzzle with id : " + targetGame.TargetPuzzleId);
+                            Debug.Log(game.TargetPackageId + " has no puzzle with id : " + game.TargetPuzzleId);
                             return;
                         }
                         localImageInfo.GetPreviewImage((Texture2D texture) =>
                         {
-                            puzzleImage.texture = texture;
+                            if (targetGame == game)
+                            {
+                                puzzleImage.texture = texture;
+                            }
                         });
                     });
                 });

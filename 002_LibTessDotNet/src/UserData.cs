@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Parse;
 using UnityEngine;
 
@@ -457,9 +458,10 @@ public class UserData : IWSingletonMonoBehaviourAuto<UserData>
         }
 
         catalogVersion = PlayerPrefs.GetInt("catalogVersion", -1);
-        // The date is written with ToString and read with DateTime.Parse, both in the current
-        // culture. A missing key defaults to two days before now.
-        checkVersionDate = DateTime.Parse(PlayerPrefs.GetString("checkVersionDate", DateTime.Now.AddDays(-2).ToString()));
+        // The date is written with ToString and read with DateTime.Parse, both in the invariant
+        // culture, so a change of the device's language between launches reads it the same. A
+        // missing key defaults to two days before now.
+        checkVersionDate = DateTime.Parse(PlayerPrefs.GetString("checkVersionDate", DateTime.Now.AddDays(-2).ToString(CultureInfo.InvariantCulture)), CultureInfo.InvariantCulture);
 
         BoughtPacksManager.Clear();
         // Reads boughtPackId0, boughtPackId1 and so on, stopping at the first missing index. A gap
@@ -484,7 +486,7 @@ public class UserData : IWSingletonMonoBehaviourAuto<UserData>
         this.multiplayerBonusTutorialCompleted = PlayerPrefs.GetInt("multiplayerBonusTutorialCompleted", 0) != 0;
 
         // A missing key defaults to one year before now.
-        gotFreeChipsLastTime = DateTime.Parse(PlayerPrefs.GetString("gotFreeChipsLastTime", DateTime.Now.AddYears(-1).ToString()));
+        gotFreeChipsLastTime = DateTime.Parse(PlayerPrefs.GetString("gotFreeChipsLastTime", DateTime.Now.AddYears(-1).ToString(CultureInfo.InvariantCulture)), CultureInfo.InvariantCulture);
 
         this.ShowExitConfirm = PlayerPrefs.GetInt("showExitConfirm", 1) != 0;
         this.OnlineWinsInRow = PlayerPrefs.GetInt("onlineWinsInRow", 0);
@@ -522,7 +524,7 @@ public class UserData : IWSingletonMonoBehaviourAuto<UserData>
         }
 
         PlayerPrefs.SetInt("catalogVersion", catalogVersion);
-        PlayerPrefs.SetString("checkVersionDate", checkVersionDate.ToString());
+        PlayerPrefs.SetString("checkVersionDate", checkVersionDate.ToString(CultureInfo.InvariantCulture));
 
         // Writes indices 0 to Count-1, the same consecutive layout that Load reads.
         for (int i = 0; i < BoughtPacksManager.Count(); i++)
@@ -533,10 +535,14 @@ public class UserData : IWSingletonMonoBehaviourAuto<UserData>
         PlayerPrefs.SetInt("lastTilesCountValue", lastTilesCountValue);
         PlayerPrefs.SetFloat("lastDistortionValue", lastDistortionValue);
         PlayerPrefs.SetInt("useNotifications", useNotifications ? 1 : 0);
-        PlayerPrefs.SetString("selectedBackgroundName", selectedBackgroundName);
+        // As the nickname below: no key for no background, so Load gives null again.
+        if (selectedBackgroundName != null)
+            PlayerPrefs.SetString("selectedBackgroundName", selectedBackgroundName);
+        else if (PlayerPrefs.HasKey("selectedBackgroundName"))
+            PlayerPrefs.DeleteKey("selectedBackgroundName");
         PlayerPrefs.SetInt("singleplayBonusTutorialCompleted", singleplayBonusTutorialCompleted ? 1 : 0);
         PlayerPrefs.SetInt("multiplayerBonusTutorialCompleted", multiplayerBonusTutorialCompleted ? 1 : 0);
-        PlayerPrefs.SetString("gotFreeChipsLastTime", gotFreeChipsLastTime.ToString());
+        PlayerPrefs.SetString("gotFreeChipsLastTime", gotFreeChipsLastTime.ToString(CultureInfo.InvariantCulture));
         PlayerPrefs.SetInt("showExitConfirm", showExitConfirm ? 1 : 0);
         PlayerPrefs.SetInt("onlineWinsInRow", onlineWinsInRow);
         PlayerPrefs.SetInt("aiPlayerNameIndex", aiPlayerNameIndex);

@@ -24,6 +24,9 @@ public static class Triangulator
 		// With polygon size 3, Elements holds three vertex indices per triangle, the layout
 		// mesh.triangles expects.
 		tess.Tessellate(WindingRule.EvenOdd, ElementType.Polygons, 3);
+		// Cleared first, so triangles left from a larger earlier content never index past the new
+		// vertices.
+		mesh.Clear();
 		mesh.vertices = tess.Vertices.Select((ContourVertex a) => new Vector3(a.Position.X, a.Position.Y, 0f)).ToArray();
 		mesh.triangles = tess.Elements;
 	}
