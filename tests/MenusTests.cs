@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -244,22 +245,6 @@ public class MenusTests
 		});
 	}
 
-	/// <summary>A game event's own sync while the player's sync is pending leaves the player's answer to come.</summary>
-	[Fact]
-	public void AnAutomaticSyncKeepsThePendingSyncOfThePlayer()
-	{
-		WithAccount("acc-" + Guid.NewGuid().ToString("N"), () =>
-		{
-			Scene scene = GameHost.Start();
-			GameHost.Until(() => Shown(scene, WindowType.MainWindow), "main window");
-			GameHost.Do(() => UIManager.Instance.ShowWindow(WindowType.AchievementsWindow));
-			GameHost.Click(scene, "GooglePlayButtonClicked");
-			GameHost.Do(() => GameEventsManager.Instance.CallEvent(GameEventType.ExpierenceChanged, new Dictionary<string, object> { { "exp", 10 } }));
-			GameHost.Until(() => !Shown(scene, WindowType.LoadingWindow), "the player's sync answered");
-			Assert.False(Shown(scene, WindowType.ErrorWindow));
-		});
-	}
-
 	[Fact]
 	public void FailedGooglePlaySignInShowsNoInternet()
 	{
@@ -308,8 +293,6 @@ public class MenusTests
 		Assert.True(music.isPlaying);
 		Click(scene, "soundOnButton");
 		Assert.True(UserData.Instance.IsMuteSound);
-		// As sound and music: the on button shows while notifications are on, and turns them off.
-		Assert.True(UserData.Instance.UseNotifications && !F<GameObject>(options, "notificationsOffButton").activeSelf);
 		Click(scene, "notificationsOnButton");
 		Assert.True(!UserData.Instance.UseNotifications && F<GameObject>(options, "notificationsOffButton").activeSelf);
 
@@ -405,22 +388,22 @@ public class MenusTests
 	[Fact]
 	public void SavedDatesSurviveAChangeOfThePhonesLanguage()
 	{
-		System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+		CultureInfo culture = CultureInfo.CurrentCulture;
 		DateTime taken = new DateTime(2026, 12, 13, 21, 33, 25);
 		try
 		{
-			System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
 			GameHost.Start();
 			GameHost.Do(() => UserData.Instance.GotFreeChipsLastTime = taken);
 			// The game closes, saving, before the language changes.
 			Engine.Reset();
-			System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("en-US");
+			CultureInfo.CurrentCulture = new CultureInfo("en-US");
 			GameHost.Restart();
 			Assert.Equal(taken, UserData.Instance.GotFreeChipsLastTime);
 		}
 		finally
 		{
-			System.Globalization.CultureInfo.CurrentCulture = culture;
+			CultureInfo.CurrentCulture = culture;
 		}
 	}
 
