@@ -21,8 +21,8 @@ public class PuzzleTests
 
 	/// <summary>Opens the configure window on a picture as the picture list does (with the remembered piece count and
 	/// distortion, the knob shape), turns rotation on if asked and presses Play; returns once the pieces lie in the
-	/// storage.</summary>
-	static void Play(Scene scene, string pack, string picture, int side, bool rotation = false, float distortion = 0f, int knob = 0)
+	/// storage, or at once when asked not to wait.</summary>
+	static void Play(Scene scene, string pack, string picture, int side, bool rotation = false, float distortion = 0f, int knob = 0, bool wait = true)
 	{
 		UIBaseWindow window = scene.Windows[WindowType.ConfigurePuzzleWindow];
 		GameHost.Do(() =>
@@ -43,7 +43,10 @@ public class PuzzleTests
 			GameHost.Click(scene, "RotationClicked");
 		}
 		GameHost.Click(scene, "Play");
-		Scattered(scene);
+		if (wait)
+		{
+			Scattered(scene);
+		}
 	}
 
 	static void Scattered(Scene scene)
@@ -255,14 +258,7 @@ public class PuzzleTests
 	public void AnotherPictureChosenWhilePiecesFlyStartsAndSaves()
 	{
 		Scene scene = Started();
-		GameHost.Do(() => scene.Puzzle.RotationEnabled = true);
-		UIBaseWindow window = scene.Windows[WindowType.ConfigurePuzzleWindow];
-		GameHost.Do(() => UIManager.Instance.ShowWindow(WindowType.ConfigurePuzzleWindow, new Dictionary<string, object>
-		{
-			{ UIConfigurePuzzleWindow.TargetPackIdParameterName, "nature" }, { UIConfigurePuzzleWindow.TargetPuzzleIdParameterName, "nature_01" }
-		}));
-		GameHost.Until(() => SceneBuilder.GetField<bool>(window, "imageDefined") && !SceneBuilder.GetField<bool>(window, "updatingPuzzleNow"), "preview");
-		GameHost.Click(scene, "Play");
+		Play(scene, "nature", "nature_01", 8, rotation: true, wait: false);
 		GameHost.Until(() => SceneBuilder.GetField<int>(scene.Puzzle, "movingTiles") > 0, "pieces flying");
 
 		Play(scene, "cities", "cities_01", 2, rotation: true);

@@ -51,7 +51,7 @@ public class UIOnlineWindow : UIBaseWindow
             }
             if (parseUsersCountTask.IsCanceled || parseUsersCountTask.IsFaulted)
             {
-                UIManager.Instance.ShowWindow(WindowType.ErrorWindow, new Dictionary<string, object> { { "body", LocalizationManager.Instance.GetLocalizedString("lbl_no_internet_body") }, { "header", LocalizationManager.Instance.GetLocalizedString("lbl_no_internet_header") } });
+                ShowErrorNoInternet();
                 FinishCreatingUser();
                 yield break;
             }
@@ -66,7 +66,7 @@ public class UIOnlineWindow : UIBaseWindow
             if (savingTask.IsCanceled || savingTask.IsFaulted)
             {
                 Debug.Log(savingTask.Exception?.Message);
-                UIManager.Instance.ShowWindow(WindowType.ErrorWindow, new Dictionary<string, object> { { "body", LocalizationManager.Instance.GetLocalizedString("lbl_no_internet_body") }, { "header", LocalizationManager.Instance.GetLocalizedString("lbl_no_internet_header") } });
+                ShowErrorNoInternet();
                 FinishCreatingUser();
                 yield break;
             }
@@ -105,7 +105,7 @@ public class UIOnlineWindow : UIBaseWindow
         }
         if (task.IsCanceled || task.IsFaulted)
         {
-            UIManager.Instance.ShowWindow(WindowType.ErrorWindow, new Dictionary<string, object> { { "body", LocalizationManager.Instance.GetLocalizedString("lbl_no_internet_body") }, { "header", LocalizationManager.Instance.GetLocalizedString("lbl_no_internet_header") } });
+            ShowErrorNoInternet();
             FinishCreatingUser();
             yield break;
         }
@@ -116,6 +116,11 @@ public class UIOnlineWindow : UIBaseWindow
         UserData.Instance.GamesAmount = 0;
         UserData.Instance.WinsAmount = 0;
         UserData.Instance.ExperienceAmount = 0;
+    }
+
+    private void ShowErrorNoInternet()
+    {
+        UIManager.Instance.ShowWindow(WindowType.ErrorWindow, new Dictionary<string, object> { { "body", LocalizationManager.Instance.GetLocalizedString("lbl_no_internet_body") }, { "header", LocalizationManager.Instance.GetLocalizedString("lbl_no_internet_header") } });
     }
 
     private void FinishCreatingUser()
@@ -173,7 +178,7 @@ public class UIOnlineWindow : UIBaseWindow
                 {
                     Debug.Log("Cant join google play");
                     UIManager.Instance.HideWindow(WindowType.LoadingWindow);
-                    UIManager.Instance.ShowWindow(WindowType.ErrorWindow, new Dictionary<string, object> { { "body", LocalizationManager.Instance.GetLocalizedString("lbl_no_internet_body") }, { "header", LocalizationManager.Instance.GetLocalizedString("lbl_no_internet_header") } });
+                    ShowErrorNoInternet();
                 }
             }));
         }
@@ -198,7 +203,7 @@ public class UIOnlineWindow : UIBaseWindow
             if (t.IsCanceled || t.IsFaulted)
             {
                 UIManager.Instance.HideWindow(WindowType.LoadingWindow);
-                UIManager.Instance.ShowWindow(WindowType.ErrorWindow, new Dictionary<string, object> { { "body", LocalizationManager.Instance.GetLocalizedString("lbl_no_internet_body") }, { "header", LocalizationManager.Instance.GetLocalizedString("lbl_no_internet_header") } });
+                ShowErrorNoInternet();
             }
             else if (t.Result == null)
             {
@@ -218,7 +223,7 @@ public class UIOnlineWindow : UIBaseWindow
                     if (x.IsCanceled || x.IsFaulted)
                     {
                         UIManager.Instance.HideWindow(WindowType.LoadingWindow);
-                        UIManager.Instance.ShowWindow(WindowType.ErrorWindow, new Dictionary<string, object> { { "body", LocalizationManager.Instance.GetLocalizedString("lbl_no_internet_body") }, { "header", LocalizationManager.Instance.GetLocalizedString("lbl_no_internet_header") } });
+                        ShowErrorNoInternet();
                         return;
                     }
                     Debug.Log("Logged in");
@@ -234,7 +239,7 @@ public class UIOnlineWindow : UIBaseWindow
                         else
                         {
                             UIManager.Instance.HideWindow(WindowType.LoadingWindow);
-                            UIManager.Instance.ShowWindow(WindowType.ErrorWindow, new Dictionary<string, object> { { "body", LocalizationManager.Instance.GetLocalizedString("lbl_no_internet_body") }, { "header", LocalizationManager.Instance.GetLocalizedString("lbl_no_internet_header") } });
+                            ShowErrorNoInternet();
                         }
                     });
                 }, TaskScheduler.FromCurrentSynchronizationContext());
